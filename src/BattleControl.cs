@@ -152,7 +152,7 @@ public class BattleControl : MonoBehaviour
             }
             else
             {
-                for (int i = 0; i < ControllerControl.instance.controllerActionSets.Count; i++)
+                for (int i = 0; i < ControllerControl.instance.controllerActionSets.Length; i++)
                 {
                     if (ControllerControl.instance.controllerActionSets[i].Pause.WasPressed)
                     {
@@ -447,7 +447,7 @@ public class BattleControl : MonoBehaviour
 
             // Waits for the scene fade-in so that the music and the banner start once the arena is
             // visible.
-            while (InfoUIControl.instance.sceneTransitionState != InfoUIControl.SceneTransitionState.Normal)
+            while (InfoUIControl.instance.sceneTransitionState != InfoUIControl.SceneTransitionState.Ready)
             {
                 yield return null;
             }
@@ -495,7 +495,7 @@ public class BattleControl : MonoBehaviour
 
     public void TogglePause()
     {
-        if (initialized && canPause && InfoUIControl.instance.sceneTransitionState == InfoUIControl.SceneTransitionState.Normal)
+        if (initialized && canPause && InfoUIControl.instance.sceneTransitionState == InfoUIControl.SceneTransitionState.Ready)
         {
             paused = !paused;
 

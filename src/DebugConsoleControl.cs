@@ -82,6 +82,7 @@ public class DebugConsoleControl : MonoBehaviour
             this.message = message;
             this.stackTrace = stackTrace;
             this.type = type;
+            this.output = "<color=#" + ( type == LogType.Warning ? "FFC800" : ( type == LogType.Log ? "FFFFFF" : "FF0000" ) ) + ">" + message + "</color>";
         }
     }
 
@@ -256,7 +257,7 @@ public class DebugConsoleControl : MonoBehaviour
         // first shown message, in the range -height to 0.
         for( firstTextIndex = 0; firstTextIndex < logMessages.Count; )
         {
-            if( startHeight < logMessages[firstTextIndex].height * -1 )
+            if( startHeight > logMessages[firstTextIndex].height * -1 )
             {
                 break;
             }
@@ -453,7 +454,7 @@ public class DebugConsoleControl : MonoBehaviour
                         int firstTextIndex = 0;
                         for( firstTextIndex = 0; firstTextIndex < logMessages.Count; )
                         {
-                            if( startHeight < logMessages[firstTextIndex].height * -1 )
+                            if( startHeight > logMessages[firstTextIndex].height * -1 )
                             {
                                 break;
                             }

@@ -110,6 +110,29 @@ public partial class DebugConsoleControlOLD : MonoBehaviour
         transform.Find("ShowDebug_Button/Counters/ErrorCount").GetComponent<TextMeshProUGUI>().text = "Errors: " + errorCount;
     }
 
+    private void createLogItem (LogMessage logMessage) {
+        GameObject newItem = Instantiate(itemTemplate, itemTemplate.transform.parent);
+        newItem.SetActive(true);
+        newItem.transform.Find("Message").GetComponent<TextMeshProUGUI>().text = logMessage.message;
+        newItem.transform.Find("StackTrace").GetComponent<TextMeshProUGUI>().text = logMessage.stackTrace;
+        logMessages.Add(logMessage);
+
+        switch (logMessage.type) {
+            case LogType.Exception:
+            case LogType.Error:
+            case LogType.Assert:
+                errorCount++;
+                break;
+            case LogType.Log:
+                logCount++;
+                break;
+            case LogType.Warning:
+                warningCount++;
+                break;
+        }
+        updateMessageCounters();
+    }
+
     /// <summary>
     /// Runs on the logging thread. It only builds the record and enqueues it under the lock,
     /// leaving UI work to the main thread.

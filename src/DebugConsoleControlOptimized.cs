@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -146,6 +147,40 @@ public partial class DebugConsoleControlOptimized : MonoBehaviour
         textObject.text = "<color=#FFFFFF>Messages:</color> " + logCount + "   ";
         textObject.text += "<color=#FFC800>Warnings:</color> " + warningCount + "   ";
         textObject.text += "<color=#FF0000>Errors:</color> " + errorCount;
+    }
+
+    /// <summary>
+    /// Each frame moves queued messages into the pool: the oldest row is dropped at maxLogCount,
+    /// so textBoxes[i] always shows logMessages[i].
+    /// </summary>
+    private IEnumerator spawnLogItems () {
+        while (true) {
+            lock (locker) {
+                while (logQueue.Count() > 0) {
+                    LogMessage logMessage = logQueue.Dequeue();
+                    if (logMessages.Count >= maxLogCount) {
+                        logMessages.RemoveAt(0);
+                        for (int i = 0; i < logMessages.Count; i++) {
+                            textBoxes[i].text = textBoxes[i + 1].text;
+                        }
+                    }
+                    logMessages.Add(logMessage);
+
+                    TextMeshProUGUI textBox = textBoxes[logMessages.Count - 1];
+                    textBox.text = "<color=#" + (logMessage.type == LogType.Warning ? "FFC800" : (logMessage.type == LogType.Log ? "FFFFFF" : "FF0000")) + ">" + logMessage.message + "</color>";
+                    textBox.gameObject.SetActive(true);
+
+                    logCount++;
+                    if (logMessage.type == LogType.Warning) {
+                        warningCount++;
+                    } else if (logMessage.type == LogType.Error || logMessage.type == LogType.Exception) {
+                        errorCount++;
+                    }
+                }
+            }
+            updateMessageCounters();
+            yield return null;
+        }
     }
 
     private void receiveLogMessage (string message, string stackTrace, LogType type) {

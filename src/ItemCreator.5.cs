@@ -263,9 +263,9 @@ public partial class ItemCreator : MonoBehaviour
             {
                 item = Import(armatureName, filename, curItemType);
             }
-            // Must match the key rule in Import. An empty creatorID, as when Steam was not
-            // initialized at export, gives the bare filename.
-            string uniqueName = filename + ((item.creatorID == "") ? "" : "|" + item.creatorID);
+            // The key Import gave the item: the name alone for official items, otherwise name plus
+            // "|" plus creatorID, even when the creatorID is empty.
+            string uniqueName = item.uniqueName;
             if (item.GetType() == typeof(Armor))
             {
                 if (ItemDatabase.instance.armorDictionary[armatureName].ContainsKey(uniqueName))
@@ -336,7 +336,7 @@ public partial class ItemCreator : MonoBehaviour
                 // Items saved without traits get the default of two "No Trait" entries.
                 if (outputItem.itemTraits == null)
                 {
-                    Dictionary<string, ItemTraitDatabase.ItemTrait> dict = (itemType == ItemType.Armor) ? ItemTraitDatabase.instance.armorTraitDictionary : ItemTraitDatabase.instance.weaponTraitDictionary;
+                    Dictionary<string, ItemTrait> dict = (itemType == ItemType.Armor) ? ItemTraitDatabase.instance.armorTraitDictionary : ItemTraitDatabase.instance.weaponTraitDictionary;
                     outputItem.itemTraits = new List<string> { "No Trait", "No Trait" };
                 }
 
@@ -442,7 +442,7 @@ public partial class ItemCreator : MonoBehaviour
 
                 if (outputItem.itemTraits == null)
                 {
-                    Dictionary<string, ItemTraitDatabase.ItemTrait> dict = (itemType == ItemType.Armor) ? ItemTraitDatabase.instance.armorTraitDictionary : ItemTraitDatabase.instance.weaponTraitDictionary;
+                    Dictionary<string, ItemTrait> dict = (itemType == ItemType.Armor) ? ItemTraitDatabase.instance.armorTraitDictionary : ItemTraitDatabase.instance.weaponTraitDictionary;
                     outputItem.itemTraits = new List<string> { "No Trait", "No Trait" };
                 }
 

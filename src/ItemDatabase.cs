@@ -333,12 +333,14 @@ public class ItemDatabase : MonoBehaviour
 			}
 			else
 			{
-				// Diagnostics for a failed install-info lookup. The item is skipped and no job is
-				// counted.
+				// Diagnostics for a failed install-info lookup. The item is skipped, no job is
+				// queued, and it is counted as loaded.
 				print(sizeOnDisk);
 				print(folderPath);
 				print(dirlen);
 				Debug.LogError("Failed to install/update workshop item: " + curWorkshopItemID.m_PublishedFileId);
+				lock ( locker )
+					workshopItemsLoaded++;
 				continue;
 			}
 		}

@@ -106,6 +106,7 @@ public class LanguageDatabase : MonoBehaviour
 		jsonString = JsonConvert.SerializeObject(translationTemplate, jsonSettings);
 		// Rewritten on every start. Its author is "Example", so the scan below also loads it as
 		// "Translation Template (Example)".
+		Directory.CreateDirectory(directory);
 		File.WriteAllText(directory + "/" + translationTemplate.languageName + ".json", jsonString);
 
 		// Add downloaded translations

@@ -45,16 +45,6 @@ public class SettingsControl : MonoBehaviour {
 
 	private bool initialized = false;
 
-	private enum WorkshopUploadState {
-		Ready,
-		CreatingItem,
-		CreationSuccessful,
-		CreationFailed,
-		UploadingItem,
-		UploadSuccessful,
-		UploadFailed
-	}
-
 	private string workshopUploadDirectory;
 
 	private CallResult<CreateItemResult_t> m_CreateItemResult;

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class ArmorProject : ItemProject
+{
+    public ArmorProject()
+    {
+    }
+}

@@ -1,0 +1,101 @@
+// Stand-in for InControl (the gamepad input library): attached devices and their controls.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace InControl
+{
+    /// <summary>
+    /// Starts with no device attached; a test or the player attaches devices with AttachDevice.
+    /// </summary>
+    public static class InputManager
+    {
+        private static List<InputDevice> devices = new List<InputDevice>();
+
+        public static event Action<InputDevice> OnDeviceAttached;
+        public static event Action<InputDevice> OnDeviceDetached;
+
+        public static ReadOnlyCollection<InputDevice> Devices
+        {
+            get { return devices.AsReadOnly(); }
+        }
+
+        public static void AttachDevice(InputDevice inputDevice)
+        {
+            devices.Add(inputDevice);
+            if (OnDeviceAttached != null)
+            {
+                OnDeviceAttached(inputDevice);
+            }
+        }
+
+        public static void DetachDevice(InputDevice inputDevice)
+        {
+            devices.Remove(inputDevice);
+            if (OnDeviceDetached != null)
+            {
+                OnDeviceDetached(inputDevice);
+            }
+        }
+    }
+
+    public class InputDevice
+    {
+        private Dictionary<InputControlType, InputControl> controls = new Dictionary<InputControlType, InputControl>();
+
+        public string Name;
+
+        public InputDevice(string name)
+        {
+            Name = name;
+        }
+
+        public InputControl GetControl(InputControlType controlType)
+        {
+            InputControl control;
+            if (!controls.TryGetValue(controlType, out control))
+            {
+                control = new InputControl();
+                controls[controlType] = control;
+            }
+            return control;
+        }
+    }
+
+    /// <summary>
+    /// Holds the state a test sets.
+    /// </summary>
+    public class InputControl
+    {
+        public float Value;
+        public bool IsPressed;
+        public bool WasPressed;
+        public bool WasReleased;
+    }
+
+    public enum InputControlType
+    {
+        None,
+        LeftStickUp,
+        LeftStickDown,
+        LeftStickLeft,
+        LeftStickRight,
+        RightStickUp,
+        RightStickDown,
+        RightStickLeft,
+        RightStickRight,
+        DPadUp,
+        DPadDown,
+        DPadLeft,
+        DPadRight,
+        LeftTrigger,
+        RightTrigger,
+        LeftBumper,
+        RightBumper,
+        Action1,
+        Action2,
+        Action3,
+        Action4,
+        Command
+    }
+}

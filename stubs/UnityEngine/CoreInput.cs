@@ -1,0 +1,259 @@
+// Stand-in for UnityEngine (the Unity engine): input state, cursor, screen, quality settings and layers.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Alpha0 = 48,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        A = 97,
+        B = 98,
+        C = 99,
+        D = 100,
+        E = 101,
+        F = 102,
+        G = 103,
+        H = 104,
+        I = 105,
+        J = 106,
+        K = 107,
+        L = 108,
+        M = 109,
+        N = 110,
+        O = 111,
+        P = 112,
+        Q = 113,
+        R = 114,
+        S = 115,
+        T = 116,
+        U = 117,
+        V = 118,
+        W = 119,
+        X = 120,
+        Y = 121,
+        Z = 122,
+        Delete = 127,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        F1 = 282,
+        F12 = 293,
+        RightShift = 303,
+        LeftShift = 304,
+        RightControl = 305,
+        LeftControl = 306,
+        RightAlt = 307,
+        LeftAlt = 308,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325
+    }
+
+    /// <summary>
+    /// Holds the state a test or the player sets (SetKey, SetMouseButton, mousePosition, mouseScrollDelta).
+    /// A press or release counts as "down"/"up" during the frame in which it was set (between frames: the next frame).
+    /// </summary>
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
+        static readonly Dictionary<KeyCode, int> upFrame = new Dictionary<KeyCode, int>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed && held.Add(key))
+            {
+                downFrame[key] = Time.frameCount;
+            }
+            else if (!pressed && held.Remove(key))
+            {
+                upFrame[key] = Time.frameCount;
+            }
+        }
+
+        public static void SetMouseButton(int button, bool pressed)
+        {
+            SetKey(KeyCode.Mouse0 + button, pressed);
+        }
+
+        public static bool GetKey(KeyCode key)
+        {
+            return held.Contains(key);
+        }
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            int frame;
+            return downFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
+        }
+
+        public static bool GetKeyUp(KeyCode key)
+        {
+            int frame;
+            return upFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
+        }
+
+        public static bool GetMouseButton(int button)
+        {
+            return GetKey(KeyCode.Mouse0 + button);
+        }
+
+        public static bool GetMouseButtonDown(int button)
+        {
+            return GetKeyDown(KeyCode.Mouse0 + button);
+        }
+
+        public static bool GetMouseButtonUp(int button)
+        {
+            return GetKeyUp(KeyCode.Mouse0 + button);
+        }
+
+        internal static void reset()
+        {
+            held.Clear();
+            downFrame.Clear();
+            upFrame.Clear();
+            mousePosition = Vector3.zero;
+            mouseScrollDelta = Vector2.zero;
+        }
+    }
+
+    public enum CursorLockMode
+    {
+        None,
+        Locked,
+        Confined
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+
+        public override string ToString()
+        {
+            return width + " x " + height + " @ " + refreshRate + "Hz";
+        }
+    }
+
+    public static class Screen
+    {
+        static readonly Resolution[] list =
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 }
+        };
+
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static bool fullScreen { get; set; } = true;
+
+        public static Resolution[] resolutions
+        {
+            get { return (Resolution[])list.Clone(); }
+        }
+
+        public static Resolution currentResolution
+        {
+            get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
+    }
+
+    public enum ShadowQuality
+    {
+        Disable,
+        HardOnly,
+        All
+    }
+
+    public static class QualitySettings
+    {
+        public static int antiAliasing { get; set; }
+        public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
+        public static int shadowCascades { get; set; } = 4;
+        public static float shadowDistance { get; set; } = 150f;
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    public struct LayerMask
+    {
+        static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+
+        int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask)
+        {
+            return mask.m_Mask;
+        }
+
+        public static implicit operator LayerMask(int intVal)
+        {
+            LayerMask mask;
+            mask.m_Mask = intVal;
+            return mask;
+        }
+
+        /// <summary>Built-in layers keep Unity's numbers; any other name gets the next free number from 8 on first use.</summary>
+        public static int NameToLayer(string layerName)
+        {
+            lock (names)
+            {
+                int index = names.IndexOf(layerName);
+                if (index >= 0)
+                {
+                    return index;
+                }
+                while (names.Count < 8)
+                {
+                    names.Add(null);
+                }
+                if (names.Count >= 32)
+                {
+                    return -1;
+                }
+                names.Add(layerName);
+                return names.Count - 1;
+            }
+        }
+    }
+}
