@@ -20,7 +20,19 @@ public static class Program
         Console.WriteLine("Data folder: " + dataFolder);
 
         BuildStartupScene();
-        bool loaded = EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 100000);
+        // The loading bar shows each phase with its loaded / found counts: its text is printed as
+        // it changes, as a screen would show it.
+        TextMeshProUGUI loadingText = GameObject.Find("UI/Canvas/LoadingBar/Text").GetComponent<TextMeshProUGUI>();
+        string shownText = loadingText.text;
+        bool loaded = EngineLoop.RunUntil(() =>
+        {
+            if (loadingText != null && loadingText.text != shownText)
+            {
+                shownText = loadingText.text;
+                Console.WriteLine(shownText);
+            }
+            return SceneManager.GetActiveScene().name == "MainMenu";
+        }, 100000);
         EngineLoop.Frame();
         Console.WriteLine(loaded ? "MainMenu loaded" : "MainMenu not loaded");
         return loaded ? 0 : 1;

@@ -267,6 +267,7 @@ public class BattleSetupControl : MonoBehaviour
             // copy keeps edits from touching the saved object until StopEditingCharacter writes it
             // back.
             Loadout savedLoadout = new Loadout(characterCount == 0 ? GameProgressControl.gameProgress.singleplayerLoadout : GameProgressControl.gameProgress.coopPartnerLoadout);
+            savedLoadout.playerNum = curLoadout.playerNum;
             loadouts[characterCount] = savedLoadout;
             newCharacter.loadout = loadouts[characterCount];
             updateCharacter(characterCount);
@@ -2085,7 +2086,7 @@ public class BattleSetupControl : MonoBehaviour
 		newArmature.transform.position = oldPos;
         newArmature.transform.rotation = oldRot;
 
-		newArmature.transform.SetSiblingIndex(editingCharacterIndex);
+		newArmature.transform.SetSiblingIndex(characterIndex);
 
 		// Only the edit menu shows the equipped-items list, so it is rebuilt only while editing.
 		if (editingCharacterIndex > -1)

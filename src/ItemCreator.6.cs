@@ -22,12 +22,12 @@ public partial class ItemCreator : MonoBehaviour
 
         // The input fields are rewritten so the UI shows the zeroed positions. The Projectile
         // panel's fields are left as they were.
-        Transform startHandlePos = currentStepTransform.Find("Panels/Weapon/HandleStartPos");
+        Transform startHandlePos = currentStepTransform.Find("Panels/Weapon/WeaponTrail_Settings/HandleStartPos");
         startHandlePos.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(itemProj.trailStartPos.x).ToString();
         startHandlePos.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(itemProj.trailStartPos.y).ToString();
         startHandlePos.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(itemProj.trailStartPos.z).ToString();
 
-        Transform endHandlePos = currentStepTransform.Find("Panels/Weapon/HandleEndPos");
+        Transform endHandlePos = currentStepTransform.Find("Panels/Weapon/WeaponTrail_Settings/HandleEndPos");
         endHandlePos.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(itemProj.trailEndPos.x).ToString();
         endHandlePos.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(itemProj.trailEndPos.y).ToString();
         endHandlePos.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(itemProj.trailEndPos.z).ToString();
@@ -47,11 +47,11 @@ public partial class ItemCreator : MonoBehaviour
         {
             if (handleGO.name == "HandleA")
             {
-                handleStartPos = currentPanelTransform.Find("HandleStartPos");
+                handleStartPos = currentPanelTransform.Find("WeaponTrail_Settings/HandleStartPos");
             }
             else if (handleGO.name == "HandleB")
             {
-                handleStartPos = currentPanelTransform.Find("HandleEndPos");
+                handleStartPos = currentPanelTransform.Find("WeaponTrail_Settings/HandleEndPos");
             }
         }
         else if (currentPanelTransform.name == "Projectile")

@@ -355,12 +355,12 @@ namespace UnityEngine
                     }
                     continue;
                 }
-                if (go.m_Transform.m_Parent != null || go.m_Name != rootName || !go.activeInHierarchy)
+                if ((name.StartsWith("/") && go.m_Transform.m_Parent != null) || go.m_Name != rootName || !go.activeInHierarchy)
                 {
                     continue;
                 }
                 Transform t = go.m_Transform.Find(path.Substring(slash + 1));
-                if (t != null && t.gameObject.activeInHierarchy)
+                if (t != null)
                 {
                     return t.gameObject;
                 }

@@ -29,6 +29,10 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            if (quitRequested)
+            {
+                return;
+            }
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
             runStarts();
             while (Time.fixedDeltaTime > 0f && Time.m_FixedTime + Time.fixedDeltaTime <= Time.m_Time + 1e-6)

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+using Xunit;
+
+/// <summary>
+/// Builds the Battle scene's objects that BattleControl, UIControl and CameraControl find (Main Camera with its
+/// effects and AudioListener, TrailControl, the UI root with the HUD templates, banners, pause menu and key counter,
+/// BattleControl last), starts battles the way the game does, test items put straight into ItemDatabase, and
+/// collisions sent to the game's OnCollisionEnter as the engine does.
+/// </summary>
+public static class BattleScene
+{
+    /// <summary>
+    /// Errors and exceptions logged since Begin (the engine logs and swallows exceptions thrown in messages).
+    /// </summary>
+    public static List<string> Errors = new List<string>();
+
+    public static BattleControl Build()
+    {
+        GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMotionBlur), typeof(VignetteAndChromaticAberration), typeof(AudioReverbFilter), typeof(BlurOptimized), typeof(CameraControl));
+        child(camera.transform, "AudioListener");
+        new GameObject("TrailControl").AddComponent<TrailControl>();
+
+        GameObject ui = new GameObject("UI", typeof(RectTransform));
+        Transform canvas = child(ui.transform, "Canvas");
+        child(canvas, "TimeLimit", typeof(TextMeshProUGUI));
+        banner(canvas, "LevelBanner");
+        banner(canvas, "FightBanner");
+        Transform battleOver = child(canvas, "BattleOverBanner");
+        child(child(battleOver, "Background", typeof(Image)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        child(battleOver, "ContinueButton", typeof(Button));
+        battleOver.gameObject.SetActive(false);
+        Transform pause = child(canvas, "PauseMenuControl", typeof(PauseMenuControl), typeof(AudioSource));
+        foreach (string name in new[] { "Background", "Pause_Menu", "Settings_Menu", "Credits_Menu" })
+        {
+            child(pause, name).gameObject.SetActive(false);
+        }
+        Transform marker = template(child(canvas, "PlayerMarkers"), "PlayerMarker_Template", typeof(Image));
+        child(marker, "SlowmoMeter", typeof(Image));
+        child(marker, "FreezeWeaponMeter", typeof(Image));
+        template(child(canvas, "DamageText"), "DamageText_Template", typeof(TextMeshProUGUI), typeof(FloatingText));
+        template(child(canvas, "ReloadCircles"), "ReloadCircle_Template", typeof(Image));
+
+        Transform chests = child(ui.transform, "Canvas_ItemChests");
+        child(child(chests, "ConfettiPos"), "ConfettiRain", typeof(ParticleSystem));
+        chests.Find("ConfettiPos").gameObject.SetActive(false);
+        Transform keys = child(chests, "KeyCount");
+        child(keys, "Text", typeof(TextMeshProUGUI));
+        child(keys, "Fill");
+        child(keys, "KeyGainEffect", typeof(ParticleSystem));
+        keys.gameObject.SetActive(false);
+        ui.AddComponent<UIControl>();
+
+        return new GameObject("BattleControl").AddComponent<BattleControl>();
+    }
+
+    /// <summary>
+    /// Starts a battle as the setup screen does: rig and stages built, the roster in BattleSetupControl.loadouts,
+    /// InfoUIControl.LoadScene("Battle") from the current menu, the Battle scene's objects built once it is loaded,
+    /// then frames until the start banner is over.
+    /// </summary>
+    public static BattleControl Begin(BattleControl.BattleMode mode, BattleControl.BattleType type, params Loadout[] loadouts)
+    {
+        return Begin(mode, type, 1, loadouts);
+    }
+
+    public static BattleControl Begin(BattleControl.BattleMode mode, BattleControl.BattleType type, int level, params Loadout[] loadouts)
+    {
+        Errors = new List<string>();
+        Application.logMessageReceived += (condition, stackTrace, type) =>
+        {
+            if (type == LogType.Error || type == LogType.Exception)
+            {
+                Errors.Add(condition + " " + stackTrace);
+            }
+        };
+        Rig.Build("Human");
+        StageScene.BuildAll();
+        BattleControl.battleMode = mode;
+        BattleControl.battleType = type;
+        BattleControl.curLevel = level;
+        BattleSetupControl.loadouts = new List<Loadout>(loadouts);
+        BattleSetupControl.selectedStage = "Stage_Island";
+        if (GameObject.Find("UI/Canvas") == null)
+        {
+            // The menu scene's canvas, which the transition overlay covers.
+            child(new GameObject("UI", typeof(RectTransform)).transform, "Canvas");
+        }
+        InfoUIControl.instance.LoadScene("Battle");
+        return Reloaded();
+    }
+
+    /// <summary>
+    /// After a LoadScene("Battle"): waits for the Battle scene to be (re)loaded, builds its objects and runs until
+    /// the battle has started.
+    /// </summary>
+    public static BattleControl Reloaded()
+    {
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Battle" && GameObject.Find("BattleControl") == null, 600));
+        BattleControl battle = Build();
+        Assert.True(EngineLoop.RunUntil(() => BattleControl.IsInitialized(), 600));
+        return battle;
+    }
+
+    public static Loadout Fighter(int playerNum, int teamNum, string weaponR = null, string weaponL = null)
+    {
+        Loadout loadout = new Loadout { playerNum = playerNum, teamNum = teamNum };
+        loadout.SetWeaponR(weaponR);
+        loadout.SetWeaponL(weaponL);
+        return loadout;
+    }
+
+    public static CharacterControl Character(int index)
+    {
+        return BattleControl.instance.GetCharacterList()[index];
+    }
+
+    public static BoneControl Bone(CharacterControl character, string name)
+    {
+        return Array.Find(character.GetBones(), x => x.name == name).GetComponent<BoneControl>();
+    }
+
+    /// <summary>
+    /// Official armour with a layer on every bone: 30 health per layer (times sizeMult); the first vertex of each
+    /// armour-with-skin bone is a skin voxel in the default skin colour.
+    /// </summary>
+    public static Armor AddArmor(string name)
+    {
+        Transform[] bones = rigBones();
+        Armor armor = new Armor { itemName = name, uniqueName = name, isOfficialItem = true, armatureName = "Human" };
+        armor.stats.maxHealth = 30;
+        armor.stats.curHealth = 30;
+        armor.meshData = new MeshData[bones.Length];
+        armor.meshDataArmorWithSkin = new MeshData[bones.Length];
+        for (int i = 0; i < bones.Length; i++)
+        {
+            armor.meshData[i] = box(bones[i].position, i, 1.5f);
+            armor.meshDataArmorWithSkin[i] = box(bones[i].position, i, 1.5f);
+            armor.meshDataArmorWithSkin[i].vertexColors[0] = ItemCreator.defaultSkinColor;
+            armor.meshDataArmorWithSkin[i].skinVertexIndices.Add(0);
+        }
+        for (int i = 0; i < 3; i++)
+        {
+            armor.thumbnails.Add(new byte[1]);
+            armor.isUnlocked.Add(true);
+        }
+        ItemDatabase.instance.armorDictionary["Human"].Add(name, armor);
+        return armor;
+    }
+
+    /// <summary>
+    /// Official weapon, set up as Import sets an exported one (stats carry type and handedness): 25 melee damage. A
+    /// ranged one fires along its bone's +y from a "Projectile" mesh with one hit box, for 15 damage.
+    /// </summary>
+    public static Weapon AddWeapon(string name, bool ranged = false, ItemCreator.ProjectileType projectileType = ItemCreator.ProjectileType.Sharp, bool twoHanded = false)
+    {
+        Weapon weapon = new Weapon { itemName = name, uniqueName = name, isOfficialItem = true, armatureName = "Human", isRanged = ranged, isTwoHanded = twoHanded };
+        weapon.stats.itemType = ItemCreator.ItemType.Weapon;
+        weapon.stats.isRanged = ranged;
+        weapon.stats.isTwoHanded = twoHanded;
+        weapon.stats.meleeDamage = 25;
+        weapon.stats.rangedDamage = 15;
+        weapon.stats.reloadTime = 0.5f;
+        Vector3 weaponPos = Rig.Build("Human").transform.Find("Secondary Bones/Weapon_R").position;
+        weapon.meshData = new MeshData[] { box(weaponPos, 0, 1f) };
+        weapon.meshData[0].boneName = "Weapon_R";
+        weapon.showWeaponTrail = true;
+        weapon.trailStartPos = Vector3.zero;
+        weapon.trailEndPos = new Vector3(0f, 8f, 0f);
+        if (ranged)
+        {
+            MeshData projectile = box(weaponPos + new Vector3(0f, 4f, 0f), 0, 0.5f);
+            projectile.boneName = "Projectile";
+            weapon.meshData = new MeshData[] { weapon.meshData[0], projectile };
+            weapon.projectileType = projectileType;
+            weapon.firingStyle = ItemCreator.FiringStyle.Bow;
+            weapon.firingDirection = Vector3.up;
+            weapon.projectileCenter = weaponPos + new Vector3(0f, 4f, 0f);
+            weapon.projectileCollider = new BoxColliderData(weaponPos + new Vector3(0f, 4f, 0f), Vector3.one, false);
+        }
+        weapon.thumbnails.Add(new byte[1]);
+        weapon.isUnlocked.Add(true);
+        ItemDatabase.instance.weaponDictionary["Human"].Add(name, weapon);
+        return weapon;
+    }
+
+    /// <summary>
+    /// Delivers a contact to a private OnCollisionEnter as the physics engine does; the collision's gameObject is the
+    /// other body.
+    /// </summary>
+    public static void Collide(Component receiver, Component other, Vector3 point, Vector3 normal)
+    {
+        Collision collision = new Collision
+        {
+            rigidbody = other.GetComponent<Rigidbody>(),
+            collider = other.GetComponent<Collider>(),
+            contacts = new[] { new ContactPoint(point, normal, null, null, 0f) }
+        };
+        receiver.GetType().GetMethod("OnCollisionEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(receiver, new object[] { collision });
+    }
+
+    /// <summary>
+    /// One bone of a touches one bone of b (reported to a's bone), then frames run until the battle's pair list is
+    /// cleared, so the next contact counts again.
+    /// </summary>
+    public static void Hit(CharacterControl a, string boneA, CharacterControl b, string boneB)
+    {
+        BoneControl bone = Bone(a, boneA);
+        Collide(bone, Bone(b, boneB), bone.transform.position, Vector3.right);
+        EngineLoop.RunFrames(20);
+    }
+
+    private static Transform[] rigBones()
+    {
+        Rigidbody[] rbs = Rig.Build("Human").transform.Find("Armature").GetChild(0).GetComponentsInChildren<Rigidbody>(true);
+        return Array.ConvertAll(rbs, x => x.transform);
+    }
+
+    /// <summary>
+    /// One quad of mesh data bound to a bone, with its outline pushed out and one collider box.
+    /// </summary>
+    private static MeshData box(Vector3 center, int boneIndex, float size)
+    {
+        MeshData data = new MeshData();
+        Vector3[] corners = { new Vector3(-1, -1, 0), new Vector3(-1, 1, 0), new Vector3(1, 1, 0), new Vector3(1, -1, 0) };
+        foreach (Vector3 corner in corners)
+        {
+            data.vertices.Add(center + corner * size);
+            data.outlineVertices.Add(center + corner * (size + 1f));
+            data.normals.Add(-Vector3.forward);
+            data.vertexColors.Add(new Color32(90, 90, 90, 255));
+            data.uvs.Add(Vector2.zero);
+            data.boneWeights.Add(new BoneWeight { boneIndex0 = boneIndex, weight0 = 1f });
+        }
+        data.triangles.AddRange(new[] { 0, 1, 2, 0, 2, 3 });
+        data.boxColliderData.Add(new BoxColliderData(Vector3.zero, Vector3.one * size * 2f, false));
+        return data;
+    }
+
+    private static void banner(Transform canvas, string name)
+    {
+        Transform banner = child(canvas, name, typeof(CanvasGroup));
+        child(banner, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        banner.gameObject.SetActive(false);
+    }
+
+    private static Transform template(Transform parent, string name, params Type[] components)
+    {
+        Transform t = child(parent, name);
+        t.gameObject.SetActive(false);
+        foreach (Type type in components)
+        {
+            t.gameObject.AddComponent(type);
+        }
+        return t;
+    }
+
+    private static Transform child(Transform parent, string name, params Type[] components)
+    {
+        GameObject gameObject = new GameObject(name, typeof(RectTransform));
+        gameObject.transform.SetParent(parent, false);
+        foreach (Type type in components)
+        {
+            gameObject.AddComponent(type);
+        }
+        return gameObject.transform;
+    }
+}
