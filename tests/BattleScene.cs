@@ -24,36 +24,36 @@ public static class BattleScene
     public static BattleControl Build()
     {
         GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMotionBlur), typeof(VignetteAndChromaticAberration), typeof(AudioReverbFilter), typeof(BlurOptimized), typeof(CameraControl));
-        child(camera.transform, "AudioListener");
+        SceneBuilder.Child(camera.transform, "AudioListener");
         new GameObject("TrailControl").AddComponent<TrailControl>();
 
         GameObject ui = new GameObject("UI", typeof(RectTransform));
-        Transform canvas = child(ui.transform, "Canvas");
-        child(canvas, "TimeLimit", typeof(TextMeshProUGUI));
+        Transform canvas = SceneBuilder.Child(ui.transform, "Canvas");
+        SceneBuilder.Child(canvas, "TimeLimit", typeof(TextMeshProUGUI));
         banner(canvas, "LevelBanner");
         banner(canvas, "FightBanner");
-        Transform battleOver = child(canvas, "BattleOverBanner");
-        child(child(battleOver, "Background", typeof(Image)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        child(battleOver, "ContinueButton", typeof(Button));
+        Transform battleOver = SceneBuilder.Child(canvas, "BattleOverBanner");
+        SceneBuilder.Child(SceneBuilder.Child(battleOver, "Background", typeof(Image)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(battleOver, "ContinueButton", typeof(Button));
         battleOver.gameObject.SetActive(false);
-        Transform pause = child(canvas, "PauseMenuControl", typeof(PauseMenuControl), typeof(AudioSource));
+        Transform pause = SceneBuilder.Child(canvas, "PauseMenuControl", typeof(PauseMenuControl), typeof(AudioSource));
         foreach (string name in new[] { "Background", "Pause_Menu", "Settings_Menu", "Credits_Menu" })
         {
-            child(pause, name).gameObject.SetActive(false);
+            SceneBuilder.Child(pause, name).gameObject.SetActive(false);
         }
-        Transform marker = template(child(canvas, "PlayerMarkers"), "PlayerMarker_Template", typeof(Image));
-        child(marker, "SlowmoMeter", typeof(Image));
-        child(marker, "FreezeWeaponMeter", typeof(Image));
-        template(child(canvas, "DamageText"), "DamageText_Template", typeof(TextMeshProUGUI), typeof(FloatingText));
-        template(child(canvas, "ReloadCircles"), "ReloadCircle_Template", typeof(Image));
+        Transform marker = template(SceneBuilder.Child(canvas, "PlayerMarkers"), "PlayerMarker_Template", typeof(Image));
+        SceneBuilder.Child(marker, "SlowmoMeter", typeof(Image));
+        SceneBuilder.Child(marker, "FreezeWeaponMeter", typeof(Image));
+        template(SceneBuilder.Child(canvas, "DamageText"), "DamageText_Template", typeof(TextMeshProUGUI), typeof(FloatingText));
+        template(SceneBuilder.Child(canvas, "ReloadCircles"), "ReloadCircle_Template", typeof(Image));
 
-        Transform chests = child(ui.transform, "Canvas_ItemChests");
-        child(child(chests, "ConfettiPos"), "ConfettiRain", typeof(ParticleSystem));
+        Transform chests = SceneBuilder.Child(ui.transform, "Canvas_ItemChests");
+        SceneBuilder.Child(SceneBuilder.Child(chests, "ConfettiPos"), "ConfettiRain", typeof(ParticleSystem));
         chests.Find("ConfettiPos").gameObject.SetActive(false);
-        Transform keys = child(chests, "KeyCount");
-        child(keys, "Text", typeof(TextMeshProUGUI));
-        child(keys, "Fill");
-        child(keys, "KeyGainEffect", typeof(ParticleSystem));
+        Transform keys = SceneBuilder.Child(chests, "KeyCount");
+        SceneBuilder.Child(keys, "Text", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(keys, "Fill");
+        SceneBuilder.Child(keys, "KeyGainEffect", typeof(ParticleSystem));
         keys.gameObject.SetActive(false);
         ui.AddComponent<UIControl>();
 
@@ -90,7 +90,7 @@ public static class BattleScene
         if (GameObject.Find("UI/Canvas") == null)
         {
             // The menu scene's canvas, which the transition overlay covers.
-            child(new GameObject("UI", typeof(RectTransform)).transform, "Canvas");
+            SceneBuilder.Child(new GameObject("UI", typeof(RectTransform)).transform, "Canvas");
         }
         InfoUIControl.instance.LoadScene("Battle");
         return Reloaded();
@@ -245,30 +245,19 @@ public static class BattleScene
 
     private static void banner(Transform canvas, string name)
     {
-        Transform banner = child(canvas, name, typeof(CanvasGroup));
-        child(banner, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        Transform banner = SceneBuilder.Child(canvas, name, typeof(CanvasGroup));
+        SceneBuilder.Child(banner, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
         banner.gameObject.SetActive(false);
     }
 
     private static Transform template(Transform parent, string name, params Type[] components)
     {
-        Transform t = child(parent, name);
+        Transform t = SceneBuilder.Child(parent, name);
         t.gameObject.SetActive(false);
         foreach (Type type in components)
         {
             t.gameObject.AddComponent(type);
         }
         return t;
-    }
-
-    private static Transform child(Transform parent, string name, params Type[] components)
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent, false);
-        foreach (Type type in components)
-        {
-            gameObject.AddComponent(type);
-        }
-        return gameObject.transform;
     }
 }

@@ -16,64 +16,64 @@ public static class BattleSetupScene
         new GameObject("Main Camera").AddComponent<Camera>().orthographicSize = 7;
         new GameObject("Stage Camera").AddComponent<Camera>();
 
-        Transform canvas = child(new GameObject("UI").transform, "Canvas");
-        Transform setup = child(canvas, "CharacterSetupMenu");
-        child(setup, "Mode_Dropdown", typeof(TMP_Dropdown));
-        child(setup, "Stage_Dropdown", typeof(TMP_Dropdown));
-        child(setup, "Battle_Button", typeof(CanvasGroup));
-        child(setup, "Next_Button").gameObject.SetActive(false);
-        Transform add = child(child(setup, "Character_Panels"), "AddCharacter_Button");
+        Transform canvas = SceneBuilder.Child(new GameObject("UI").transform, "Canvas");
+        Transform setup = SceneBuilder.Child(canvas, "CharacterSetupMenu");
+        SceneBuilder.Child(setup, "Mode_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(setup, "Stage_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(setup, "Battle_Button", typeof(CanvasGroup));
+        SceneBuilder.Child(setup, "Next_Button").gameObject.SetActive(false);
+        Transform add = SceneBuilder.Child(SceneBuilder.Child(setup, "Character_Panels"), "AddCharacter_Button");
         panelTemplate(add);
-        child(add, "AddCharacter_Button");
+        SceneBuilder.Child(add, "AddCharacter_Button");
 
-        Transform edit = child(canvas, "CharacterEditMenu");
-        child(edit, "Armature_Label");
-        child(edit, "CharacterEditPos");
-        child(edit, "Item_Menus");
-        Transform menu = child(edit, "Item_Menu_Parent_Template");
-        itemCard(child(child(child(menu, "Item_Menu", typeof(ScrollRect)), "Viewport"), "Content"), "Item_Template", typeof(CanvasGroup), typeof(ItemInfo));
-        child(child(menu, "Item_Tabs"), "ItemType", typeof(UIObjectData));
-        child(menu.Find("Item_Tabs/ItemType"), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        child(menu, "Loadouts_Button");
-        Transform loadoutCard = child(child(child(menu, "Loadout_Menu"), "Viewport"), "Content");
-        loadoutCard = child(loadoutCard, "Loadout_Template");
-        child(loadoutCard, "Name", typeof(TextMeshProUGUI));
-        child(loadoutCard, "ItemList", typeof(TextMeshProUGUI));
-        child(loadoutCard, "Thumbnail", typeof(RawImage));
-        itemCard(child(child(edit, "EquippedItems_Menu"), "Item_List"), "Item_Template");
-        Transform skin = child(edit, "SkinColor_Menu");
+        Transform edit = SceneBuilder.Child(canvas, "CharacterEditMenu");
+        SceneBuilder.Child(edit, "Armature_Label");
+        SceneBuilder.Child(edit, "CharacterEditPos");
+        SceneBuilder.Child(edit, "Item_Menus");
+        Transform menu = SceneBuilder.Child(edit, "Item_Menu_Parent_Template");
+        itemCard(SceneBuilder.Child(SceneBuilder.Child(SceneBuilder.Child(menu, "Item_Menu", typeof(ScrollRect)), "Viewport"), "Content"), "Item_Template", typeof(CanvasGroup), typeof(ItemInfo));
+        SceneBuilder.Child(SceneBuilder.Child(menu, "Item_Tabs"), "ItemType", typeof(UIObjectData));
+        SceneBuilder.Child(menu.Find("Item_Tabs/ItemType"), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(menu, "Loadouts_Button");
+        Transform loadoutCard = SceneBuilder.Child(SceneBuilder.Child(SceneBuilder.Child(menu, "Loadout_Menu"), "Viewport"), "Content");
+        loadoutCard = SceneBuilder.Child(loadoutCard, "Loadout_Template");
+        SceneBuilder.Child(loadoutCard, "Name", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(loadoutCard, "ItemList", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(loadoutCard, "Thumbnail", typeof(RawImage));
+        itemCard(SceneBuilder.Child(SceneBuilder.Child(edit, "EquippedItems_Menu"), "Item_List"), "Item_Template");
+        Transform skin = SceneBuilder.Child(edit, "SkinColor_Menu");
         for (int i = 0; i < 3; i++)
         {
             slider(skin, "Slider" + i, 255).gameObject.AddComponent<SliderControl>();
         }
-        Transform popup = child(edit, "SaveLoadout_Popup");
-        child(popup, "LoadoutName_Input", typeof(TMP_InputField));
-        child(popup, "Save_Button", typeof(CanvasGroup));
+        Transform popup = SceneBuilder.Child(edit, "SaveLoadout_Popup");
+        SceneBuilder.Child(popup, "LoadoutName_Input", typeof(TMP_InputField));
+        SceneBuilder.Child(popup, "Save_Button", typeof(CanvasGroup));
         popup.gameObject.SetActive(false);
         edit.gameObject.SetActive(false);
 
-        Transform options = child(child(canvas, "MultiplayerOptionsMenu"), "Options");
+        Transform options = SceneBuilder.Child(SceneBuilder.Child(canvas, "MultiplayerOptionsMenu"), "Options");
         slider(options, "TimeLimit_Slider", 10);
         slider(options, "SlowmoMeter_Slider", 10);
         slider(options, "WeaponFreezeMeter_Slider", 10);
         options.parent.gameObject.SetActive(false);
 
-        Transform chestCanvas = child(GameObject.Find("UI").transform, "Canvas_ItemChests");
-        Transform chests = child(chestCanvas, "ItemChests");
+        Transform chestCanvas = SceneBuilder.Child(GameObject.Find("UI").transform, "Canvas_ItemChests");
+        Transform chests = SceneBuilder.Child(chestCanvas, "ItemChests");
         foreach (string name in new[] { "Weapons1H", "Weapons2H", "HeadArmor", "UpperBodyArmor", "LowerBodyArmor" })
         {
-            Transform chest = child(chests, name);
-            child(child(chest, "Title"), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-            child(chest, "Chest");
+            Transform chest = SceneBuilder.Child(chests, name);
+            SceneBuilder.Child(SceneBuilder.Child(chest, "Title"), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+            SceneBuilder.Child(chest, "Chest");
             itemCard(chest, "Item").gameObject.SetActive(false);
-            child(chest, "OpenChestEffect", typeof(ParticleSystem));
+            SceneBuilder.Child(chest, "OpenChestEffect", typeof(ParticleSystem));
         }
-        Transform keys = child(chestCanvas, "KeyCount");
-        child(keys, "Text", typeof(TextMeshProUGUI));
-        child(keys, "Fill");
+        Transform keys = SceneBuilder.Child(chestCanvas, "KeyCount");
+        SceneBuilder.Child(keys, "Text", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(keys, "Fill");
 
         GameObject control = new GameObject("BattleSetupControl");
-        Camera thumbnail = child(control.transform, "Thumbnail Camera", typeof(Camera)).GetComponent<Camera>();
+        Camera thumbnail = SceneBuilder.Child(control.transform, "Thumbnail Camera", typeof(Camera)).GetComponent<Camera>();
         thumbnail.targetTexture = new RenderTexture(8, 8, 24);
         thumbnail.gameObject.SetActive(false);
         return control.AddComponent<BattleSetupControl>();
@@ -126,30 +126,30 @@ public static class BattleSetupScene
 
     private static void panelTemplate(Transform parent)
     {
-        Transform panel = child(parent, "Character_Panel_Template");
-        child(panel, "CharacterPos");
-        Transform buttons = child(panel, "Buttons_Parent");
-        child(buttons, "RemoveCharacter_Button", typeof(CanvasGroup));
-        child(buttons, "Edit_Button");
+        Transform panel = SceneBuilder.Child(parent, "Character_Panel_Template");
+        SceneBuilder.Child(panel, "CharacterPos");
+        Transform buttons = SceneBuilder.Child(panel, "Buttons_Parent");
+        SceneBuilder.Child(buttons, "RemoveCharacter_Button", typeof(CanvasGroup));
+        SceneBuilder.Child(buttons, "Edit_Button");
         foreach (string name in new[] { "Player_Button", "Team_Button", "Size_Button" })
         {
-            child(child(buttons, name, typeof(CanvasGroup), typeof(UIObjectData)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+            SceneBuilder.Child(SceneBuilder.Child(buttons, name, typeof(CanvasGroup), typeof(UIObjectData)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
         }
-        Transform players = child(buttons, "Player_Panel");
+        Transform players = SceneBuilder.Child(buttons, "Player_Panel");
         foreach (string name in Enum.GetNames(typeof(BattleControl.PlayerNames)))
         {
-            child(players, name == "Computer" ? "CPU" : name);
+            SceneBuilder.Child(players, name == "Computer" ? "CPU" : name);
         }
-        Transform teams = child(buttons, "Team_Panel");
+        Transform teams = SceneBuilder.Child(buttons, "Team_Panel");
         Color[] colors = { Color.red, Color.blue, Color.green, Color.magenta };
         for (int i = 0; i < colors.Length; i++)
         {
-            child(child(teams, ((BattleControl.TeamNames)i).ToString()), "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().color = colors[i];
+            SceneBuilder.Child(SceneBuilder.Child(teams, ((BattleControl.TeamNames)i).ToString()), "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().color = colors[i];
         }
-        Transform sizes = child(buttons, "Size_Panel");
+        Transform sizes = SceneBuilder.Child(buttons, "Size_Panel");
         foreach (string name in new[] { "1", "2", "4" })
         {
-            child(sizes, name);
+            SceneBuilder.Child(sizes, name);
         }
         players.gameObject.SetActive(false);
         teams.gameObject.SetActive(false);
@@ -159,38 +159,27 @@ public static class BattleSetupScene
 
     private static Transform itemCard(Transform parent, string name, params Type[] components)
     {
-        Transform card = child(parent, name, components);
-        child(card, "Name", typeof(TextMeshProUGUI));
-        child(card, "Thumbnail", typeof(RawImage));
-        child(card, "CustomItem_Icon");
-        child(card, "WorkshopItem_Icon");
-        Transform stats = child(card, "Stats");
+        Transform card = SceneBuilder.Child(parent, name, components);
+        SceneBuilder.Child(card, "Name", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(card, "Thumbnail", typeof(RawImage));
+        SceneBuilder.Child(card, "CustomItem_Icon");
+        SceneBuilder.Child(card, "WorkshopItem_Icon");
+        Transform stats = SceneBuilder.Child(card, "Stats");
         foreach (string path in new[] { "BaseStats/Health", "BaseStats/Mass", "BaseStats/MeleeDamage", "BaseStats/RangedDamage", "RangedStats/ProjectileSpeed", "RangedStats/ReloadTime" })
         {
             string[] names = path.Split('/');
-            Transform group = stats.Find(names[0]) ?? child(stats, names[0]);
-            child(child(group, names[1]), "Text", typeof(TextMeshProUGUI));
+            Transform group = stats.Find(names[0]) ?? SceneBuilder.Child(stats, names[0]);
+            SceneBuilder.Child(SceneBuilder.Child(group, names[1]), "Text", typeof(TextMeshProUGUI));
         }
         return card;
     }
 
     private static Slider slider(Transform parent, string name, float max)
     {
-        Slider slider = child(parent, name, typeof(Slider)).GetComponent<Slider>();
+        Slider slider = SceneBuilder.Child(parent, name, typeof(Slider)).GetComponent<Slider>();
         slider.maxValue = max;
         slider.wholeNumbers = true;
-        child(child(child(slider.transform, "Handle Slide Area"), "Handle"), "Text", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(SceneBuilder.Child(SceneBuilder.Child(slider.transform, "Handle Slide Area"), "Handle"), "Text", typeof(TextMeshProUGUI));
         return slider;
-    }
-
-    private static Transform child(Transform parent, string name, params Type[] components)
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent, false);
-        foreach (Type type in components)
-        {
-            gameObject.AddComponent(type);
-        }
-        return gameObject.transform;
     }
 }

@@ -9,7 +9,6 @@ public class BattleSetupTests : GameTest
 {
     public BattleSetupTests()
     {
-        ItemDatabase.loadoutDirectory = null;
         BattleSetupControl.loadouts = null;
         BattleSetupControl.selectedStage = null;
         BattleControl.battleType = BattleControl.BattleType.TeamBattle;

@@ -19,7 +19,9 @@ public abstract class GameTest : IDisposable
         EngineLoop.Reset();
         dataFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Program.UseDataFolder(dataFolder);
+        // The game sets these folders once a run; each test has its own data folder.
         ItemCreator.directoryCustom = null;
+        ItemDatabase.loadoutDirectory = null;
     }
 
     protected void Boot()
@@ -35,5 +37,27 @@ public abstract class GameTest : IDisposable
         {
             Directory.Delete(dataFolder, true);
         }
+    }
+}
+
+/// <summary>
+/// Builds the objects a scene would hold: a child with a RectTransform and the given components.
+/// </summary>
+public static class SceneBuilder
+{
+    public static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        GameObject gameObject = new GameObject(name, typeof(RectTransform));
+        gameObject.transform.SetParent(parent.transform, false);
+        foreach (Type component in components)
+        {
+            gameObject.AddComponent(component);
+        }
+        return gameObject;
+    }
+
+    public static Transform Child(Transform parent, string name, params Type[] components)
+    {
+        return Child(parent.gameObject, name, components).transform;
     }
 }

@@ -20,7 +20,6 @@ public class ItemCreatorTests : GameTest
     public ItemCreatorTests()
     {
         // Statics an earlier test's editor left behind (EngineLoop.Reset destroys objects without OnDisable).
-        ItemDatabase.loadoutDirectory = null;
         foreach (string handleEvent in new string[] { "onHandleMove", "onHandleRelease" })
         {
             typeof(HandleControl).GetField(handleEvent, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

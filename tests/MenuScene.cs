@@ -17,17 +17,6 @@ public static class MenuScene
 
     private static readonly List<GameObject> roots = new List<GameObject>();
 
-    public static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent.transform, false);
-        foreach (Type component in components)
-        {
-            gameObject.AddComponent(component);
-        }
-        return gameObject;
-    }
-
     /// <summary>
     /// UI/Canvas with FadeIn_Panel, Main_Menu (Logo, Menu_Buttons), Play_Menu, ControllerSetup_Menu
     /// (Player1-4 dropdowns) and the PauseMenuControl whose Settings_Menu holds SettingsControl;
@@ -36,16 +25,16 @@ public static class MenuScene
     public static MainMenuControl BuildMainMenu()
     {
         root("Main Camera");
-        GameObject canvas = Child(root("UI"), "Canvas");
-        Child(canvas, "FadeIn_Panel", typeof(Image));
-        GameObject mainMenu = Child(canvas, "Main_Menu");
-        Child(mainMenu, "Logo", typeof(Image));
-        Child(mainMenu, "Menu_Buttons", typeof(CanvasGroup));
-        Child(canvas, "Play_Menu").SetActive(false);
-        GameObject controllerSetup = Child(canvas, "ControllerSetup_Menu");
+        GameObject canvas = SceneBuilder.Child(root("UI"), "Canvas");
+        SceneBuilder.Child(canvas, "FadeIn_Panel", typeof(Image));
+        GameObject mainMenu = SceneBuilder.Child(canvas, "Main_Menu");
+        SceneBuilder.Child(mainMenu, "Logo", typeof(Image));
+        SceneBuilder.Child(mainMenu, "Menu_Buttons", typeof(CanvasGroup));
+        SceneBuilder.Child(canvas, "Play_Menu").SetActive(false);
+        GameObject controllerSetup = SceneBuilder.Child(canvas, "ControllerSetup_Menu");
         for (int i = 1; i <= 4; i++)
         {
-            Child(controllerSetup, "Player" + i + "_Dropdown", typeof(TMP_Dropdown));
+            SceneBuilder.Child(controllerSetup, "Player" + i + "_Dropdown", typeof(TMP_Dropdown));
         }
         controllerSetup.SetActive(false);
         buildPauseMenu(canvas, true);
@@ -63,7 +52,7 @@ public static class MenuScene
         camera.AddComponent<AudioReverbFilter>();
         camera.AddComponent<BlurOptimized>();
         GameObject ui = root("UI");
-        PauseMenuControl pauseMenu = buildPauseMenu(Child(ui, "Canvas"), false);
+        PauseMenuControl pauseMenu = buildPauseMenu(SceneBuilder.Child(ui, "Canvas"), false);
         ui.AddComponent<UIControl>();
         BattleControl battle = root("BattleControl").AddComponent<BattleControl>();
         battle.enabled = false;
@@ -97,16 +86,16 @@ public static class MenuScene
 
     private static PauseMenuControl buildPauseMenu(GameObject canvas, bool withSettings)
     {
-        GameObject pauseMenu = Child(canvas, "PauseMenuControl", typeof(AudioSource));
-        Child(pauseMenu, "Background").SetActive(false);
-        Child(pauseMenu, "Pause_Menu").SetActive(false);
-        GameObject settings = Child(pauseMenu, "Settings_Menu");
+        GameObject pauseMenu = SceneBuilder.Child(canvas, "PauseMenuControl", typeof(AudioSource));
+        SceneBuilder.Child(pauseMenu, "Background").SetActive(false);
+        SceneBuilder.Child(pauseMenu, "Pause_Menu").SetActive(false);
+        GameObject settings = SceneBuilder.Child(pauseMenu, "Settings_Menu");
         settings.SetActive(false);
         if (withSettings)
         {
             buildSettingsMenu(settings);
         }
-        Child(pauseMenu, "Credits_Menu").SetActive(false);
+        SceneBuilder.Child(pauseMenu, "Credits_Menu").SetActive(false);
         return pauseMenu.AddComponent<PauseMenuControl>();
     }
 
@@ -116,34 +105,34 @@ public static class MenuScene
     /// </summary>
     private static void buildSettingsMenu(GameObject settings)
     {
-        GameObject tabs = Child(settings, "Tabs");
-        GameObject menus = Child(settings, "Menus");
+        GameObject tabs = SceneBuilder.Child(settings, "Tabs");
+        GameObject menus = SceneBuilder.Child(settings, "Menus");
         foreach (string name in SettingsMenus)
         {
-            Child(tabs, name);
-            Child(menus, name);
+            SceneBuilder.Child(tabs, name);
+            SceneBuilder.Child(menus, name);
         }
         Transform graphics = menus.transform.Find("Graphics");
         foreach (string name in new[] { "QualityPreset", "AntiAliasing", "Shadows", "SSAO", "SlowmoBlur", "Resolution" })
         {
-            Child(graphics.gameObject, name + "_Dropdown", typeof(TMP_Dropdown));
+            SceneBuilder.Child(graphics.gameObject, name + "_Dropdown", typeof(TMP_Dropdown));
         }
         foreach (string name in new[] { "Fullscreen", "VSync", "ShowCursor" })
         {
-            Child(graphics.gameObject, name + "_Toggle", typeof(Toggle));
+            SceneBuilder.Child(graphics.gameObject, name + "_Toggle", typeof(Toggle));
         }
         foreach (string name in new[] { "MasterVolume", "MusicVolume", "SFXVolume" })
         {
-            Slider slider = Child(menus.transform.Find("Sound").gameObject, name + "_Slider", typeof(Slider)).GetComponent<Slider>();
+            Slider slider = SceneBuilder.Child(menus.transform.Find("Sound").gameObject, name + "_Slider", typeof(Slider)).GetComponent<Slider>();
             slider.maxValue = 100;
             slider.wholeNumbers = true;
         }
         for (int i = 1; i <= 8; i++)
         {
-            Child(menus.transform.Find("ControllerSetup").gameObject, "Player" + i + "_Dropdown", typeof(TMP_Dropdown));
+            SceneBuilder.Child(menus.transform.Find("ControllerSetup").gameObject, "Player" + i + "_Dropdown", typeof(TMP_Dropdown));
         }
-        Child(menus.transform.Find("Language").gameObject, "Language_Dropdown", typeof(TMP_Dropdown));
-        Child(menus.transform.Find("Language").gameObject, "UploadToWorkshop_Button", typeof(Button));
+        SceneBuilder.Child(menus.transform.Find("Language").gameObject, "Language_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(menus.transform.Find("Language").gameObject, "UploadToWorkshop_Button", typeof(Button));
         settings.AddComponent<SettingsControl>();
     }
 }

@@ -15,7 +15,6 @@ public class MenuTests : GameTest, IDisposable
 
     public MenuTests()
     {
-        ItemDatabase.loadoutDirectory = null;
         foreach (InputDevice device in new List<InputDevice>(InputManager.Devices))
         {
             InputManager.DetachDevice(device);
@@ -266,7 +265,7 @@ public class MenuTests : GameTest, IDisposable
             "{\"languageName\":\"Pirate\",\"author\":\"Menus\",\"dictionary\":{\"<Loading>\":\"Loadin'\"}}");
         bootControllers();
         MenuScene.BuildMainMenu();
-        GameObject title = MenuScene.Child(GameObject.Find("UI/Canvas"), "Title", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        GameObject title = SceneBuilder.Child(GameObject.Find("UI/Canvas"), "Title", typeof(TextMeshProUGUI), typeof(UIObjectData));
         title.GetComponent<UIObjectData>().SetLabelKey("<Loading>");
         Assert.Equal("Loading", title.GetComponent<TextMeshProUGUI>().text);
         SettingsControl settings = openSettings("Language");
@@ -394,34 +393,34 @@ public class MenuTests : GameTest, IDisposable
     public void WidgetsShowTheirValues()
     {
         GameObject canvas = new GameObject("Canvas", typeof(Canvas));
-        GameObject bar = MenuScene.Child(canvas, "LoadingBar");
-        MenuScene.Child(bar, "Frame").GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
-        GameObject fill = MenuScene.Child(bar, "Fill");
-        TextMeshProUGUI text = MenuScene.Child(bar, "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        TextMeshProUGUI overlap = MenuScene.Child(MenuScene.Child(fill, "Anchor"), "TextOverlap", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        GameObject bar = SceneBuilder.Child(canvas, "LoadingBar");
+        SceneBuilder.Child(bar, "Frame").GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        GameObject fill = SceneBuilder.Child(bar, "Fill");
+        TextMeshProUGUI text = SceneBuilder.Child(bar, "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        TextMeshProUGUI overlap = SceneBuilder.Child(SceneBuilder.Child(fill, "Anchor"), "TextOverlap", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         ProgressBarControl progressBar = bar.AddComponent<ProgressBarControl>();
         progressBar.SetFillPercent(0.25f);
         progressBar.SetText("Loading: 25%");
 
-        GameObject sliderObject = MenuScene.Child(canvas, "Slider", typeof(Slider));
+        GameObject sliderObject = SceneBuilder.Child(canvas, "Slider", typeof(Slider));
         sliderObject.GetComponent<Slider>().value = 0.75f;
-        TextMeshProUGUI handleText = MenuScene.Child(MenuScene.Child(MenuScene.Child(sliderObject, "Handle Slide Area"), "Handle"), "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        TextMeshProUGUI handleText = SceneBuilder.Child(SceneBuilder.Child(SceneBuilder.Child(sliderObject, "Handle Slide Area"), "Handle"), "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         sliderObject.AddComponent<SliderControl>();
 
-        TextMeshProUGUI fps = MenuScene.Child(canvas, "FPS", typeof(TextMeshProUGUI), typeof(FPSDisplay)).GetComponent<TextMeshProUGUI>();
-        TextMeshProUGUI subtitle = MenuScene.Child(canvas, "Subtitle", typeof(TextMeshProUGUI), typeof(MenuSubtitle)).GetComponent<TextMeshProUGUI>();
-        GameObject cursors = MenuScene.Child(MenuScene.Child(canvas, "Canvas"), "GamepadCursors");
+        TextMeshProUGUI fps = SceneBuilder.Child(canvas, "FPS", typeof(TextMeshProUGUI), typeof(FPSDisplay)).GetComponent<TextMeshProUGUI>();
+        TextMeshProUGUI subtitle = SceneBuilder.Child(canvas, "Subtitle", typeof(TextMeshProUGUI), typeof(MenuSubtitle)).GetComponent<TextMeshProUGUI>();
+        GameObject cursors = SceneBuilder.Child(SceneBuilder.Child(canvas, "Canvas"), "GamepadCursors");
         for (int i = 0; i < 4; i++)
         {
-            MenuScene.Child(cursors, "Cursor" + i);
+            SceneBuilder.Child(cursors, "Cursor" + i);
         }
         CursorUIControl cursorUI = canvas.AddComponent<CursorUIControl>();
 
-        GameObject dropdown = MenuScene.Child(canvas, "Dropdown", typeof(TMP_Dropdown), typeof(DropdownControl));
-        GameObject blocker = MenuScene.Child(canvas, "Blocker", typeof(Canvas), typeof(GraphicRaycaster));
+        GameObject dropdown = SceneBuilder.Child(canvas, "Dropdown", typeof(TMP_Dropdown), typeof(DropdownControl));
+        GameObject blocker = SceneBuilder.Child(canvas, "Blocker", typeof(Canvas), typeof(GraphicRaycaster));
         EngineLoop.Frame();
-        GameObject list = MenuScene.Child(dropdown, "Dropdown List", typeof(GraphicRaycaster));
-        Toggle option = MenuScene.Child(MenuScene.Child(MenuScene.Child(list, "Viewport"), "Content"), "Item 0", typeof(Toggle)).GetComponent<Toggle>();
+        GameObject list = SceneBuilder.Child(dropdown, "Dropdown List", typeof(GraphicRaycaster));
+        Toggle option = SceneBuilder.Child(SceneBuilder.Child(SceneBuilder.Child(list, "Viewport"), "Content"), "Item 0", typeof(Toggle)).GetComponent<Toggle>();
         EngineLoop.RunFrames(20);
 
         Assert.Equal(50f, fill.GetComponent<RectTransform>().sizeDelta.x);

@@ -4,18 +4,12 @@ using Xunit;
 
 public class SceneChangeTests : GameTest
 {
-    private static GameObject child(GameObject parent, string name)
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent.transform, false);
-        return gameObject;
-    }
 
     [Fact]
     public void LoadSceneCoversTheScreenLoadsTheSceneAndUncoversIt()
     {
         Boot();
-        GameObject canvas = child(new GameObject("UI"), "Canvas");
+        GameObject canvas = SceneBuilder.Child(new GameObject("UI"), "Canvas");
         InfoUIControl info = InfoUIControl.instance;
         int fadedOut = 0;
         InfoUIControl.sceneTransitionFadedOut onFadedOut = () => fadedOut++;
@@ -40,14 +34,14 @@ public class SceneChangeTests : GameTest
     [Fact]
     public void SceneTransitionControlSlidesTheOverlayInAndOut()
     {
-        GameObject canvas = child(new GameObject("UI"), "Canvas");
-        child(canvas, "BlockingOverlay_Template").SetActive(false);
-        GameObject bar = child(canvas, "LoadingBar");
-        child(bar, "Frame");
-        child(bar, "Text").AddComponent<TMPro.TextMeshProUGUI>();
-        child(child(child(bar, "Fill"), "Anchor"), "TextOverlap").AddComponent<TMPro.TextMeshProUGUI>();
+        GameObject canvas = SceneBuilder.Child(new GameObject("UI"), "Canvas");
+        SceneBuilder.Child(canvas, "BlockingOverlay_Template").SetActive(false);
+        GameObject bar = SceneBuilder.Child(canvas, "LoadingBar");
+        SceneBuilder.Child(bar, "Frame");
+        SceneBuilder.Child(bar, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        SceneBuilder.Child(SceneBuilder.Child(SceneBuilder.Child(bar, "Fill"), "Anchor"), "TextOverlap").AddComponent<TMPro.TextMeshProUGUI>();
         bar.AddComponent<ProgressBarControl>();
-        SceneTransitionControl transition = child(canvas, "TransitionOverlay").AddComponent<SceneTransitionControl>();
+        SceneTransitionControl transition = SceneBuilder.Child(canvas, "TransitionOverlay").AddComponent<SceneTransitionControl>();
         RectTransform rect = transition.GetComponent<RectTransform>();
         EngineLoop.Frame();
         Assert.False(canvas.transform.Find("LoadingBar").gameObject.activeSelf);

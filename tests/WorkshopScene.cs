@@ -18,17 +18,6 @@ public static class WorkshopScene
 {
     private static readonly List<GameObject> roots = new List<GameObject>();
 
-    public static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent.transform, false);
-        foreach (Type component in components)
-        {
-            gameObject.AddComponent(component);
-        }
-        return gameObject;
-    }
-
     /// <summary>
     /// Tabs and Menus for Graphics (the page OnEnable opens) and Language, whose
     /// ExportTranslationToWorkshop_Popup and UploadProgress_Popup (Title/Text, Title/Message/Text,
@@ -37,29 +26,29 @@ public static class WorkshopScene
     public static SettingsControl BuildSettingsMenu()
     {
         GameObject settings = root("Settings_Menu");
-        GameObject tabs = Child(settings, "Tabs");
-        GameObject menus = Child(settings, "Menus");
-        Child(tabs, "Graphics");
-        Child(tabs, "Language");
-        GameObject graphics = Child(menus, "Graphics");
-        GameObject language = Child(menus, "Language");
+        GameObject tabs = SceneBuilder.Child(settings, "Tabs");
+        GameObject menus = SceneBuilder.Child(settings, "Menus");
+        SceneBuilder.Child(tabs, "Graphics");
+        SceneBuilder.Child(tabs, "Language");
+        GameObject graphics = SceneBuilder.Child(menus, "Graphics");
+        GameObject language = SceneBuilder.Child(menus, "Language");
         foreach (string name in new[] { "QualityPreset", "AntiAliasing", "Shadows", "SSAO", "SlowmoBlur", "Resolution" })
         {
-            Child(graphics, name + "_Dropdown", typeof(TMP_Dropdown));
+            SceneBuilder.Child(graphics, name + "_Dropdown", typeof(TMP_Dropdown));
         }
         foreach (string name in new[] { "Fullscreen", "VSync", "ShowCursor" })
         {
-            Child(graphics, name + "_Toggle", typeof(Toggle));
+            SceneBuilder.Child(graphics, name + "_Toggle", typeof(Toggle));
         }
-        Child(language, "Language_Dropdown", typeof(TMP_Dropdown));
-        Child(language, "UploadToWorkshop_Button", typeof(Button));
-        Child(language, "ExportTranslationToWorkshop_Popup").SetActive(false);
-        GameObject popup = Child(language, "UploadProgress_Popup");
-        GameObject title = Child(popup, "Title");
-        Child(title, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        GameObject message = Child(title, "Message");
-        Child(message, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        Child(message, "Close_Button", typeof(CanvasGroup));
+        SceneBuilder.Child(language, "Language_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(language, "UploadToWorkshop_Button", typeof(Button));
+        SceneBuilder.Child(language, "ExportTranslationToWorkshop_Popup").SetActive(false);
+        GameObject popup = SceneBuilder.Child(language, "UploadProgress_Popup");
+        GameObject title = SceneBuilder.Child(popup, "Title");
+        SceneBuilder.Child(title, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        GameObject message = SceneBuilder.Child(title, "Message");
+        SceneBuilder.Child(message, "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(message, "Close_Button", typeof(CanvasGroup));
         popup.SetActive(false);
         return settings.AddComponent<SettingsControl>();
     }
@@ -75,9 +64,9 @@ public static class WorkshopScene
         camera.AddComponent<AudioReverbFilter>();
         camera.AddComponent<BlurOptimized>();
         GameObject ui = root("UI");
-        GameObject pauseMenu = Child(Child(ui, "Canvas"), "PauseMenuControl", typeof(AudioSource));
-        Child(pauseMenu, "Pause_Menu").SetActive(false);
-        Child(pauseMenu, "Settings_Menu").SetActive(false);
+        GameObject pauseMenu = SceneBuilder.Child(SceneBuilder.Child(ui, "Canvas"), "PauseMenuControl", typeof(AudioSource));
+        SceneBuilder.Child(pauseMenu, "Pause_Menu").SetActive(false);
+        SceneBuilder.Child(pauseMenu, "Settings_Menu").SetActive(false);
         pauseMenu.AddComponent<PauseMenuControl>();
         ui.AddComponent<UIControl>();
         BattleControl battle = root("BattleControl").AddComponent<BattleControl>();

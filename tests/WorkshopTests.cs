@@ -18,8 +18,6 @@ public class WorkshopTests : GameTest, IDisposable
 
     public WorkshopTests()
     {
-        // Set once a run by the game; each test has its own data folder.
-        ItemDatabase.loadoutDirectory = null;
         GamepadCursorControl.steamOverlayActive = false;
         Application.logMessageReceived += onLog;
     }
