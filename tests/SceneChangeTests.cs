@@ -4,7 +4,6 @@ using Xunit;
 
 public class SceneChangeTests : GameTest
 {
-
     [Fact]
     public void LoadSceneCoversTheScreenLoadsTheSceneAndUncoversIt()
     {
@@ -57,5 +56,21 @@ public class SceneChangeTests : GameTest
         Assert.False(transition.gameObject.activeSelf);
         Assert.False(canvas.transform.Find("LoadingBar").gameObject.activeSelf);
         Assert.Equal(0f, rect.offsetMin.x);
+    }
+
+    [Fact]
+    public void ControlLoaderCreatesOnlyTheMissingSingletonsAndRemovesItself()
+    {
+        Boot();
+        ParticleControl particles = ParticleControl.instance;
+        new GameObject("UI");
+        GameObject loader = new GameObject("ControlLoader", typeof(ControlLoader));
+
+        EngineLoop.Frame();
+
+        Assert.True(loader == null);
+        Assert.Same(particles, ParticleControl.instance);
+        Assert.Equal("BattleControl", BattleControl.instance.name);
+        Assert.Equal("TrailControl", TrailControl.instance.name);
     }
 }

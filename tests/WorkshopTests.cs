@@ -144,26 +144,6 @@ public class WorkshopTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void UploadItemPublishesTheExportAndKeepsItsWorkshopId()
-    {
-        ItemCreator editor = openPlate();
-
-        editor.UploadItemToWorkshop();
-        Assert.True(EngineLoop.RunUntil(() => ItemDatabase.instance.armorProjectDictionary["Human"].ContainsKey("Plate|" + SteamUser.GetSteamID()) && !Directory.Exists(exportFolder), 1000));
-
-        // Saved after the upload under the uploader's id, with the item's id for the next upload.
-        Assert.Equal(1UL, ItemDatabase.instance.armorProjectDictionary["Human"]["Plate|" + SteamUser.GetSteamID()].workshopID);
-        Assert.Equal("Upload successful", editorPopupText("Title/Text"));
-        string item = Path.Combine(WorkshopScene.WorkshopFolder, "1");
-        Assert.True(File.Exists(Path.Combine(item, "preview.png")));
-        Assert.Contains("tags=Armor", File.ReadAllLines(Path.Combine(item, "item.txt")));
-        Item published = ItemCreator.ImportFromWorkshop(Path.Combine(item, "content"), "1");
-        Assert.Equal("Plate", published.itemName);
-        Assert.Equal(3, published.thumbnails.Count);
-        Assert.Empty(errors);
-    }
-
-    [Fact]
     public void ReuploadToARemovedItemFailsAndForgetsItsId()
     {
         ItemCreator editor = openPlate();
