@@ -1,6 +1,7 @@
 // The start: does the host's part for the game's first scene (Startup) on the stand-in engine,
 // then runs the frame loop until the main menu is loaded.
 using System;
+using System.Diagnostics;
 using System.IO;
 using TMPro;
 using UnityEngine;
@@ -24,18 +25,32 @@ public static class Program
         // it changes, as a screen would show it.
         TextMeshProUGUI loadingText = GameObject.Find("UI/Canvas/LoadingBar/Text").GetComponent<TextMeshProUGUI>();
         string shownText = loadingText.text;
-        bool loaded = EngineLoop.RunUntil(() =>
+        bool loaded = RunUntilMainMenu(() =>
         {
             if (loadingText != null && loadingText.text != shownText)
             {
                 shownText = loadingText.text;
                 Console.WriteLine(shownText);
             }
-            return SceneManager.GetActiveScene().name == "MainMenu";
-        }, 100000);
+        });
         EngineLoop.Frame();
         Console.WriteLine(loaded ? "MainMenu loaded" : "MainMenu not loaded");
         return loaded ? 0 : 1;
+    }
+
+    /// <summary>
+    /// Runs frames until the main menu is the active scene, for at most a minute: the loaders work
+    /// on worker threads in real time, while a frame here takes next to none.
+    /// </summary>
+    public static bool RunUntilMainMenu(Action eachFrame)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        EngineLoop.RunUntil(() =>
+        {
+            eachFrame();
+            return SceneManager.GetActiveScene().name == "MainMenu" || watch.Elapsed.TotalSeconds > 60;
+        }, int.MaxValue);
+        return SceneManager.GetActiveScene().name == "MainMenu";
     }
 
     /// <summary>

@@ -29,7 +29,6 @@ public class BotControl : MonoBehaviour
 
     private bool initialized;
     private CharacterControl character;
-    private CharacterControl target;
     /// <summary>
     /// "Idle" stands still, "melee" and "ranged" fight as that type, anything else follows botType.
     /// </summary>
@@ -53,7 +52,7 @@ public class BotControl : MonoBehaviour
                 return;
             }
 
-            target = findTarget();
+            CharacterControl target = findTarget();
             Vector3 pos = character.GetRootRbPos();
             float unit = 2.5f * character.loadout.sizeMult;
 

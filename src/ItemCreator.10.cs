@@ -112,19 +112,15 @@ public partial class ItemCreator : MonoBehaviour
     #region Load and Save
     /// <summary>
     /// Puts a copy of the project into itemProject: the one stored in the item database under
-    /// uniqueFilename, the "No Armor" base body for a new item, or with fromFile the project file
-    /// named filename. The voxels are rebuilt from its clusters, every mesh is generated and the
-    /// history starts over with this state.
+    /// uniqueFilename, or the "No Armor" base body for a new item. Every caller passes fromFile
+    /// false. The voxels are rebuilt from its clusters, every mesh is generated and the history
+    /// starts over with this state.
     /// </summary>
     public void Load(bool fromFile, bool newItem = false)
     {
         string projectName = newItem ? "No Armor" : uniqueFilename;
         ItemProject sourceProject;
-        if (fromFile)
-        {
-            sourceProject = ImportItemProject(armatureName, filename, curItemType);
-        }
-        else if (curItemType == ItemType.Armor)
+        if (curItemType == ItemType.Armor)
         {
             sourceProject = ItemDatabase.instance.armorProjectDictionary[armatureName][projectName];
         }
@@ -229,10 +225,8 @@ public partial class ItemCreator : MonoBehaviour
         string extension = (curItemType == ItemType.Armor) ? "fh2ap" : "fh2wp";
         File.WriteAllText(directoryCustom + armatureName + "/" + curItemType.ToString() + "/" + filename + "." + extension, ed(output));
 
-        // The database keeps its own copy under the key ImportItemProject gives a custom project.
-        ItemProject savedProject = (ItemProject)JsonConvert.DeserializeObject(output, itemProject.GetType(), settings);
-        savedProject.uniqueName = savedProject.itemName + "|" + savedProject.creatorID;
-        savedProject.isUnlocked = true;
+        // The database keeps its own copy, read back as ItemDatabase reads a custom project.
+        ItemProject savedProject = ImportItemProject(armatureName, filename, curItemType);
         if (curItemType == ItemType.Armor)
         {
             ItemDatabase.instance.armorProjectDictionary[armatureName][savedProject.uniqueName] = (ArmorProject)savedProject;

@@ -200,7 +200,7 @@ public static class BattleScene
         {
             rigidbody = other.GetComponent<Rigidbody>(),
             collider = other.GetComponent<Collider>(),
-            contacts = new[] { new ContactPoint(point, normal, null, null, 0f) }
+            contacts = new[] { new ContactPoint(point, normal) }
         };
         receiver.GetType().GetMethod("OnCollisionEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(receiver, new object[] { collision });
     }

@@ -167,9 +167,7 @@ public static class BattleSetupScene
         Transform stats = SceneBuilder.Child(card, "Stats");
         foreach (string path in new[] { "BaseStats/Health", "BaseStats/Mass", "BaseStats/MeleeDamage", "BaseStats/RangedDamage", "RangedStats/ProjectileSpeed", "RangedStats/ReloadTime" })
         {
-            string[] names = path.Split('/');
-            Transform group = stats.Find(names[0]) ?? SceneBuilder.Child(stats, names[0]);
-            SceneBuilder.Child(SceneBuilder.Child(group, names[1]), "Text", typeof(TextMeshProUGUI));
+            SceneBuilder.Child(stats, path + "/Text", typeof(TextMeshProUGUI));
         }
         return card;
     }

@@ -72,7 +72,7 @@ public class BattleTests : GameTest
     {
         Boot();
         BattleScene.AddWeapon("Bow", true);
-        BattleControl battle = BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle,
+        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle,
             BattleScene.Fighter(1, 0, "Bow"), BattleScene.Fighter(0, 1));
         CharacterControl fighter = BattleScene.Character(0);
         BattleScene.Character(1).OverrideBotBehaviour("Idle");

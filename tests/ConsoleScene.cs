@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,27 +8,6 @@ using UnityEngine.UI;
 /// </summary>
 public static class ConsoleScene
 {
-    public static GameObject Add(Transform parent, string path, params Type[] types)
-    {
-        Transform at = parent;
-        string[] names = path.Split('/');
-        for (int i = 0; i < names.Length; i++)
-        {
-            Transform found = at.Find(names[i]);
-            if (found == null)
-            {
-                Type[] t = i == names.Length - 1 ? types : new Type[0];
-                Type[] all = new Type[t.Length + 1];
-                all[0] = typeof(RectTransform);
-                t.CopyTo(all, 1);
-                found = new GameObject(names[i], all).transform;
-                found.SetParent(at, false);
-            }
-            at = found;
-        }
-        return at.gameObject;
-    }
-
     /// <summary>
     /// Adds the console last so its Awake finds its objects, then runs the frame it was made in.
     /// </summary>
@@ -52,15 +30,15 @@ public static class ConsoleScene
     public static DebugConsoleControl Console()
     {
         GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
-        Add(canvas.transform, "FPS");
-        Add(canvas.transform, "Game Version");
-        GameObject root = Add(canvas.transform, "Debug Console");
-        Add(root.transform, "ShowDebug_Button/MessageCount", typeof(TextMeshProUGUI));
-        Add(root.transform, "Debug_Log").GetComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
-        Add(root.transform, "Debug_Log/DebugCommand_InputField", typeof(TMP_InputField));
-        Add(root.transform, "Debug_Log/Scrollbar Vertical", typeof(Scrollbar));
-        Add(root.transform, "Debug_Log/Viewport/Content", typeof(VerticalLayoutGroup));
-        Add(root.transform, "Debug_Log/Viewport/Content/Item_Template/Text", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(canvas, "FPS");
+        SceneBuilder.Child(canvas, "Game Version");
+        GameObject root = SceneBuilder.Child(canvas, "Debug Console");
+        SceneBuilder.Child(root, "ShowDebug_Button/MessageCount", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "Debug_Log").GetComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
+        SceneBuilder.Child(root, "Debug_Log/DebugCommand_InputField", typeof(TMP_InputField));
+        SceneBuilder.Child(root, "Debug_Log/Scrollbar Vertical", typeof(Scrollbar));
+        SceneBuilder.Child(root, "Debug_Log/Viewport/Content", typeof(VerticalLayoutGroup));
+        SceneBuilder.Child(root, "Debug_Log/Viewport/Content/Item_Template/Text", typeof(TextMeshProUGUI));
         root.transform.Find("Debug_Log").gameObject.SetActive(false);
         DebugConsoleControl console = start<DebugConsoleControl>(root);
         // The scrollbar redraws the log when it moves.
@@ -72,9 +50,9 @@ public static class ConsoleScene
     {
         GameObject root = new GameObject("Debug Console", typeof(RectTransform));
         addCounters(root);
-        Add(root.transform, "Debug_Log/HideDebug_Button");
-        Add(root.transform, "Debug_Log/Viewport/Content/Item_Template/Message", typeof(TextMeshProUGUI));
-        Add(root.transform, "Debug_Log/Viewport/Content/Item_Template/StackTrace", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "Debug_Log/HideDebug_Button");
+        SceneBuilder.Child(root, "Debug_Log/Viewport/Content/Item_Template/Message", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "Debug_Log/Viewport/Content/Item_Template/StackTrace", typeof(TextMeshProUGUI));
         root.transform.Find("Debug_Log").gameObject.SetActive(false);
         return start<DebugConsoleControlOLD>(root);
     }
@@ -83,8 +61,8 @@ public static class ConsoleScene
     {
         GameObject root = new GameObject("Debug Console", typeof(RectTransform));
         addCounters(root);
-        Add(root.transform, "HideDebug_Button").SetActive(false);
-        Add(root.transform, "Debug_Log/Item_Template");
+        SceneBuilder.Child(root, "HideDebug_Button").SetActive(false);
+        SceneBuilder.Child(root, "Debug_Log/Item_Template");
         root.transform.Find("Debug_Log").gameObject.SetActive(false);
         return start<DebugConsoleControlOLD2>(root);
     }
@@ -92,19 +70,19 @@ public static class ConsoleScene
     public static DebugConsoleControlOptimized Optimized()
     {
         GameObject root = new GameObject("Debug Console", typeof(RectTransform));
-        Add(root.transform, "ShowDebug_Button/MessageCount", typeof(TextMeshProUGUI));
-        Add(root.transform, "Debug_Log", typeof(ScrollRect));
-        Add(root.transform, "Debug_Log/DebugCommand_InputField", typeof(TMP_InputField));
-        Add(root.transform, "Debug_Log/Viewport/Content", typeof(VerticalLayoutGroup));
-        Add(root.transform, "Debug_Log/Viewport/Content/Item_Template", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "ShowDebug_Button/MessageCount", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "Debug_Log", typeof(ScrollRect));
+        SceneBuilder.Child(root, "Debug_Log/DebugCommand_InputField", typeof(TMP_InputField));
+        SceneBuilder.Child(root, "Debug_Log/Viewport/Content", typeof(VerticalLayoutGroup));
+        SceneBuilder.Child(root, "Debug_Log/Viewport/Content/Item_Template", typeof(TextMeshProUGUI));
         root.transform.Find("Debug_Log").gameObject.SetActive(false);
         return start<DebugConsoleControlOptimized>(root);
     }
 
     static void addCounters(GameObject root)
     {
-        Add(root.transform, "ShowDebug_Button/Counters/LogCount", typeof(TextMeshProUGUI));
-        Add(root.transform, "ShowDebug_Button/Counters/WarningCount", typeof(TextMeshProUGUI));
-        Add(root.transform, "ShowDebug_Button/Counters/ErrorCount", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "ShowDebug_Button/Counters/LogCount", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "ShowDebug_Button/Counters/WarningCount", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(root, "ShowDebug_Button/Counters/ErrorCount", typeof(TextMeshProUGUI));
     }
 }

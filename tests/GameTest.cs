@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,7 +26,7 @@ public abstract class GameTest : IDisposable
     protected void Boot()
     {
         Program.BuildStartupScene();
-        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 10000));
+        Assert.True(Program.RunUntilMainMenu(() => { }));
     }
 
     public void Dispose()
@@ -41,23 +40,43 @@ public abstract class GameTest : IDisposable
 }
 
 /// <summary>
-/// Builds the objects a scene would hold: a child with a RectTransform and the given components.
+/// Builds the objects a scene would hold: the children along a path ("A/B/C"), each with a RectTransform, made
+/// where missing; the last gets the given components.
 /// </summary>
 public static class SceneBuilder
 {
-    public static GameObject Child(GameObject parent, string name, params Type[] components)
+    public static GameObject Child(GameObject parent, string path, params Type[] components)
     {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent.transform, false);
-        foreach (Type component in components)
-        {
-            gameObject.AddComponent(component);
-        }
-        return gameObject;
+        return Child(parent.transform, path, components).gameObject;
     }
 
-    public static Transform Child(Transform parent, string name, params Type[] components)
+    public static Transform Child(Transform parent, string path, params Type[] components)
     {
-        return Child(parent.gameObject, name, components).transform;
+        foreach (string name in path.Split('/'))
+        {
+            Transform child = parent.Find(name);
+            if (child == null)
+            {
+                child = new GameObject(name, typeof(RectTransform)).transform;
+                child.SetParent(parent, false);
+            }
+            parent = child;
+        }
+        foreach (Type component in components)
+        {
+            parent.gameObject.AddComponent(component);
+        }
+        return parent;
+    }
+
+    /// <summary>
+    /// A plain child (no RectTransform) at a local position, as a prefab's parts are built.
+    /// </summary>
+    public static Transform Part(Transform parent, string name, Vector3 localPosition)
+    {
+        Transform t = new GameObject(name).transform;
+        t.parent = parent;
+        t.localPosition = localPosition;
+        return t;
     }
 }

@@ -35,45 +35,45 @@ public static class ItemCreatorScene
     public static ItemCreator Build()
     {
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        Transform canvas = node(new GameObject("UI").transform, "Canvas");
-        node(node(canvas, "DebugMode_Toggle", typeof(Toggle)), "OfficialItem_Toggle", typeof(Toggle));
+        Transform canvas = SceneBuilder.Child(new GameObject("UI").transform, "Canvas");
+        SceneBuilder.Child(SceneBuilder.Child(canvas, "DebugMode_Toggle", typeof(Toggle)), "OfficialItem_Toggle", typeof(Toggle));
         canvas.Find("DebugMode_Toggle").gameObject.SetActive(false);
 
-        Transform startup = node(canvas, "Startup");
-        node(startup, "CreateNewArmor_Button").gameObject.SetActive(false);
-        node(startup, "Armature Dropdown", typeof(TMP_Dropdown));
-        Transform armatureIcon = node(startup, "Armature_Menu/Viewport/Content/Item_Template");
-        node(armatureIcon, "Name", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        node(armatureIcon, "Thumbnail", typeof(RawImage));
-        node(startup, "Item_Menus");
-        Transform menu = node(startup, "Item_Menu_Parent_Template");
-        node(menu, "Item_Menu", typeof(ScrollRect));
-        itemIcon(node(menu, "Item_Menu/Viewport/Content/Item_Template", typeof(ItemInfo), typeof(CanvasGroup)));
-        node(node(menu, "Item_Tabs/ItemType", typeof(UIObjectData)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        Transform startup = SceneBuilder.Child(canvas, "Startup");
+        SceneBuilder.Child(startup, "CreateNewArmor_Button").gameObject.SetActive(false);
+        SceneBuilder.Child(startup, "Armature Dropdown", typeof(TMP_Dropdown));
+        Transform armatureIcon = SceneBuilder.Child(startup, "Armature_Menu/Viewport/Content/Item_Template");
+        SceneBuilder.Child(armatureIcon, "Name", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(armatureIcon, "Thumbnail", typeof(RawImage));
+        SceneBuilder.Child(startup, "Item_Menus");
+        Transform menu = SceneBuilder.Child(startup, "Item_Menu_Parent_Template");
+        SceneBuilder.Child(menu, "Item_Menu", typeof(ScrollRect));
+        itemIcon(SceneBuilder.Child(menu, "Item_Menu/Viewport/Content/Item_Template", typeof(ItemInfo), typeof(CanvasGroup)));
+        SceneBuilder.Child(SceneBuilder.Child(menu, "Item_Tabs/ItemType", typeof(UIObjectData)), "Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
 
         editorUI(canvas, "Armor_Editor", "Draw", "Stats", "Traits");
-        node(canvas, "Armor_Editor/SetDefaultEditPermissions_Button").gameObject.SetActive(false);
+        SceneBuilder.Child(canvas, "Armor_Editor/SetDefaultEditPermissions_Button").gameObject.SetActive(false);
         Transform weaponEditor = editorUI(canvas, "Weapon_Editor", "Draw", "Weapon", "JointLimits", "Projectile", "Stats", "Traits");
         weaponPanels(weaponEditor.Find("Panels"));
 
-        node(canvas, "ResetItemCreator_Popup").gameObject.SetActive(false);
-        node(canvas, "ExportItem_Popup").gameObject.SetActive(false);
-        Transform upload = node(canvas, "UploadProgress_Popup");
-        node(upload, "Title/Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        node(upload, "Title/Message/Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
-        node(upload, "Title/Message/Close_Button", typeof(CanvasGroup));
+        SceneBuilder.Child(canvas, "ResetItemCreator_Popup").gameObject.SetActive(false);
+        SceneBuilder.Child(canvas, "ExportItem_Popup").gameObject.SetActive(false);
+        Transform upload = SceneBuilder.Child(canvas, "UploadProgress_Popup");
+        SceneBuilder.Child(upload, "Title/Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(upload, "Title/Message/Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(upload, "Title/Message/Close_Button", typeof(CanvasGroup));
         upload.gameObject.SetActive(false);
 
         GameObject root = new GameObject("ItemCreator");
         root.AddComponent<AudioSource>();
-        node(root.transform, "CamPivot/Main Camera", typeof(Camera));
-        node(root.transform, "Thumbnail Camera", typeof(Camera)).GetComponent<Camera>().targetTexture = new RenderTexture(64, 64, 24);
+        SceneBuilder.Child(root.transform, "CamPivot/Main Camera", typeof(Camera));
+        SceneBuilder.Child(root.transform, "Thumbnail Camera", typeof(Camera)).GetComponent<Camera>().targetTexture = new RenderTexture(64, 64, 24);
         root.transform.Find("Thumbnail Camera").gameObject.SetActive(false);
-        node(root.transform, "VoxelCursor");
-        node(root.transform, "Character");
+        SceneBuilder.Child(root.transform, "VoxelCursor");
+        SceneBuilder.Child(root.transform, "Character");
         foreach (string handle in new string[] { "HandleA", "HandleB" })
         {
-            Transform h = node(root.transform, handle, typeof(HandleControl), typeof(BoxCollider));
+            Transform h = SceneBuilder.Child(root.transform, handle, typeof(HandleControl), typeof(BoxCollider));
             h.gameObject.layer = LayerMask.NameToLayer("WorldUI");
             h.gameObject.SetActive(false);
         }
@@ -85,69 +85,47 @@ public static class ItemCreatorScene
         return editor;
     }
 
-    /// <summary>
-    /// Finds or creates each part of the path under parent; the last part gets the components.
-    /// </summary>
-    public static Transform node(Transform parent, string path, params Type[] components)
-    {
-        foreach (string name in path.Split('/'))
-        {
-            Transform child = parent.Find(name);
-            if (child == null)
-            {
-                child = new GameObject(name, typeof(RectTransform)).transform;
-                child.SetParent(parent, false);
-            }
-            parent = child;
-        }
-        foreach (Type component in components)
-        {
-            parent.gameObject.AddComponent(component);
-        }
-        return parent;
-    }
-
     private static void itemIcon(Transform icon)
     {
-        node(icon, "Name", typeof(TextMeshProUGUI));
-        node(icon, "Thumbnail", typeof(RawImage));
-        node(icon, "WorkshopItem_Icon");
-        node(icon, "CustomItem_Icon");
-        node(icon, "Delete_Button");
+        SceneBuilder.Child(icon, "Name", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(icon, "Thumbnail", typeof(RawImage));
+        SceneBuilder.Child(icon, "WorkshopItem_Icon");
+        SceneBuilder.Child(icon, "CustomItem_Icon");
+        SceneBuilder.Child(icon, "Delete_Button");
     }
 
     private static Transform editorUI(Transform canvas, string name, params string[] panels)
     {
-        Transform editor = node(canvas, name);
-        node(editor, "Filename_Input", typeof(TMP_InputField));
-        node(editor, "Save_Button", typeof(CanvasGroup));
-        node(editor, "Export_Button", typeof(CanvasGroup));
-        node(editor, "UploadToWorkshop_Button", typeof(CanvasGroup));
+        Transform editor = SceneBuilder.Child(canvas, name);
+        SceneBuilder.Child(editor, "Filename_Input", typeof(TMP_InputField));
+        SceneBuilder.Child(editor, "Save_Button", typeof(CanvasGroup));
+        SceneBuilder.Child(editor, "Export_Button", typeof(CanvasGroup));
+        SceneBuilder.Child(editor, "UploadToWorkshop_Button", typeof(CanvasGroup));
         foreach (string panel in panels)
         {
-            node(editor, "Panel_Buttons/" + panel);
-            node(editor, "Panels/" + panel);
+            SceneBuilder.Child(editor, "Panel_Buttons/" + panel);
+            SceneBuilder.Child(editor, "Panels/" + panel);
         }
 
         Transform draw = editor.Find("Panels/Draw");
-        node(draw, "ColorGradientBox", typeof(ColorPickerControl));
-        node(draw, "Bone Dropdown", typeof(TMP_Dropdown));
-        node(draw, "Joint Dropdown", typeof(TMP_Dropdown), typeof(CanvasGroup));
-        node(draw, "Tool Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(draw, "ColorGradientBox", typeof(ColorPickerControl));
+        SceneBuilder.Child(draw, "Bone Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(draw, "Joint Dropdown", typeof(TMP_Dropdown), typeof(CanvasGroup));
+        SceneBuilder.Child(draw, "Tool Dropdown", typeof(TMP_Dropdown));
         slider(draw, "Opacity Slider", 0, 255);
         slider(draw, "Smooth Slider", 0, 100);
         slider(draw, "Glow Slider", 0, 100);
-        node(draw, "ShowAllLayers_Toggle", typeof(Toggle));
-        node(draw, "ShowDefaultVoxels_Toggle", typeof(Toggle));
-        node(draw, "LimbSymmetry_Toggle", typeof(Toggle), typeof(CanvasGroup));
+        SceneBuilder.Child(draw, "ShowAllLayers_Toggle", typeof(Toggle));
+        SceneBuilder.Child(draw, "ShowDefaultVoxels_Toggle", typeof(Toggle));
+        SceneBuilder.Child(draw, "LimbSymmetry_Toggle", typeof(Toggle), typeof(CanvasGroup));
         foreach (string axis in new string[] { "X", "Y", "Z" })
         {
-            node(draw, "VoxelSymmetry_Toggles/" + axis, typeof(Toggle));
+            SceneBuilder.Child(draw, "VoxelSymmetry_Toggles/" + axis, typeof(Toggle));
         }
-        ToggleGroup layers = node(draw, "Layer_ToggleGroup", typeof(ToggleGroup)).GetComponent<ToggleGroup>();
+        ToggleGroup layers = SceneBuilder.Child(draw, "Layer_ToggleGroup", typeof(ToggleGroup)).GetComponent<ToggleGroup>();
         for (int i = 1; i <= 3; i++)
         {
-            node(draw, "Layer_ToggleGroup/" + i, typeof(Toggle)).GetComponent<Toggle>().group = layers;
+            SceneBuilder.Child(draw, "Layer_ToggleGroup/" + i, typeof(Toggle)).GetComponent<Toggle>().group = layers;
         }
 
         Transform stats = editor.Find("Panels/Stats");
@@ -160,37 +138,37 @@ public static class ItemCreatorScene
         slider(stats, "RangedStats/ReloadTime", 0, 10);
 
         Transform traits = editor.Find("Panels/Traits");
-        node(traits, "ItemTrait_Menus");
-        Transform traitMenu = node(traits, "ItemTrait_Menu_Parent_Template");
-        node(traitMenu, "ItemTrait_Menu", typeof(ScrollRect));
-        traitRow(node(traitMenu, "ItemTrait_Menu/Viewport/Content/ItemTrait_Template", typeof(CanvasGroup)));
-        node(traitMenu, "ItemTrait_Tabs/ItemTraitType/Text", typeof(TextMeshProUGUI));
-        traitRow(node(traits, "SelectedItemTraits_Menu/ItemTraits_List/ItemTrait_Template"));
+        SceneBuilder.Child(traits, "ItemTrait_Menus");
+        Transform traitMenu = SceneBuilder.Child(traits, "ItemTrait_Menu_Parent_Template");
+        SceneBuilder.Child(traitMenu, "ItemTrait_Menu", typeof(ScrollRect));
+        traitRow(SceneBuilder.Child(traitMenu, "ItemTrait_Menu/Viewport/Content/ItemTrait_Template", typeof(CanvasGroup)));
+        SceneBuilder.Child(traitMenu, "ItemTrait_Tabs/ItemTraitType/Text", typeof(TextMeshProUGUI));
+        traitRow(SceneBuilder.Child(traits, "SelectedItemTraits_Menu/ItemTraits_List/ItemTrait_Template"));
         return editor;
     }
 
     private static void traitRow(Transform row)
     {
-        node(row, "Name", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(row, "Name", typeof(TextMeshProUGUI));
         foreach (string stat in new string[] { "Health", "Mass", "MeleeDamage", "RangedDamage", "ProjectileSpeed", "ReloadTime" })
         {
-            node(row, "Stats/Stats_List/" + stat + "/Text", typeof(TextMeshProUGUI));
+            SceneBuilder.Child(row, "Stats/Stats_List/" + stat + "/Text", typeof(TextMeshProUGUI));
         }
-        node(row, "SelectionBars").gameObject.SetActive(false);
+        SceneBuilder.Child(row, "SelectionBars").gameObject.SetActive(false);
     }
 
     private static void weaponPanels(Transform panels)
     {
         Transform weapon = panels.Find("Weapon");
-        node(weapon, "WeaponType_Dropdown", typeof(TMP_Dropdown));
-        node(weapon, "WeaponTrail_Toggle", typeof(Toggle));
-        node(weapon, "WeaponTrail_Settings", typeof(CanvasGroup));
+        SceneBuilder.Child(weapon, "WeaponType_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(weapon, "WeaponTrail_Toggle", typeof(Toggle));
+        SceneBuilder.Child(weapon, "WeaponTrail_Settings", typeof(CanvasGroup));
         positionFields(weapon, "WeaponTrail_Settings/HandleStartPos");
         positionFields(weapon, "WeaponTrail_Settings/HandleEndPos");
 
         Transform limits = panels.Find("JointLimits");
-        node(limits, "TwoHanded_Toggle", typeof(Toggle));
-        node(limits, "Arm_L", typeof(CanvasGroup));
+        SceneBuilder.Child(limits, "TwoHanded_Toggle", typeof(Toggle));
+        SceneBuilder.Child(limits, "Arm_L", typeof(CanvasGroup));
         foreach (string arm in new string[] { "Arm_R/UpperArmR", "Arm_R/LowerArmR", "Arm_L/UpperArmL", "Arm_L/LowerArmL" })
         {
             slider(limits, arm + "DefaultAngle_Slider", -180, 180).gameObject.AddComponent<SliderControl>();
@@ -198,21 +176,21 @@ public static class ItemCreatorScene
         foreach (string angle in new string[] { "Minimum", "Maximum", "Default" })
         {
             slider(limits, "Weapon/" + angle + "Angle_Slider", -180, 180).gameObject.AddComponent<SliderControl>();
-            node(limits, "Weapon/" + angle + "Angle_Line");
+            SceneBuilder.Child(limits, "Weapon/" + angle + "Angle_Line");
         }
 
         Transform projectile = panels.Find("Projectile");
-        node(projectile, "Ranged_Toggle", typeof(Toggle));
-        Transform settings = node(projectile, "Projectile_Settings", typeof(CanvasGroup));
-        node(settings, "ProjectileType_Dropdown", typeof(TMP_Dropdown));
-        node(settings, "FiringStyle_Dropdown", typeof(TMP_Dropdown));
-        node(settings, "ShowProjectile_Toggle", typeof(Toggle));
+        SceneBuilder.Child(projectile, "Ranged_Toggle", typeof(Toggle));
+        Transform settings = SceneBuilder.Child(projectile, "Projectile_Settings", typeof(CanvasGroup));
+        SceneBuilder.Child(settings, "ProjectileType_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(settings, "FiringStyle_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(settings, "ShowProjectile_Toggle", typeof(Toggle));
         positionFields(settings, "HandleStartPos");
         positionFields(settings, "HandleEndPos");
-        node(settings, "FiringDirection/Label");
+        SceneBuilder.Child(settings, "FiringDirection/Label");
         foreach (string direction in new string[] { "X-", "X+", "Y-", "Y+", "Z-", "Z+" })
         {
-            node(settings, "FiringDirection/" + direction, typeof(Toggle));
+            SceneBuilder.Child(settings, "FiringDirection/" + direction, typeof(Toggle));
         }
     }
 
@@ -220,18 +198,18 @@ public static class ItemCreatorScene
     {
         foreach (string axis in new string[] { "PosX", "PosY", "PosZ" })
         {
-            node(parent, path + "/" + axis, typeof(TMP_InputField)).GetComponent<TMP_InputField>().text = "0";
+            SceneBuilder.Child(parent, path + "/" + axis, typeof(TMP_InputField)).GetComponent<TMP_InputField>().text = "0";
         }
     }
 
     private static Transform slider(Transform parent, string path, float min, float max)
     {
-        Transform t = node(parent, path, typeof(Slider));
+        Transform t = SceneBuilder.Child(parent, path, typeof(Slider));
         Slider s = t.GetComponent<Slider>();
         s.minValue = min;
         s.maxValue = max;
         s.wholeNumbers = true;
-        node(t, "Handle Slide Area/Handle/Text", typeof(TextMeshProUGUI));
+        SceneBuilder.Child(t, "Handle Slide Area/Handle/Text", typeof(TextMeshProUGUI));
         return t;
     }
 

@@ -70,21 +70,6 @@ public class ItemCreatorTests : GameTest
     }
 
     [Fact]
-    public void BootLoadsTheBaseBodyOfEveryArmature()
-    {
-        Boot();
-
-        Assert.Equal(ItemDatabase.instance.itemsFound, ItemDatabase.instance.itemsLoaded);
-        Assert.Equal(ItemDatabase.instance.itemProjectsFound, ItemDatabase.instance.itemProjectsLoaded);
-        foreach (string armature in new string[] { "Human", "Dragon" })
-        {
-            Assert.True(ItemDatabase.instance.armorDictionary[armature]["No Armor"].isOfficialItem);
-            Assert.Equal(11, ItemDatabase.instance.armorDictionary[armature]["No Armor"].meshData.Length);
-            Assert.True(ItemDatabase.instance.armorProjectDictionary[armature]["No Armor"].isOfficialItemProject);
-        }
-    }
-
-    [Fact]
     public void StartBuildsTheMenusAndSetArmatureSwitchesThem()
     {
         Boot();
@@ -390,7 +375,6 @@ public class ItemCreatorTests : GameTest
     public void WeaponPanelsSetTypeTrailAnglesAndRangedSettings()
     {
         ItemCreator editor = openSword();
-        WeaponProject sword = (WeaponProject)Field<ItemProject>(editor, "itemProject");
         Assert.Equal(48, Voxels(editor, "Weapon_R").Count);
         Assert.True(UI("Weapon_Editor").gameObject.activeSelf);
 
@@ -404,7 +388,7 @@ public class ItemCreatorTests : GameTest
         UI("Weapon_Editor/Panels/Weapon/WeaponTrail_Settings/HandleEndPos/PosY").GetComponent<TMP_InputField>().text = "45";
         GameObject handleB = GameObject.Find("ItemCreator/HandleB");
         editor.SetHandlePos(handleB);
-        sword = (WeaponProject)Field<ItemProject>(editor, "itemProject");
+        WeaponProject sword = (WeaponProject)Field<ItemProject>(editor, "itemProject");
         Assert.Equal(ItemCreator.WeaponType.Blunt, sword.weaponType);
         Assert.True(sword.showWeaponTrail && handleB.activeSelf);
         Assert.Equal(new Vector3(0f, 45f, 0f), sword.trailEndPos);
@@ -699,6 +683,24 @@ public class ItemCreatorTests : GameTest
 
         editor.OpenWorkshopTermsOfService();
         Assert.Equal("https://steamcommunity.com/sharedfiles/workshoplegalagreement", SteamFriends.lastOverlayPage);
+    }
+
+    [Fact]
+    public void ReuploadToARemovedItemFailsAndForgetsItsId()
+    {
+        ItemCreator editor = openPlate();
+        string exportFolder = Application.dataPath + "/../export_temp/";
+        TextMeshProUGUI title = UI("UploadProgress_Popup/Title/Text").GetComponent<TextMeshProUGUI>();
+        editor.UploadItemToWorkshop();
+        Assert.True(EngineLoop.RunUntil(() => ItemDatabase.instance.armorProjectDictionary["Human"].ContainsKey("Plate|" + steamID) && !Directory.Exists(exportFolder), 1000));
+        Directory.Delete(dataFolder + "/Workshop/1", true);
+
+        editor.UploadItemToWorkshop();
+        Assert.True(EngineLoop.RunUntil(() => title.text == "Upload failed" && !Directory.Exists(exportFolder), 1000));
+
+        Assert.Equal("The upload failed. Error: k_EResultFileNotFound", UI("UploadProgress_Popup/Title/Message/Text").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal(0UL, Field<ItemProject>(editor, "itemProject").workshopID);
+        Assert.False(Directory.Exists(dataFolder + "/Workshop/2"));
     }
 
     [Fact]

@@ -61,6 +61,14 @@ public static class MenuScene
         return pauseMenu;
     }
 
+    /// <summary>
+    /// The settings menu on its own, as the Workshop jobs use it.
+    /// </summary>
+    public static SettingsControl BuildSettingsMenu()
+    {
+        return buildSettingsMenu(root("Settings_Menu"));
+    }
+
     public static void DestroyAll()
     {
         if (ControllerControl.instance != null)
@@ -101,9 +109,10 @@ public static class MenuScene
 
     /// <summary>
     /// Tabs and Menus with the same children in the same order, each menu with the controls
-    /// UpdateCurrentSettingsMenu fills.
+    /// UpdateCurrentSettingsMenu fills; the Language menu's ExportTranslationToWorkshop_Popup and
+    /// UploadProgress_Popup (Title/Text, Title/Message/Text, Title/Message/Close_Button) start hidden.
     /// </summary>
-    private static void buildSettingsMenu(GameObject settings)
+    private static SettingsControl buildSettingsMenu(GameObject settings)
     {
         GameObject tabs = SceneBuilder.Child(settings, "Tabs");
         GameObject menus = SceneBuilder.Child(settings, "Menus");
@@ -131,8 +140,15 @@ public static class MenuScene
         {
             SceneBuilder.Child(menus.transform.Find("ControllerSetup").gameObject, "Player" + i + "_Dropdown", typeof(TMP_Dropdown));
         }
-        SceneBuilder.Child(menus.transform.Find("Language").gameObject, "Language_Dropdown", typeof(TMP_Dropdown));
-        SceneBuilder.Child(menus.transform.Find("Language").gameObject, "UploadToWorkshop_Button", typeof(Button));
-        settings.AddComponent<SettingsControl>();
+        GameObject language = menus.transform.Find("Language").gameObject;
+        SceneBuilder.Child(language, "Language_Dropdown", typeof(TMP_Dropdown));
+        SceneBuilder.Child(language, "UploadToWorkshop_Button", typeof(Button));
+        SceneBuilder.Child(language, "ExportTranslationToWorkshop_Popup").SetActive(false);
+        GameObject popup = SceneBuilder.Child(language, "UploadProgress_Popup");
+        SceneBuilder.Child(popup, "Title/Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(popup, "Title/Message/Text", typeof(TextMeshProUGUI), typeof(UIObjectData));
+        SceneBuilder.Child(popup, "Title/Message/Close_Button", typeof(CanvasGroup));
+        popup.SetActive(false);
+        return settings.AddComponent<SettingsControl>();
     }
 }

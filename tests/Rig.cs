@@ -16,9 +16,9 @@ public static class Rig
         {
             return prefab;
         }
-        Transform armature = child(prefab.transform, "Armature", Vector3.zero);
+        Transform armature = SceneBuilder.Part(prefab.transform, "Armature", Vector3.zero);
         Transform chest = bone(armature, "Chest", new Vector3(0, 24, 0), BoneControl.BoneType.UpperBody, true, Vector3.zero);
-        child(chest, "ControlPoint", new Vector3(0, 6, 0));
+        SceneBuilder.Part(chest, "ControlPoint", new Vector3(0, 6, 0));
         Transform hips = bone(chest, "Hips", new Vector3(0, -4, 0), BoneControl.BoneType.LowerBody, false, Vector3.up);
         Transform[] upperLegs = new Transform[2];
         Transform[] lowerLegs = new Transform[2];
@@ -37,7 +37,7 @@ public static class Rig
             robe(lowerLegs[s], lowerLegs[1 - s], towardPair);
         }
         bone(chest, "Head", new Vector3(0, 12, 0), BoneControl.BoneType.Head, true, Vector3.down);
-        Transform secondary = child(prefab.transform, "Secondary Bones", Vector3.zero);
+        Transform secondary = SceneBuilder.Part(prefab.transform, "Secondary Bones", Vector3.zero);
         for (int s = 0; s < 2; s++)
         {
             string side = s == 0 ? "_R" : "_L";
@@ -49,23 +49,15 @@ public static class Rig
             weapon.GetComponent<CharacterJoint>().connectedBody = lowerArm.GetComponent<Rigidbody>();
             weapon.gameObject.AddComponent<SpringJoint>().connectedBody = lowerArm.GetComponent<Rigidbody>();
         }
-        child(secondary, "Projectile", secondary.Find("Weapon_R").position + new Vector3(0, 6, 0));
-        child(prefab.transform, "Mesh", Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>();
+        SceneBuilder.Part(secondary, "Projectile", secondary.Find("Weapon_R").position + new Vector3(0, 6, 0));
+        SceneBuilder.Part(prefab.transform, "Mesh", Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>();
         return prefab;
-    }
-
-    private static Transform child(Transform parent, string name, Vector3 localPosition)
-    {
-        Transform t = new GameObject(name).transform;
-        t.parent = parent;
-        t.localPosition = localPosition;
-        return t;
     }
 
     private static Transform bone(Transform parent, string name, Vector3 localPosition, BoneControl.BoneType type, bool vital, Vector3 jointNormal)
     {
-        Transform t = child(parent, name, localPosition);
-        Rigidbody rb = t.gameObject.AddComponent<Rigidbody>();
+        Transform t = SceneBuilder.Part(parent, name, localPosition);
+        t.gameObject.AddComponent<Rigidbody>();
         BoneControl bc = t.gameObject.AddComponent<BoneControl>();
         bc.boneType = type;
         bc.isVital = vital;

@@ -23,7 +23,7 @@ public static class StageScene
         }
 
         // Components are added after parenting under the prefab, so they stay asleep like a prefab's.
-        SpawnPoints spawnPoints = child(prefab.transform, "SpawnPoints", Vector3.zero).gameObject.AddComponent<SpawnPoints>();
+        SpawnPoints spawnPoints = SceneBuilder.Part(prefab.transform, "SpawnPoints", Vector3.zero).gameObject.AddComponent<SpawnPoints>();
         spawnPoints.teamA = row(-10f, -5f, 0f);
         spawnPoints.teamB = row(10f, 5f, 0f);
         spawnPoints.teamC = row(-10f, -5f, 10f);
@@ -34,20 +34,20 @@ public static class StageScene
             spawnPoints.freeForAll[i] = new Vector3(-28f + i * 8f, 0f, 0f);
         }
 
-        Transform background = child(prefab.transform, "Background", Vector3.zero);
+        Transform background = SceneBuilder.Part(prefab.transform, "Background", Vector3.zero);
         background.gameObject.AddComponent<BackgroundControl>();
-        Transform props = child(background, "Props", Vector3.zero);
-        Transform crate = child(props, "Crate", new Vector3(0f, 0f, 5f));
+        Transform props = SceneBuilder.Part(background, "Props", Vector3.zero);
+        Transform crate = SceneBuilder.Part(props, "Crate", new Vector3(0f, 0f, 5f));
         crate.gameObject.AddComponent<MeshFilter>().sharedMesh = quad();
         crate.gameObject.AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
 
-        CameraBounds cameraBounds = child(prefab.transform, "CameraBounds", Vector3.zero).gameObject.AddComponent<CameraBounds>();
+        CameraBounds cameraBounds = SceneBuilder.Part(prefab.transform, "CameraBounds", Vector3.zero).gameObject.AddComponent<CameraBounds>();
         cameraBounds.left = new float[] { -40f, -30f };
         cameraBounds.right = new float[] { 40f, 30f };
         cameraBounds.top = new float[] { 30f, 20f };
         cameraBounds.bottom = new float[] { 0f, 5f };
 
-        child(prefab.transform, "PreviewCamPos", new Vector3(0f, 10f, -60f));
+        SceneBuilder.Part(prefab.transform, "PreviewCamPos", new Vector3(0f, 10f, -60f));
         return prefab;
     }
 
@@ -79,13 +79,5 @@ public static class StageScene
         mesh.triangles = new int[] { 0, 1, 2, 0, 2, 3 };
         mesh.colors32 = new Color32[] { Color.white, Color.white, Color.white, Color.white };
         return mesh;
-    }
-
-    private static Transform child(Transform parent, string name, Vector3 localPosition)
-    {
-        Transform t = new GameObject(name).transform;
-        t.parent = parent;
-        t.localPosition = localPosition;
-        return t;
     }
 }

@@ -14,6 +14,13 @@ public class StartupTests : GameTest
         Assert.True(ItemTraitDatabase.instance.initialized);
         Assert.Equal("English", LanguageDatabase.instance.languageData.languageName);
         Assert.Equal(ItemDatabase.instance.itemsFound, ItemDatabase.instance.itemsLoaded);
+        Assert.Equal(ItemDatabase.instance.itemProjectsFound, ItemDatabase.instance.itemProjectsLoaded);
+        foreach (string armature in new string[] { "Human", "Dragon" })
+        {
+            Assert.True(ItemDatabase.instance.armorDictionary[armature]["No Armor"].isOfficialItem);
+            Assert.Equal(11, ItemDatabase.instance.armorDictionary[armature]["No Armor"].meshData.Length);
+            Assert.True(ItemDatabase.instance.armorProjectDictionary[armature]["No Armor"].isOfficialItemProject);
+        }
         Assert.Equal(1f, Time.timeScale);
     }
 }

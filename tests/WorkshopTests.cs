@@ -25,7 +25,7 @@ public class WorkshopTests : GameTest, IDisposable
     public new void Dispose()
     {
         Application.logMessageReceived -= onLog;
-        WorkshopScene.DestroyAll();
+        MenuScene.DestroyAll();
         base.Dispose();
     }
 
@@ -41,7 +41,7 @@ public class WorkshopTests : GameTest, IDisposable
 
     private SettingsControl openLanguagePage()
     {
-        SettingsControl settings = WorkshopScene.BuildSettingsMenu();
+        SettingsControl settings = MenuScene.BuildSettingsMenu();
         EngineLoop.Frame();
         settings.SwitchSettingsMenu(settings.transform.Find("Tabs/Language").gameObject);
         settings.ToggleUploadTranslationToWorkshopPopup();
@@ -125,40 +125,6 @@ public class WorkshopTests : GameTest, IDisposable
         Assert.Contains("Uploading item to Steam Workshop failed! Result: k_EResultFileNotFound", errors);
     }
 
-    // Item publishing (job 26's export(true)): the editor's upload button on an open project.
-
-    private ItemCreator openPlate()
-    {
-        ArmorProject plate = ItemCreatorScene.Project<ArmorProject>("Plate", "Chest", new Vector3Int(-3, 24, -2), new Vector3Int(2, 35, 1), ItemCreatorScene.Voxel(new Color32(200, 0, 0, 255)));
-        ItemCreatorScene.WriteProject(plate, "Plate");
-        Boot();
-        ItemCreator editor = ItemCreatorScene.Open();
-        editor.EditItem(ItemCreatorScene.Icon("Human", "Armor", "Plate|7"));
-        EngineLoop.Frame();
-        return editor;
-    }
-
-    private string editorPopupText(string path)
-    {
-        return ItemCreatorScene.UI("UploadProgress_Popup/" + path).GetComponent<TextMeshProUGUI>().text;
-    }
-
-    [Fact]
-    public void ReuploadToARemovedItemFailsAndForgetsItsId()
-    {
-        ItemCreator editor = openPlate();
-        editor.UploadItemToWorkshop();
-        Assert.True(EngineLoop.RunUntil(() => ItemDatabase.instance.armorProjectDictionary["Human"].ContainsKey("Plate|" + SteamUser.GetSteamID()) && !Directory.Exists(exportFolder), 1000));
-        Directory.Delete(Path.Combine(WorkshopScene.WorkshopFolder, "1"), true);
-
-        editor.UploadItemToWorkshop();
-        Assert.True(EngineLoop.RunUntil(() => editorPopupText("Title/Text") == "Upload failed" && !Directory.Exists(exportFolder), 1000));
-
-        Assert.Equal("The upload failed. Error: k_EResultFileNotFound", editorPopupText("Title/Message/Text"));
-        Assert.Equal(0UL, ItemCreatorScene.Field<ItemProject>(editor, "itemProject").workshopID);
-        Assert.False(Directory.Exists(Path.Combine(WorkshopScene.WorkshopFolder, "2")));
-    }
-
     // Job 44: subscribed items at boot.
 
     private static string translation(string languageName, string author)
@@ -229,12 +195,19 @@ public class WorkshopTests : GameTest, IDisposable
 
     // Job 45: the Steam overlay during a battle.
 
-    [Fact]
-    public void OverlayPausesARunningBattleAndClosingClearsTheFlag()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void OverlayLeavesTheBattlePausedAndClosingClearsTheFlag(bool pausedBefore)
     {
         Boot();
-        BattleControl battle = WorkshopScene.BuildBattle();
+        MenuScene.BuildBattle();
+        BattleControl battle = BattleControl.instance;
         WorkshopScene.BuildSteamController();
+        if (pausedBefore)
+        {
+            battle.TogglePause();
+        }
 
         WorkshopScene.Overlay(true);
 
@@ -247,20 +220,6 @@ public class WorkshopTests : GameTest, IDisposable
 
         Assert.False(GamepadCursorControl.steamOverlayActive);
         Assert.True(battle.paused);
-    }
-
-    [Fact]
-    public void OverlayLeavesAPausedBattlePaused()
-    {
-        Boot();
-        BattleControl battle = WorkshopScene.BuildBattle();
-        WorkshopScene.BuildSteamController();
-        battle.TogglePause();
-
-        WorkshopScene.Overlay(true);
-
-        Assert.True(battle.paused);
-        Assert.True(GamepadCursorControl.steamOverlayActive);
     }
 
     [Fact]

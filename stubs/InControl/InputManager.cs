@@ -70,12 +70,10 @@ namespace InControl
         public float Value;
         public bool IsPressed;
         public bool WasPressed;
-        public bool WasReleased;
     }
 
     public enum InputControlType
     {
-        None,
         LeftStickUp,
         LeftStickDown,
         LeftStickLeft,
@@ -95,7 +93,6 @@ namespace InControl
         Action1,
         Action2,
         Action3,
-        Action4,
         Command
     }
 }

@@ -6,7 +6,6 @@ namespace InControl
 {
     public enum Key
     {
-        None,
         A,
         D,
         E,
@@ -22,7 +21,6 @@ namespace InControl
 
     public enum Mouse
     {
-        None,
         LeftButton,
         RightButton
     }
@@ -36,7 +34,7 @@ namespace InControl
 
         protected PlayerAction CreatePlayerAction(string name)
         {
-            return new PlayerAction(name, this);
+            return new PlayerAction(this);
         }
 
         protected PlayerOneAxisAction CreateOneAxisPlayerAction(PlayerAction negativeAction, PlayerAction positiveAction)
@@ -60,11 +58,8 @@ namespace InControl
         private List<KeyCode> keys = new List<KeyCode>();
         private List<InputControlType> controls = new List<InputControlType>();
 
-        public string Name;
-
-        public PlayerAction(string name, PlayerActionSet owner)
+        public PlayerAction(PlayerActionSet owner)
         {
-            Name = name;
             this.owner = owner;
         }
 
@@ -149,28 +144,6 @@ namespace InControl
                 foreach (InputControl control in boundControls())
                 {
                     if (control.WasPressed)
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-        }
-
-        public bool WasReleased
-        {
-            get
-            {
-                foreach (KeyCode key in keys)
-                {
-                    if (Input.GetKeyUp(key))
-                    {
-                        return true;
-                    }
-                }
-                foreach (InputControl control in boundControls())
-                {
-                    if (control.WasReleased)
                     {
                         return true;
                     }

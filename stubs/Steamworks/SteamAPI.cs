@@ -18,11 +18,6 @@ namespace Steamworks
         {
         }
 
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
-        {
-            return false;
-        }
-
         /// <summary>
         /// Delivers what was queued before this call; what the handlers queue waits for the next call.
         /// </summary>

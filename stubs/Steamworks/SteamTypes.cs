@@ -11,21 +11,6 @@ namespace Steamworks
         {
             m_AppId = value;
         }
-
-        public static explicit operator AppId_t(uint value)
-        {
-            return new AppId_t(value);
-        }
-
-        public static explicit operator uint(AppId_t that)
-        {
-            return that.m_AppId;
-        }
-
-        public override string ToString()
-        {
-            return m_AppId.ToString();
-        }
     }
 
     public struct PublishedFileId_t : IEquatable<PublishedFileId_t>
@@ -35,26 +20,6 @@ namespace Steamworks
         public PublishedFileId_t(ulong value)
         {
             m_PublishedFileId = value;
-        }
-
-        public static explicit operator PublishedFileId_t(ulong value)
-        {
-            return new PublishedFileId_t(value);
-        }
-
-        public static explicit operator ulong(PublishedFileId_t that)
-        {
-            return that.m_PublishedFileId;
-        }
-
-        public static bool operator ==(PublishedFileId_t x, PublishedFileId_t y)
-        {
-            return x.m_PublishedFileId == y.m_PublishedFileId;
-        }
-
-        public static bool operator !=(PublishedFileId_t x, PublishedFileId_t y)
-        {
-            return !(x == y);
         }
 
         public bool Equals(PublishedFileId_t other)
@@ -71,11 +36,6 @@ namespace Steamworks
         {
             return m_PublishedFileId.GetHashCode();
         }
-
-        public override string ToString()
-        {
-            return m_PublishedFileId.ToString();
-        }
     }
 
     public struct SteamAPICall_t
@@ -85,11 +45,6 @@ namespace Steamworks
         public SteamAPICall_t(ulong value)
         {
             m_SteamAPICall = value;
-        }
-
-        public override string ToString()
-        {
-            return m_SteamAPICall.ToString();
         }
     }
 
@@ -101,11 +56,6 @@ namespace Steamworks
         {
             m_UGCUpdateHandle = value;
         }
-
-        public override string ToString()
-        {
-            return m_UGCUpdateHandle.ToString();
-        }
     }
 
     public struct CSteamID
@@ -115,16 +65,6 @@ namespace Steamworks
         public CSteamID(ulong value)
         {
             m_SteamID = value;
-        }
-
-        public static explicit operator CSteamID(ulong value)
-        {
-            return new CSteamID(value);
-        }
-
-        public static explicit operator ulong(CSteamID that)
-        {
-            return that.m_SteamID;
         }
 
         public override string ToString()
@@ -149,7 +89,6 @@ namespace Steamworks
 
     public struct DownloadItemResult_t
     {
-        public AppId_t m_unAppID;
         public PublishedFileId_t m_nPublishedFileId;
         public EResult m_eResult;
     }
@@ -161,9 +100,7 @@ namespace Steamworks
 
     public enum EResult
     {
-        k_EResultNone = 0,
         k_EResultOK = 1,
-        k_EResultFail = 2,
         k_EResultFileNotFound = 9
     }
 
@@ -175,9 +112,7 @@ namespace Steamworks
 
     public enum ERemoteStoragePublishedFileVisibility
     {
-        k_ERemoteStoragePublishedFileVisibilityPublic = 0,
-        k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1,
-        k_ERemoteStoragePublishedFileVisibilityPrivate = 2
+        k_ERemoteStoragePublishedFileVisibilityPublic = 0
     }
 
     [Flags]

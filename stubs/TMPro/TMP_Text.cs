@@ -3,16 +3,11 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         private string m_text = "";
 
         public virtual string text { get { return m_text; } set { m_text = value; } }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text

@@ -90,24 +90,9 @@ namespace UnityEngine
             write(text(message), LogType.Log, null);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            write(string.Format(format, args), LogType.Log, null);
-        }
-
         public static void LogWarning(object message)
         {
             write(text(message), LogType.Warning, null);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
         }
 
         public static void LogWarningFormat(string format, params object[] args)
@@ -120,24 +105,9 @@ namespace UnityEngine
             write(text(message), LogType.Error, null);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
-        }
-
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            write(string.Format(format, args), LogType.Error, null);
-        }
-
         public static void LogException(Exception exception)
         {
             write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace ?? "");
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
 
         static string text(object message)

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine (the Unity engine): Component, Behaviour and MonoBehaviour.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -35,17 +34,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return m_GameObject.CompareTag(tag);
-        }
-
         public T GetComponent<T>()
         {
             return m_GameObject.GetComponent<T>();
@@ -61,31 +49,6 @@ namespace UnityEngine
             return m_GameObject.GetComponents<T>();
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            return m_GameObject.GetComponents(type);
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            m_GameObject.GetComponents(results);
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return m_GameObject.GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            return m_GameObject.GetComponentInChildren(type, includeInactive);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return m_GameObject.GetComponentsInChildren<T>(false);
@@ -96,29 +59,9 @@ namespace UnityEngine
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            m_GameObject.GetComponentsInChildren(includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return m_GameObject.GetComponentsInChildren(type, includeInactive);
-        }
-
         public T GetComponentInParent<T>()
         {
             return m_GameObject.GetComponentInParent<T>();
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return m_GameObject.GetComponentInParent(type);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return m_GameObject.GetComponentsInParent<T>(includeInactive);
         }
 
         internal override void destroyNow()
@@ -135,7 +78,7 @@ namespace UnityEngine
             MonoBehaviour mb = this as MonoBehaviour;
             if (mb != null)
             {
-                EngineLoop.behaviourGone(mb, m_GameObject.activeInHierarchy);
+                EngineLoop.behaviourGone(mb);
             }
             m_Destroyed = true;
             m_GameObject.m_Components.Remove(this);
@@ -175,26 +118,15 @@ namespace UnityEngine
         [NoClone] internal bool m_Awoken;
         [NoClone] internal bool m_Started;
         [NoClone] internal bool m_OnEnableCalled;
-        [NoClone] internal int m_Order;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return EngineLoop.startCoroutine(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            EngineLoop.stopCoroutines(this, c => c == routine);
-        }
-
         public void StopCoroutine(IEnumerator routine)
         {
             EngineLoop.stopCoroutines(this, c => c.root == routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.stopCoroutines(this, c => true);
         }
 
         public static void print(object message)

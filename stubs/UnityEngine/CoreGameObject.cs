@@ -14,7 +14,6 @@ namespace UnityEngine
         [NoClone] internal bool m_IsAsset;
         internal bool m_ActiveSelf = true;
         internal int m_Layer;
-        internal string m_Tag = "Untagged";
 
         internal GameObject(bool bare)
         {
@@ -89,22 +88,6 @@ namespace UnityEngine
             set { m_Layer = value; }
         }
 
-        public string tag
-        {
-            get { return m_Tag; }
-            set { m_Tag = value; }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return m_Tag == tag;
-        }
-
-        public SceneManagement.Scene scene
-        {
-            get { return new SceneManagement.Scene(transform.root.gameObject.m_Scene); }
-        }
-
         public bool activeSelf
         {
             get { return m_ActiveSelf; }
@@ -131,7 +114,7 @@ namespace UnityEngine
             }
             Dictionary<GameObject, bool> before = EngineLoop.captureActive(this);
             m_ActiveSelf = value;
-            EngineLoop.applyActiveChanges(this, before);
+            EngineLoop.applyActiveChanges(before);
         }
 
         // ---- components ----
@@ -143,15 +126,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            foreach (object a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                RequireComponent rc = (RequireComponent)a;
-                foreach (Type req in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                if (GetComponent(rc.m_Type0) == null)
                 {
-                    if (req != null && GetComponent(req) == null)
-                    {
-                        AddComponent(req);
-                    }
+                    AddComponent(rc.m_Type0);
                 }
             }
             if (componentType == typeof(RectTransform))
@@ -201,19 +180,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> list = new List<Component>();
-            collectOwn(type, list);
-            return list.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            collectOwn(typeof(T), results);
-        }
-
         void collectOwn<T>(Type type, List<T> list)
         {
             foreach (Component c in m_Components)
@@ -225,42 +191,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            if (includeInactive || activeInHierarchy)
-            {
-                Component c = GetComponent(type);
-                if (c != null)
-                {
-                    return c;
-                }
-            }
-            foreach (Transform child in m_Transform.m_Children)
-            {
-                Component c = child.gameObject.GetComponentInChildren(type, includeInactive);
-                if (c != null)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
@@ -270,19 +200,6 @@ namespace UnityEngine
         {
             List<T> list = new List<T>();
             collectChildren(typeof(T), includeInactive, list);
-            return list.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            collectChildren(typeof(T), includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> list = new List<Component>();
-            collectChildren(type, includeInactive, list);
             return list.ToArray();
         }
 
@@ -319,19 +236,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    t.gameObject.collectOwn(typeof(T), list);
-                }
-            }
-            return list.ToArray();
         }
 
         // ---- find ----
@@ -378,13 +282,12 @@ namespace UnityEngine
             collectTree(this, tree);
             foreach (GameObject go in tree)
             {
-                bool active = go.activeInHierarchy;
                 foreach (Component c in go.m_Components.ToArray())
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
                     if (mb != null && !mb.m_Destroyed)
                     {
-                        EngineLoop.behaviourGone(mb, active);
+                        EngineLoop.behaviourGone(mb);
                     }
                 }
             }
@@ -404,7 +307,7 @@ namespace UnityEngine
             }
         }
 
-        static void collectTree(GameObject go, List<GameObject> list)
+        internal static void collectTree(GameObject go, List<GameObject> list)
         {
             list.Add(go);
             foreach (Transform child in go.m_Transform.m_Children)

@@ -5,64 +5,29 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
         Space = 32,
-        Alpha0 = 48,
-        Alpha1 = 49,
-        Alpha2 = 50,
-        Alpha3 = 51,
-        Alpha4 = 52,
-        Alpha5 = 53,
-        Alpha6 = 54,
-        Alpha7 = 55,
-        Alpha8 = 56,
-        Alpha9 = 57,
         A = 97,
-        B = 98,
-        C = 99,
         D = 100,
         E = 101,
-        F = 102,
-        G = 103,
-        H = 104,
-        I = 105,
         J = 106,
-        K = 107,
-        L = 108,
         M = 109,
-        N = 110,
-        O = 111,
         P = 112,
-        Q = 113,
         R = 114,
         S = 115,
-        T = 116,
-        U = 117,
-        V = 118,
         W = 119,
-        X = 120,
         Y = 121,
         Z = 122,
-        Delete = 127,
-        UpArrow = 273,
-        DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
-        F1 = 282,
         F12 = 293,
         RightShift = 303,
         LeftShift = 304,
-        RightControl = 305,
         LeftControl = 306,
-        RightAlt = 307,
         LeftAlt = 308,
         Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325
+        Mouse1 = 324
     }
 
     /// <summary>
@@ -140,8 +105,7 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public static class Cursor
@@ -180,11 +144,6 @@ namespace UnityEngine
             get { return (Resolution[])list.Clone(); }
         }
 
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
@@ -196,7 +155,6 @@ namespace UnityEngine
     public enum ShadowQuality
     {
         Disable,
-        HardOnly,
         All
     }
 
@@ -214,12 +172,6 @@ namespace UnityEngine
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
 
         int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
 
         public static implicit operator int(LayerMask mask)
         {

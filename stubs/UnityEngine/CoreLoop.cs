@@ -233,7 +233,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void behaviourGone(MonoBehaviour mb, bool active)
+        internal static void behaviourGone(MonoBehaviour mb)
         {
             deactivateBehaviour(mb);
             if (mb.m_Awoken)
@@ -251,7 +251,7 @@ namespace UnityEngine
                 return;
             }
             List<GameObject> tree = new List<GameObject>();
-            collectTree(root, tree);
+            GameObject.collectTree(root, tree);
             foreach (GameObject go in tree)
             {
                 if (!go.activeInHierarchy)
@@ -269,19 +269,10 @@ namespace UnityEngine
             }
         }
 
-        static void collectTree(GameObject go, List<GameObject> list)
-        {
-            list.Add(go);
-            foreach (Transform child in go.m_Transform.m_Children)
-            {
-                collectTree(child.gameObject, list);
-            }
-        }
-
         internal static Dictionary<GameObject, bool> captureActive(GameObject root)
         {
             List<GameObject> tree = new List<GameObject>();
-            collectTree(root, tree);
+            GameObject.collectTree(root, tree);
             Dictionary<GameObject, bool> states = new Dictionary<GameObject, bool>();
             foreach (GameObject go in tree)
             {
@@ -290,7 +281,7 @@ namespace UnityEngine
             return states;
         }
 
-        internal static void applyActiveChanges(GameObject root, Dictionary<GameObject, bool> before)
+        internal static void applyActiveChanges(Dictionary<GameObject, bool> before)
         {
             foreach (KeyValuePair<GameObject, bool> pair in before)
             {
@@ -483,11 +474,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
@@ -499,7 +486,7 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal float m_Seconds;
 
@@ -509,11 +496,11 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
+    public sealed class WaitForFixedUpdate
     {
     }
 
@@ -564,37 +551,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return predicate(); }
-        }
-    }
-
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal bool m_IsDone;
         internal float m_Progress;

@@ -31,11 +31,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";
@@ -85,52 +80,27 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return CloneUtility.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
+            return CloneUtility.Clone(original, null, false, Vector3.zero, Quaternion.identity);
         }
 
         public static Object Instantiate(Object original, Transform parent)
         {
-            return CloneUtility.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return CloneUtility.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return CloneUtility.Clone(original, null, false, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return CloneUtility.Clone(original, parent, false, true, position, rotation);
+            return CloneUtility.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
         }
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)CloneUtility.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
+            return (T)CloneUtility.Clone(original, null, false, Vector3.zero, Quaternion.identity);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)CloneUtility.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)CloneUtility.Clone(original, parent, worldPositionStays, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)CloneUtility.Clone(original, null, false, true, position, rotation);
+            return (T)CloneUtility.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            return (T)CloneUtility.Clone(original, parent, false, true, position, rotation);
+            return (T)CloneUtility.Clone(original, parent, true, position, rotation);
         }
 
         // ---- Destroy ----
@@ -162,11 +132,6 @@ namespace UnityEngine
                 return;
             }
             obj.destroyNow();
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(obj);
         }
 
         internal virtual void destroyNow()
@@ -219,7 +184,7 @@ namespace UnityEngine
             return fields;
         }
 
-        internal static Object Clone(Object original, Transform parent, bool worldStays, bool setPose, Vector3 position, Quaternion rotation)
+        internal static Object Clone(Object original, Transform parent, bool setPose, Vector3 position, Quaternion rotation)
         {
             if (ReferenceEquals(original, null))
             {
@@ -240,14 +205,13 @@ namespace UnityEngine
 
             Dictionary<object, object> map = new Dictionary<object, object>();
             List<GameObject> sources = new List<GameObject>();
-            collect(sourceGo, sources);
+            GameObject.collectTree(sourceGo, sources);
             foreach (GameObject src in sources)
             {
                 GameObject dst = new GameObject(true);
                 dst.m_Name = src.m_Name;
                 dst.m_ActiveSelf = src.m_ActiveSelf;
                 dst.m_Layer = src.m_Layer;
-                dst.m_Tag = src.m_Tag;
                 map[src] = dst;
                 foreach (Component c in src.m_Components)
                 {
@@ -290,13 +254,13 @@ namespace UnityEngine
             GameObject root = (GameObject)map[sourceGo];
             root.m_Name = sourceGo.m_Name + "(Clone)";
             Transform rt = root.transform;
+            if (parent != null)
+            {
+                rt.m_Parent = parent;
+                parent.m_Children.Add(rt);
+            }
             if (setPose)
             {
-                if (parent != null)
-                {
-                    rt.m_Parent = parent;
-                    parent.m_Children.Add(rt);
-                }
                 rt.position = position;
                 rt.rotation = rotation;
             }
@@ -305,31 +269,11 @@ namespace UnityEngine
                 rt.position = sourceGo.transform.position;
                 rt.rotation = sourceGo.transform.rotation;
             }
-            else
-            {
-                if (worldStays)
-                {
-                    Vector3 p = sourceGo.transform.position;
-                    Quaternion r = sourceGo.transform.rotation;
-                    rt.m_Parent = parent;
-                    parent.m_Children.Add(rt);
-                    rt.position = p;
-                    rt.rotation = r;
-                }
-                else
-                {
-                    rt.m_Parent = parent;
-                    parent.m_Children.Add(rt);
-                }
-            }
             root.m_Scene = parent != null ? parent.root.gameObject.m_Scene : SceneManagement.SceneManager.activeSceneData;
             foreach (GameObject src in sources)
             {
-                GameObject.register((GameObject)map[src]);
-            }
-            foreach (GameObject src in sources)
-            {
                 GameObject dst = (GameObject)map[src];
+                GameObject.register(dst);
                 foreach (Component c in dst.m_Components)
                 {
                     if (c is MonoBehaviour)
@@ -342,25 +286,9 @@ namespace UnityEngine
             return (Object)map[original];
         }
 
-        static void collect(GameObject go, List<GameObject> list)
-        {
-            list.Add(go);
-            foreach (Transform child in go.transform.m_Children)
-            {
-                collect(child.gameObject, list);
-            }
-        }
-
         internal static object CreateInstance(Type type)
         {
-            try
-            {
-                return Activator.CreateInstance(type, true);
-            }
-            catch (MissingMethodException)
-            {
-                return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
-            }
+            return Activator.CreateInstance(type, true);
         }
 
         internal static void CopyFields(object from, object to, Dictionary<object, object> map)
@@ -429,25 +357,10 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
         }
     }
 }

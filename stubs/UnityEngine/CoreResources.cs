@@ -15,11 +15,6 @@ namespace UnityEngine
         {
         }
 
-        public TextAsset(string text)
-        {
-            m_Bytes = Encoding.UTF8.GetBytes(text);
-        }
-
         public string text
         {
             get
@@ -28,22 +23,12 @@ namespace UnityEngine
                 return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
             }
         }
-
-        public byte[] bytes
-        {
-            get { return m_Bytes; }
-        }
-
-        public override string ToString()
-        {
-            return text;
-        }
     }
 
     /// <summary>
-    /// Untyped loads pick the asset type from the file extension (.prefab GameObject, .mat Material, .wav/.ogg/.mp3 AudioClip,
-    /// .png/.jpg/.tga Texture2D, anything else TextAsset). A .prefab file may list one component type name per line; the
-    /// blank GameObject gets those components.
+    /// Untyped loads pick the asset type from the file extension (.prefab GameObject, .mat Material, .ogg AudioClip,
+    /// anything else TextAsset). A .prefab file may list one component type name per line; the blank GameObject gets
+    /// those components.
     /// </summary>
     public static class Resources
     {
@@ -74,11 +59,6 @@ namespace UnityEngine
             return loadFile(file, systemTypeInstance);
         }
 
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             List<Object> result = new List<Object>();
@@ -89,10 +69,6 @@ namespace UnityEngine
                 files.Sort(StringComparer.Ordinal);
                 foreach (string file in files)
                 {
-                    if (file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
-                    {
-                        continue;
-                    }
                     Object o = loadFile(file, systemTypeInstance);
                     if (o != null)
                     {
@@ -101,14 +77,6 @@ namespace UnityEngine
                 }
             }
             return result.ToArray();
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            T[] result = new T[all.Length];
-            Array.Copy(all, result, all.Length);
-            return result;
         }
 
         public static AsyncOperation UnloadUnusedAssets()
@@ -135,16 +103,14 @@ namespace UnityEngine
             }
             string[] files = Directory.GetFiles(dir);
             Array.Sort(files, StringComparer.Ordinal);
+            return fileNamed(files, name, StringComparison.Ordinal) ?? fileNamed(files, name, StringComparison.OrdinalIgnoreCase);
+        }
+
+        static string fileNamed(string[] files, string name, StringComparison comparison)
+        {
             foreach (string file in files)
             {
-                if (!file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(file) == name)
-                {
-                    return file;
-                }
-            }
-            foreach (string file in files)
-            {
-                if (!file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase) && string.Equals(Path.GetFileNameWithoutExtension(file), name, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(Path.GetFileNameWithoutExtension(file), name, comparison))
                 {
                     return file;
                 }
@@ -159,23 +125,12 @@ namespace UnityEngine
                 case ".prefab":
                     return typeof(GameObject);
                 case ".mat":
-                    return engineType("Material");
-                case ".wav":
+                    return typeof(Material);
                 case ".ogg":
-                case ".mp3":
-                    return engineType("AudioClip");
-                case ".png":
-                case ".jpg":
-                case ".tga":
-                    return engineType("Texture2D");
+                    return typeof(AudioClip);
                 default:
                     return typeof(TextAsset);
             }
-        }
-
-        static Type engineType(string name)
-        {
-            return typeof(Object).Assembly.GetType("UnityEngine." + name) ?? typeof(TextAsset);
         }
 
         static Object loadFile(string file, Type type)
@@ -198,7 +153,7 @@ namespace UnityEngine
                 text.m_Bytes = File.ReadAllBytes(file);
                 asset = text;
             }
-            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            else if (type == typeof(GameObject))
             {
                 GameObject go = GameObject.CreateAsset(name);
                 foreach (string line in File.ReadAllLines(file))
@@ -209,22 +164,11 @@ namespace UnityEngine
                         go.AddComponent(component);
                     }
                 }
-                if (type == typeof(GameObject))
-                {
-                    asset = go;
-                }
-                else
-                {
-                    asset = go.GetComponent(type) ?? go.AddComponent(type);
-                }
-            }
-            else if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract)
-            {
-                asset = (Object)createBlank(type);
+                asset = go;
             }
             else
             {
-                return null;
+                asset = (Object)Activator.CreateInstance(type);
             }
             asset.name = name;
             cache[key] = asset;
@@ -246,30 +190,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        static object createBlank(Type type)
-        {
-            ConstructorInfo[] ctors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            Array.Sort(ctors, (a, b) => a.GetParameters().Length.CompareTo(b.GetParameters().Length));
-            foreach (ConstructorInfo ctor in ctors)
-            {
-                ParameterInfo[] ps = ctor.GetParameters();
-                object[] args = new object[ps.Length];
-                for (int i = 0; i < ps.Length; i++)
-                {
-                    Type pt = ps[i].ParameterType;
-                    args[i] = pt == typeof(int) ? 1 : pt.IsValueType ? Activator.CreateInstance(pt) : null;
-                }
-                try
-                {
-                    return ctor.Invoke(args);
-                }
-                catch (Exception)
-                {
-                }
-            }
-            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
     }
 }

@@ -20,11 +20,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
-        }
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, m_Parent))
@@ -56,7 +51,7 @@ namespace UnityEngine
                 Vector3 ps = p != null ? p.lossyScale : Vector3.one;
                 m_LocalScale = new Vector3(div(scale.x, ps.x), div(scale.y, ps.y), div(scale.z, ps.z));
             }
-            EngineLoop.applyActiveChanges(gameObject, before);
+            EngineLoop.applyActiveChanges(before);
         }
 
         static float div(float a, float b)
@@ -275,6 +270,20 @@ namespace UnityEngine
             return TransformPoint(v) - TransformPoint(Vector3.zero);
         }
 
+        internal Bounds boundsToWorld(Vector3 min, Vector3 max)
+        {
+            Vector3 worldMin = Vector3.zero;
+            Vector3 worldMax = Vector3.zero;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+                Vector3 world = TransformPoint(corner);
+                worldMin = i == 0 ? world : Vector3.Min(worldMin, world);
+                worldMax = i == 0 ? world : Vector3.Max(worldMax, world);
+            }
+            return new Bounds((worldMin + worldMax) * 0.5f, worldMax - worldMin);
+        }
+
         public void Rotate(Vector3 eulers)
         {
             m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
@@ -285,11 +294,6 @@ namespace UnityEngine
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
         }
 
         public void LookAt(Transform target, Vector3 worldUp)
@@ -327,12 +331,6 @@ namespace UnityEngine
         {
             get { return m_SizeDelta; }
             set { m_SizeDelta = value; }
-        }
-
-        public Vector2 pivot
-        {
-            get { return m_Pivot; }
-            set { m_Pivot = value; }
         }
 
         public Vector2 offsetMin

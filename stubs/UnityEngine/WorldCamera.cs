@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine (the Unity engine): cameras and their projections (nothing is drawn).
 namespace UnityEngine
 {
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+    public enum DepthTextureMode { DepthNormals = 2 }
 
     public class Camera : Behaviour
     {
@@ -13,7 +13,6 @@ namespace UnityEngine
         public RenderTexture targetTexture;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public DepthTextureMode depthTextureMode;
-        public float depth;
 
         public Camera() { }
 

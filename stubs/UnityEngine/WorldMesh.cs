@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public Mesh() { }
 
-        public IndexFormat indexFormat { get; set; }
-
         public int vertexCount { get { return m_Vertices.Length; } }
 
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
@@ -121,8 +119,6 @@ namespace UnityEngine
 
         public void SetNormals(List<Vector3> inNormals) { m_Normals = inNormals.ToArray(); }
 
-        public void GetNormals(List<Vector3> outNormals) { outNormals.Clear(); outNormals.AddRange(m_Normals); }
-
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) m_UV = uvs.ToArray(); }
 
         public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); if (channel == 0) uvs.AddRange(m_UV); }
@@ -130,8 +126,6 @@ namespace UnityEngine
         public void SetColors(List<Color> inColors) { m_Colors = inColors.ToArray(); }
 
         public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
-
-        public void GetColors(List<Color> outColors) { outColors.Clear(); outColors.AddRange(m_Colors); }
 
         public void GetColors(List<Color32> outColors) { outColors.Clear(); outColors.AddRange(colors32); }
 
@@ -147,8 +141,6 @@ namespace UnityEngine
         }
 
         public void GetTriangles(List<int> outTriangles, int submesh) { outTriangles.Clear(); outTriangles.AddRange(m_SubMeshes[submesh]); }
-
-        public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
 
         public void RecalculateNormals()
         {
@@ -239,14 +231,11 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private bool m_Enabled = true;
         private Material[] m_Materials = new Material[0];
         private Material[] m_Sources = new Material[0];
         [NoClone] private Material[] m_Instanced = new Material[0];
 
         public Renderer() { }
-
-        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
@@ -255,11 +244,6 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
 
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
-
-        public virtual Bounds bounds
-        {
-            get { return new Bounds(transform.position, Vector3.zero); }
-        }
 
         public Material sharedMaterial
         {
@@ -318,41 +302,11 @@ namespace UnityEngine
             }
             set { sharedMaterials = value; }
         }
-
-        protected Bounds worldBoundsOf(Mesh mesh)
-        {
-            if (mesh == null)
-            {
-                return new Bounds(transform.position, Vector3.zero);
-            }
-            Bounds local = mesh.bounds;
-            Vector3 min = local.min;
-            Vector3 max = local.max;
-            Vector3 worldMin = Vector3.zero;
-            Vector3 worldMax = Vector3.zero;
-            for (int i = 0; i < 8; i++)
-            {
-                Vector3 corner = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
-                Vector3 world = transform.TransformPoint(corner);
-                worldMin = i == 0 ? world : Vector3.Min(worldMin, world);
-                worldMax = i == 0 ? world : Vector3.Max(worldMax, world);
-            }
-            return new Bounds((worldMin + worldMax) * 0.5f, worldMax - worldMin);
-        }
     }
 
     public class MeshRenderer : Renderer
     {
         public MeshRenderer() { }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                MeshFilter filter = GetComponent<MeshFilter>();
-                return worldBoundsOf(filter != null ? filter.sharedMesh : null);
-            }
-        }
     }
 
     public class SkinnedMeshRenderer : Renderer
@@ -365,9 +319,17 @@ namespace UnityEngine
 
         public SkinnedMeshRenderer() { }
 
-        public override Bounds bounds
+        public Bounds bounds
         {
-            get { return worldBoundsOf(sharedMesh); }
+            get
+            {
+                if (sharedMesh == null)
+                {
+                    return new Bounds(transform.position, Vector3.zero);
+                }
+                Bounds local = sharedMesh.bounds;
+                return transform.boundsToWorld(local.min, local.max);
+            }
         }
     }
 
@@ -405,27 +367,6 @@ namespace UnityEngine
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-
-        public float Evaluate(float time)
-        {
-            if (keys.Length == 0)
-            {
-                return 0f;
-            }
-            if (time <= keys[0].time)
-            {
-                return keys[0].value;
-            }
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (time <= keys[i].time)
-                {
-                    float t = (time - keys[i - 1].time) / (keys[i].time - keys[i - 1].time);
-                    return keys[i - 1].value + (keys[i].value - keys[i - 1].value) * t;
-                }
-            }
-            return keys[keys.Length - 1].value;
         }
     }
 }

@@ -3,22 +3,15 @@ namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
-        private bool m_Playing;
         private bool m_Loop = true;
-        private float m_Duration = 5f;
         private Mesh m_ShapeMesh;
         private bool m_VelocityEnabled;
         private MinMaxCurve m_VelocityX;
         private MinMaxCurve m_VelocityY;
         private MinMaxCurve m_VelocityZ;
-        private bool m_ForceEnabled;
-        private MinMaxCurve m_ForceX;
         private MinMaxCurve m_ForceY;
-        private MinMaxCurve m_ForceZ;
 
         public ParticleSystem() { }
-
-        public bool isPlaying { get { return m_Playing; } }
 
         public MainModule main { get { return new MainModule(this); } }
 
@@ -28,25 +21,7 @@ namespace UnityEngine
 
         public ForceOverLifetimeModule forceOverLifetime { get { return new ForceOverLifetimeModule(this); } }
 
-        public void Play() { Play(true); }
-
-        public void Play(bool withChildren)
-        {
-            foreach (ParticleSystem system in withChildren ? GetComponentsInChildren<ParticleSystem>() : new ParticleSystem[] { this })
-            {
-                system.m_Playing = true;
-            }
-        }
-
-        public void Stop() { Stop(true); }
-
-        public void Stop(bool withChildren)
-        {
-            foreach (ParticleSystem system in withChildren ? GetComponentsInChildren<ParticleSystem>() : new ParticleSystem[] { this })
-            {
-                system.m_Playing = false;
-            }
-        }
+        public void Play() { }
 
         public struct MinMaxCurve
         {
@@ -70,8 +45,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) { m_System = system; }
 
             public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
-
-            public float duration { get { return m_System.m_Duration; } set { m_System.m_Duration = value; } }
         }
 
         public struct ShapeModule
@@ -104,13 +77,7 @@ namespace UnityEngine
 
             internal ForceOverLifetimeModule(ParticleSystem system) { m_System = system; }
 
-            public bool enabled { get { return m_System.m_ForceEnabled; } set { m_System.m_ForceEnabled = value; } }
-
-            public MinMaxCurve x { get { return m_System.m_ForceX; } set { m_System.m_ForceX = value; } }
-
             public MinMaxCurve y { get { return m_System.m_ForceY; } set { m_System.m_ForceY = value; } }
-
-            public MinMaxCurve z { get { return m_System.m_ForceZ; } set { m_System.m_ForceZ = value; } }
         }
     }
 }

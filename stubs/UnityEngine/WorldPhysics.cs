@@ -8,20 +8,8 @@ namespace UnityEngine
     public enum RigidbodyConstraints
     {
         None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezePosition = 14,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        FreezeRotation = 112
     }
-
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
 
     public class Rigidbody : Component
     {
@@ -30,16 +18,11 @@ namespace UnityEngine
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;
-        public bool useGravity = true;
         public bool isKinematic;
         public RigidbodyConstraints constraints;
-        public RigidbodyInterpolation interpolation;
-        public CollisionDetectionMode collisionDetectionMode;
         public float maxAngularVelocity = 7f;
-        public Vector3 centerOfMass;
         private Vector3 m_Force;
         private Vector3 m_Torque;
-        private bool m_Sleeping;
 
         public Rigidbody() { }
 
@@ -51,33 +34,9 @@ namespace UnityEngine
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-
-        public void MovePosition(Vector3 position) { transform.position = position; }
-
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-
-        public void Sleep() { m_Sleeping = true; }
-
-        public void WakeUp() { m_Sleeping = false; }
-
-        public bool IsSleeping() { return m_Sleeping; }
-
-        /// Impulse and VelocityChange change the velocity at once (an impulse divided by the mass); Force and Acceleration are stored.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
-            switch (mode)
-            {
-                case ForceMode.Impulse: velocity += force / mass; break;
-                case ForceMode.VelocityChange: velocity += force; break;
-                case ForceMode.Acceleration: m_Force += force * mass; break;
-                default: m_Force += force; break;
-            }
-        }
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(transform.TransformDirection(force), mode);
+            apply(ref velocity, ref m_Force, force, mode);
         }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
@@ -85,20 +44,21 @@ namespace UnityEngine
             AddForce(force, mode);
         }
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            apply(ref angularVelocity, ref m_Torque, transform.TransformDirection(torque), mode);
+        }
+
+        /// Impulse and VelocityChange change the velocity at once (an impulse divided by the mass); Force and Acceleration are stored.
+        private void apply(ref Vector3 rate, ref Vector3 accumulated, Vector3 amount, ForceMode mode)
         {
             switch (mode)
             {
-                case ForceMode.Impulse: angularVelocity += torque / mass; break;
-                case ForceMode.VelocityChange: angularVelocity += torque; break;
-                case ForceMode.Acceleration: m_Torque += torque * mass; break;
-                default: m_Torque += torque; break;
+                case ForceMode.Impulse: rate += amount / mass; break;
+                case ForceMode.VelocityChange: rate += amount; break;
+                case ForceMode.Acceleration: accumulated += amount * mass; break;
+                default: accumulated += amount; break;
             }
-        }
-
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            AddTorque(transform.TransformDirection(torque), mode);
         }
 
         public Vector3 GetAccumulatedForce() { return m_Force; }
@@ -112,10 +72,6 @@ namespace UnityEngine
         public bool isTrigger;
 
         public Collider() { }
-
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
     public class BoxCollider : Collider
@@ -125,21 +81,9 @@ namespace UnityEngine
 
         public BoxCollider() { }
 
-        public override Bounds bounds
+        public Bounds bounds
         {
-            get
-            {
-                Vector3 min = Vector3.zero;
-                Vector3 max = Vector3.zero;
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = center + new Vector3(((i & 1) == 0 ? -0.5f : 0.5f) * size.x, ((i & 2) == 0 ? -0.5f : 0.5f) * size.y, ((i & 4) == 0 ? -0.5f : 0.5f) * size.z);
-                    Vector3 world = transform.TransformPoint(corner);
-                    min = i == 0 ? world : Vector3.Min(min, world);
-                    max = i == 0 ? world : Vector3.Max(max, world);
-                }
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
+            get { return transform.boundsToWorld(center - size * 0.5f, center + size * 0.5f); }
         }
     }
 
@@ -155,11 +99,7 @@ namespace UnityEngine
         public Rigidbody connectedBody;
         public Vector3 anchor;
         public Vector3 connectedAnchor;
-        public Vector3 axis = Vector3.right;
         public bool autoConfigureConnectedAnchor = true;
-        public float breakForce = float.PositiveInfinity;
-        public float breakTorque = float.PositiveInfinity;
-        public bool enableCollision;
         public bool enablePreprocessing = true;
 
         public Joint() { }
@@ -167,7 +107,6 @@ namespace UnityEngine
 
     public class CharacterJoint : Joint
     {
-        public Vector3 swingAxis = Vector3.up;
         public SoftJointLimit lowTwistLimit;
         public SoftJointLimit highTwistLimit;
         public SoftJointLimit swing1Limit;
@@ -185,9 +124,6 @@ namespace UnityEngine
     public class SpringJoint : Joint
     {
         public float spring = 10f;
-        public float damper = 0.2f;
-        public float minDistance;
-        public float maxDistance;
 
         public SpringJoint() { }
     }
@@ -196,17 +132,11 @@ namespace UnityEngine
     {
         public Vector3 point;
         public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
-        public float separation;
 
-        public ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider, float separation)
+        public ContactPoint(Vector3 point, Vector3 normal)
         {
             this.point = point;
             this.normal = normal;
-            this.thisCollider = thisCollider;
-            this.otherCollider = otherCollider;
-            this.separation = separation;
         }
     }
 
@@ -215,17 +145,11 @@ namespace UnityEngine
     {
         public Collider collider;
         public Rigidbody rigidbody;
-        public Vector3 relativeVelocity;
-        public Vector3 impulse;
         public ContactPoint[] contacts = new ContactPoint[0];
 
         public Collision() { }
 
         public GameObject gameObject { get { return collider != null ? collider.gameObject : rigidbody != null ? rigidbody.gameObject : null; } }
-
-        public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
-
-        public int contactCount { get { return contacts.Length; } }
 
         public ContactPoint GetContact(int index) { return contacts[index]; }
     }
@@ -236,17 +160,11 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         private static readonly HashSet<KeyValuePair<Collider, Collider>> ignoredPairs = new HashSet<KeyValuePair<Collider, Collider>>();
 

@@ -10,49 +10,22 @@ namespace UnityEngine
     {
         public Shader() { }
 
-        public static Shader Find(string name)
-        {
-            Shader shader = new Shader();
-            shader.name = name;
-            return shader;
-        }
-
         public static void WarmupAllShaders() { }
-
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
     }
 
     public class Material : Object
     {
         private Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        private Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-        private Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
         private Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        private HashSet<string> m_Keywords = new HashSet<string>();
-
-        public Shader shader;
-        public int renderQueue = -1;
 
         public Material() { }
-
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
 
         public Material(Material source)
         {
             name = source.name;
-            shader = source.shader;
-            renderQueue = source.renderQueue;
             m_Floats = new Dictionary<string, float>(source.m_Floats);
-            m_Colors = new Dictionary<string, Color>(source.m_Colors);
-            m_Vectors = new Dictionary<string, Vector4>(source.m_Vectors);
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
-            m_Keywords = new HashSet<string>(source.m_Keywords);
         }
-
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
@@ -60,26 +33,14 @@ namespace UnityEngine
 
         public float GetFloat(string name) { float value; return m_Floats.TryGetValue(name, out value) ? value : 0f; }
 
-        public void SetColor(string name, Color value) { m_Colors[name] = value; }
-
-        public Color GetColor(string name) { Color value; return m_Colors.TryGetValue(name, out value) ? value : new Color(0f, 0f, 0f, 0f); }
-
-        public void SetVector(string name, Vector4 value) { m_Vectors[name] = value; }
-
-        public Vector4 GetVector(string name) { Vector4 value; return m_Vectors.TryGetValue(name, out value) ? value : Vector4.zero; }
-
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
 
         public Texture GetTexture(string name) { Texture value; return m_Textures.TryGetValue(name, out value) ? value : null; }
-
-        public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -107,10 +68,6 @@ namespace UnityEngine
             format = textureFormat;
             m_Pixels = new Color32[width * height];
         }
-
-        public Color GetPixel(int x, int y) { return m_Pixels[y * width + x]; }
-
-        public void SetPixel(int x, int y, Color color) { m_Pixels[y * width + x] = color; }
 
         public Color[] GetPixels()
         {
@@ -371,12 +328,6 @@ namespace UnityEngine
             this.height = height;
             this.depth = depth;
         }
-
-        public bool Create() { return true; }
-
-        public void Release() { }
-
-        public bool IsCreated() { return true; }
     }
 
     public static class Graphics

@@ -10,9 +10,6 @@ namespace UnityEngine.Audio
 
         public AudioMixer() { }
 
-        /// The snapshot the mixer last transitioned to.
-        public AudioMixerSnapshot currentSnapshot { get; internal set; }
-
         public bool SetFloat(string name, float value)
         {
             m_Parameters[name] = value;
@@ -30,7 +27,7 @@ namespace UnityEngine.Audio
             AudioMixerSnapshot snapshot;
             if (!m_Snapshots.TryGetValue(name, out snapshot))
             {
-                snapshot = new AudioMixerSnapshot(this);
+                snapshot = new AudioMixerSnapshot();
                 snapshot.name = name;
                 m_Snapshots[name] = snapshot;
             }
@@ -41,25 +38,5 @@ namespace UnityEngine.Audio
     public class AudioMixerSnapshot : Object
     {
         public AudioMixerSnapshot() { }
-
-        internal AudioMixerSnapshot(AudioMixer mixer)
-        {
-            audioMixer = mixer;
-        }
-
-        public AudioMixer audioMixer { get; private set; }
-
-        public void TransitionTo(float timeToReach)
-        {
-            if (audioMixer != null)
-            {
-                audioMixer.currentSnapshot = this;
-            }
-        }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixerGroup() { }
     }
 }

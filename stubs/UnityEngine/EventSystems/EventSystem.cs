@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (Unity UI): UIBehaviour, EventSystem, BaseRaycaster.
+// Stand-in for UnityEngine.EventSystems (Unity UI): UIBehaviour, EventSystem.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -10,15 +10,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-
-        private GameObject selected;
-
-        public GameObject currentSelectedGameObject { get { return selected; } }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            this.selected = selected;
-        }
 
         public bool IsPointerOverGameObject()
         {
@@ -34,9 +25,5 @@ namespace UnityEngine.EventSystems
         {
             if (current == this) current = null;
         }
-    }
-
-    public abstract class BaseRaycaster : UIBehaviour
-    {
     }
 }

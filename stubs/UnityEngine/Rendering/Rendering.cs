@@ -1,11 +1,9 @@
 // Stand-in for UnityEngine.Rendering (the Unity engine): rendering enums.
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 
-    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided }
+    public enum LightProbeUsage { Off, BlendProbes }
 
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
-
-    public enum IndexFormat { UInt16, UInt32 }
+    public enum ReflectionProbeUsage { Off, BlendProbes }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine.SceneManagement
     internal sealed class SceneData
     {
         public string name;
-        public int buildIndex;
     }
 
     public struct Scene
@@ -22,11 +21,6 @@ namespace UnityEngine.SceneManagement
         {
             get { return data != null ? data.name : null; }
         }
-
-        public int buildIndex
-        {
-            get { return data != null ? data.buildIndex : -1; }
-        }
     }
 
     public static class SceneManager
@@ -38,9 +32,8 @@ namespace UnityEngine.SceneManagement
             public AsyncOperation operation;
         }
 
-        internal static SceneData activeSceneData = new SceneData { name = "Startup", buildIndex = 0 };
-        internal static readonly SceneData dontDestroyOnLoadScene = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
-        static readonly List<string> sceneNames = new List<string> { "Startup" };
+        internal static SceneData activeSceneData = new SceneData { name = "Startup" };
+        internal static readonly SceneData dontDestroyOnLoadScene = new SceneData { name = "DontDestroyOnLoad" };
         static readonly List<PendingLoad> pending = new List<PendingLoad>();
 
         public static Scene GetActiveScene()
@@ -53,24 +46,9 @@ namespace UnityEngine.SceneManagement
             queue(sceneName, Time.frameCount - 1);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(nameOf(sceneBuildIndex));
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return queue(sceneName, Time.frameCount);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(nameOf(sceneBuildIndex));
-        }
-
-        static string nameOf(int index)
-        {
-            return index < sceneNames.Count ? sceneNames[index] : "Scene" + index;
         }
 
         static AsyncOperation queue(string sceneName, int frame)
@@ -96,13 +74,7 @@ namespace UnityEngine.SceneManagement
                         go.destroyNow();
                     }
                 }
-                int index = sceneNames.IndexOf(load.name);
-                if (index < 0)
-                {
-                    sceneNames.Add(load.name);
-                    index = sceneNames.Count - 1;
-                }
-                activeSceneData = new SceneData { name = load.name, buildIndex = index };
+                activeSceneData = new SceneData { name = load.name };
                 load.operation.m_Progress = 1f;
                 load.operation.m_IsDone = true;
             }
@@ -111,9 +83,7 @@ namespace UnityEngine.SceneManagement
         internal static void reset()
         {
             pending.Clear();
-            sceneNames.Clear();
-            sceneNames.Add("Startup");
-            activeSceneData = new SceneData { name = "Startup", buildIndex = 0 };
+            activeSceneData = new SceneData { name = "Startup" };
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI (Unity UI): ScrollRect and the layout groups, as plain values.
+// Stand-in for UnityEngine.UI (Unity UI): ScrollRect and VerticalLayoutGroup, as plain values.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -31,16 +31,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class LayoutGroup : UIBehaviour
-    {
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing;
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public class VerticalLayoutGroup : UIBehaviour
     {
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.UI (Unity UI): Selectable, Navigation, Button.
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,10 +8,7 @@ namespace UnityEngine.UI
         public enum Mode
         {
             None = 0,
-            Horizontal = 1,
-            Vertical = 2,
-            Automatic = 3,
-            Explicit = 4
+            Automatic = 3
         }
 
         public Mode mode;
@@ -20,19 +16,10 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public bool interactable = true;
         public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
-        }
     }
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
-
-        [NoClone] public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 }

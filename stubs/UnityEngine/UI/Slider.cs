@@ -51,22 +51,17 @@ namespace UnityEngine.UI
         public float value
         {
             get { return m_Value; }
-            set { Set(value, true); }
+            set { Set(value); }
         }
 
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
-        private void Set(float input, bool sendCallback)
+        private void Set(float input)
         {
             float newValue = Mathf.Clamp01(input);
             if (m_Value == newValue) return;
             m_Value = newValue;
-            if (sendCallback) onValueChanged.Invoke(newValue);
+            onValueChanged.Invoke(newValue);
         }
     }
 }
