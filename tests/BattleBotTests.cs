@@ -11,8 +11,6 @@ public class BattleBotTests : GameTest
     public BattleBotTests()
     {
         Boot();
-        BattleScene.AddWeapon("Sword");
-        BattleScene.AddWeapon("Bow", true);
     }
 
     private static void place(CharacterControl character, float x)
@@ -24,7 +22,7 @@ public class BattleBotTests : GameTest
     public void MeleeBotClosesInAndSpinsRangedBotKeepsItsDistanceAndFires()
     {
         BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle,
-            BattleScene.Fighter(1, 0), BattleScene.Fighter(0, 1, "Sword"), BattleScene.Fighter(0, 1, "Bow"));
+            BattleScene.Fighter(1, 0), BattleScene.Fighter(0, 1, "Paladin's Sword"), BattleScene.Fighter(0, 1, "Hunter's Bow"));
         CharacterControl player = BattleScene.Character(0);
         BotControl melee = BattleScene.Character(1).GetComponent<BotControl>();
         BotControl ranged = BattleScene.Character(2).GetComponent<BotControl>();
@@ -41,7 +39,7 @@ public class BattleBotTests : GameTest
         Assert.True(ranged.fire);
 
         place(BattleScene.Character(1), 5f);
-        EngineLoop.RunFrames(60);
+        EngineLoop.RunFrames(130);
         Assert.NotEqual(0f, melee.spin);
         Assert.True(BattleScene.Character(1).GetRootRb().GetAccumulatedTorque() != Vector3.zero);
         Assert.NotNull(GameObject.Find("Projectile(Clone)"));
@@ -65,7 +63,7 @@ public class BattleBotTests : GameTest
     [Fact]
     public void BotReactsToHitsAndBacksAwayFromSceneryAndTargets()
     {
-        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(0, 1, "Sword"));
+        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(0, 1, "Paladin's Sword"));
         CharacterControl bot = BattleScene.Character(1);
         BotControl control = bot.GetComponent<BotControl>();
         place(BattleScene.Character(0), 10f);

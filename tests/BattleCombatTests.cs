@@ -12,8 +12,6 @@ public class BattleCombatTests : GameTest
     public BattleCombatTests()
     {
         Boot();
-        BattleScene.AddWeapon("Sword");
-        BattleScene.AddArmor("Plate");
     }
 
     private static List<CharacterControl> begin(BattleControl.BattleType type, params Loadout[] loadouts)
@@ -31,12 +29,14 @@ public class BattleCombatTests : GameTest
     [Fact]
     public void WeaponHitDamagesTheStruckBoneAndNotTheWeapon()
     {
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1));
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 1));
         Transform damageText = GameObject.Find("UI/Canvas/DamageText").transform;
+        // The shipped base body gives the arms, which the code gives no collider of its own, theirs.
+        Assert.Single(BattleScene.Bone(c[1], "LowerArm_R").GetComponents<BoxCollider>());
 
         BattleScene.Collide(BattleScene.Bone(c[0], "Weapon_R"), BattleScene.Bone(c[1], "Chest"), Vector3.zero, Vector3.right);
 
-        Assert.Equal(25, health(c[1], "Chest"));
+        Assert.Equal(30, health(c[1], "Chest"));
         Assert.Equal(50, health(c[0], "Weapon_R"));
         Assert.Equal(2, damageText.childCount);
         Assert.Equal(0.25f, Time.timeScale);
@@ -47,28 +47,30 @@ public class BattleCombatTests : GameTest
     public void ArmourTakesDamageFirstThenBreaksAndUncoversTheLimb()
     {
         Loadout target = BattleScene.Fighter(2, 1);
-        target.SetHeadArmor("Plate");
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), target);
+        target.SetHeadArmor("Paladin's Armor");
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), target);
         BoneControl head = BattleScene.Bone(c[1], "Head");
-        Assert.Equal(2, head.GetComponents<BoxCollider>().Length);
+        Assert.Equal(3, head.GetComponents<BoxCollider>().Length);
 
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
-        Assert.Equal(5, health(c[1], "Head"));
+        BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
+        Assert.Equal(10, health(c[1], "Head"));
         Assert.Equal(50, health(c[1], "Head", 1));
 
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
         Assert.Equal(1, head.curBodyPartLayerCount);
         Assert.Equal(50, health(c[1], "Head"));
         Assert.True(c[1].GetIsAlive());
-        Assert.Single(head.GetComponents<BoxCollider>());
+        Assert.Equal(2, head.GetComponents<BoxCollider>().Length);
         Assert.NotNull(GameObject.Find("ArmorBreakEffect(Clone)"));
     }
 
     [Fact]
     public void CutLimbFallsOffWithTheLimbsBelowItAndTheFighterLives()
     {
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1));
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 1));
 
+        BattleScene.Hit(c[0], "Weapon_R", c[1], "UpperLeg_L");
         BattleScene.Hit(c[0], "Weapon_R", c[1], "UpperLeg_L");
         BattleScene.Hit(c[0], "Weapon_R", c[1], "UpperLeg_L");
         EngineLoop.RunFrames(20);
@@ -83,8 +85,9 @@ public class BattleCombatTests : GameTest
     [Fact]
     public void VitalBoneKillsTheFighterAndEndsTheBattleForTheLastTeam()
     {
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(0, 1), BattleScene.Fighter(0, 1));
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(0, 1), BattleScene.Fighter(0, 1));
 
+        BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
         Assert.False(c[1].GetIsAlive());
@@ -93,6 +96,7 @@ public class BattleCombatTests : GameTest
         Assert.False(GameObject.Find("UI/Canvas/PlayerMarkers").transform.GetChild(2).gameObject.activeSelf);
         Assert.False(GameObject.Find("UI/Canvas/BattleOverBanner").activeSelf);
 
+        BattleScene.Hit(c[0], "Weapon_R", c[2], "Chest");
         BattleScene.Hit(c[0], "Weapon_R", c[2], "Chest");
         BattleScene.Hit(c[0], "Weapon_R", c[2], "Chest");
         EngineLoop.RunFrames(200);
@@ -104,10 +108,12 @@ public class BattleCombatTests : GameTest
     [Fact]
     public void FreeForAllWinnerIsTheLastFighterStanding()
     {
-        List<CharacterControl> c = begin(BattleControl.BattleType.FreeForAll, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 0), BattleScene.Fighter(3, 0));
+        List<CharacterControl> c = begin(BattleControl.BattleType.FreeForAll, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 0), BattleScene.Fighter(3, 0));
 
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
+        BattleScene.Hit(c[0], "Weapon_R", c[1], "Head");
+        BattleScene.Hit(c[0], "Weapon_R", c[2], "Head");
         BattleScene.Hit(c[0], "Weapon_R", c[2], "Head");
         BattleScene.Hit(c[0], "Weapon_R", c[2], "Head");
         EngineLoop.RunFrames(200);
@@ -118,10 +124,10 @@ public class BattleCombatTests : GameTest
 
     [Theory]
     [InlineData(BattleControl.BattleType.TeamBattle, 50)]
-    [InlineData(BattleControl.BattleType.FreeForAll, 25)]
+    [InlineData(BattleControl.BattleType.FreeForAll, 30)]
     public void SameTeamHitsCountOnlyInFreeForAll(BattleControl.BattleType type, int chestHealth)
     {
-        List<CharacterControl> c = begin(type, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 0), BattleScene.Fighter(3, 1));
+        List<CharacterControl> c = begin(type, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 0), BattleScene.Fighter(3, 1));
 
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Chest");
 
@@ -134,9 +140,9 @@ public class BattleCombatTests : GameTest
     [InlineData(ItemCreator.ProjectileType.Magic)]
     public void FiredProjectileDamagesTheBoneItHitsAndSticksBouncesOrBurstsByType(ItemCreator.ProjectileType type)
     {
-        BattleScene.AddWeapon("Launcher", true, type);
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Launcher"), BattleScene.Fighter(2, 1));
-        EngineLoop.RunFrames(40);
+        ItemDatabase.instance.weaponDictionary["Human"]["Hunter's Bow"].projectileType = type;
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Hunter's Bow"), BattleScene.Fighter(2, 1));
+        EngineLoop.RunFrames(130);
         Input.SetKey(KeyCode.E, true);
         EngineLoop.RunFrames(2);
         Input.SetKey(KeyCode.E, false);
@@ -147,7 +153,7 @@ public class BattleCombatTests : GameTest
         BattleScene.Collide(shot.GetComponent<ProjectileControl>(), chest, chest.position, Vector3.left);
         EngineLoop.Frame();
 
-        Assert.Equal(35, health(c[1], "Chest"));
+        Assert.Equal(30, health(c[1], "Chest"));
         Assert.Equal(type == ItemCreator.ProjectileType.Sharp, shot != null && shot.transform.parent == chest);
         Assert.Equal(type == ItemCreator.ProjectileType.Blunt, shot != null && shot.GetComponent<Rigidbody>() != null && shot.GetComponent<Rigidbody>().velocity.magnitude < 10f);
         Assert.Equal(type == ItemCreator.ProjectileType.Magic, shot == null);
@@ -157,7 +163,7 @@ public class BattleCombatTests : GameTest
     [Fact]
     public void WeaponOnWeaponOnlyBlocks()
     {
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1, "Sword"));
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 1, "Paladin's Sword"));
 
         BattleScene.Hit(c[0], "Weapon_R", c[1], "Weapon_R");
 

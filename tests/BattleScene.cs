@@ -11,8 +11,8 @@ using Xunit;
 /// <summary>
 /// Builds the Battle scene's objects that BattleControl, UIControl and CameraControl find (Main Camera with its
 /// effects and AudioListener, TrailControl, the UI root with the HUD templates, banners, pause menu and key counter,
-/// BattleControl last), starts battles the way the game does, test items put straight into ItemDatabase, and
-/// collisions sent to the game's OnCollisionEnter as the engine does.
+/// BattleControl last), starts battles the way the game does with the shipped items, and collisions sent to the
+/// game's OnCollisionEnter as the engine does.
 /// </summary>
 public static class BattleScene
 {
@@ -127,70 +127,6 @@ public static class BattleScene
     }
 
     /// <summary>
-    /// Official armour with a layer on every bone: 30 health per layer (times sizeMult); the first vertex of each
-    /// armour-with-skin bone is a skin voxel in the default skin colour.
-    /// </summary>
-    public static Armor AddArmor(string name)
-    {
-        Transform[] bones = rigBones();
-        Armor armor = new Armor { itemName = name, uniqueName = name, isOfficialItem = true, armatureName = "Human" };
-        armor.stats.maxHealth = 30;
-        armor.stats.curHealth = 30;
-        armor.meshData = new MeshData[bones.Length];
-        armor.meshDataArmorWithSkin = new MeshData[bones.Length];
-        for (int i = 0; i < bones.Length; i++)
-        {
-            armor.meshData[i] = box(bones[i].position, i, 1.5f);
-            armor.meshDataArmorWithSkin[i] = box(bones[i].position, i, 1.5f);
-            armor.meshDataArmorWithSkin[i].vertexColors[0] = ItemCreator.defaultSkinColor;
-            armor.meshDataArmorWithSkin[i].skinVertexIndices.Add(0);
-        }
-        for (int i = 0; i < 3; i++)
-        {
-            armor.thumbnails.Add(new byte[1]);
-            armor.isUnlocked.Add(true);
-        }
-        ItemDatabase.instance.armorDictionary["Human"].Add(name, armor);
-        return armor;
-    }
-
-    /// <summary>
-    /// Official weapon, set up as Import sets an exported one (stats carry type and handedness): 25 melee damage. A
-    /// ranged one fires along its bone's +y from a "Projectile" mesh with one hit box, for 15 damage.
-    /// </summary>
-    public static Weapon AddWeapon(string name, bool ranged = false, ItemCreator.ProjectileType projectileType = ItemCreator.ProjectileType.Sharp, bool twoHanded = false)
-    {
-        Weapon weapon = new Weapon { itemName = name, uniqueName = name, isOfficialItem = true, armatureName = "Human", isRanged = ranged, isTwoHanded = twoHanded };
-        weapon.stats.itemType = ItemCreator.ItemType.Weapon;
-        weapon.stats.isRanged = ranged;
-        weapon.stats.isTwoHanded = twoHanded;
-        weapon.stats.meleeDamage = 25;
-        weapon.stats.rangedDamage = 15;
-        weapon.stats.reloadTime = 0.5f;
-        Vector3 weaponPos = Rig.Build("Human").transform.Find("Secondary Bones/Weapon_R").position;
-        weapon.meshData = new MeshData[] { box(weaponPos, 0, 1f) };
-        weapon.meshData[0].boneName = "Weapon_R";
-        weapon.showWeaponTrail = true;
-        weapon.trailStartPos = Vector3.zero;
-        weapon.trailEndPos = new Vector3(0f, 8f, 0f);
-        if (ranged)
-        {
-            MeshData projectile = box(weaponPos + new Vector3(0f, 4f, 0f), 0, 0.5f);
-            projectile.boneName = "Projectile";
-            weapon.meshData = new MeshData[] { weapon.meshData[0], projectile };
-            weapon.projectileType = projectileType;
-            weapon.firingStyle = ItemCreator.FiringStyle.Bow;
-            weapon.firingDirection = Vector3.up;
-            weapon.projectileCenter = weaponPos + new Vector3(0f, 4f, 0f);
-            weapon.projectileCollider = new BoxColliderData(weaponPos + new Vector3(0f, 4f, 0f), Vector3.one, false);
-        }
-        weapon.thumbnails.Add(new byte[1]);
-        weapon.isUnlocked.Add(true);
-        ItemDatabase.instance.weaponDictionary["Human"].Add(name, weapon);
-        return weapon;
-    }
-
-    /// <summary>
     /// Delivers a contact to a private OnCollisionEnter as the physics engine does; the collision's gameObject is the
     /// other body.
     /// </summary>
@@ -214,33 +150,6 @@ public static class BattleScene
         BoneControl bone = Bone(a, boneA);
         Collide(bone, Bone(b, boneB), bone.transform.position, Vector3.right);
         EngineLoop.RunFrames(20);
-    }
-
-    private static Transform[] rigBones()
-    {
-        Rigidbody[] rbs = Rig.Build("Human").transform.Find("Armature").GetChild(0).GetComponentsInChildren<Rigidbody>(true);
-        return Array.ConvertAll(rbs, x => x.transform);
-    }
-
-    /// <summary>
-    /// One quad of mesh data bound to a bone, with its outline pushed out and one collider box.
-    /// </summary>
-    private static MeshData box(Vector3 center, int boneIndex, float size)
-    {
-        MeshData data = new MeshData();
-        Vector3[] corners = { new Vector3(-1, -1, 0), new Vector3(-1, 1, 0), new Vector3(1, 1, 0), new Vector3(1, -1, 0) };
-        foreach (Vector3 corner in corners)
-        {
-            data.vertices.Add(center + corner * size);
-            data.outlineVertices.Add(center + corner * (size + 1f));
-            data.normals.Add(-Vector3.forward);
-            data.vertexColors.Add(new Color32(90, 90, 90, 255));
-            data.uvs.Add(Vector2.zero);
-            data.boneWeights.Add(new BoneWeight { boneIndex0 = boneIndex, weight0 = 1f });
-        }
-        data.triangles.AddRange(new[] { 0, 1, 2, 0, 2, 3 });
-        data.boxColliderData.Add(new BoxColliderData(Vector3.zero, Vector3.one * size * 2f, false));
-        return data;
     }
 
     private static void banner(Transform canvas, string name)

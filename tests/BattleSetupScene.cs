@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Builds the BattleSetup scene's objects that BattleSetupControl finds (UI, cameras, the control with its
-/// thumbnail camera), and official test items put straight into ItemDatabase.
+/// thumbnail camera).
 /// </summary>
 public static class BattleSetupScene
 {
@@ -91,37 +91,6 @@ public static class BattleSetupScene
     public static GameObject Find(string path)
     {
         return GameObject.Find("UI").transform.Find(path).gameObject;
-    }
-
-    public static Armor AddArmor(string name, bool unlocked = true)
-    {
-        Armor armor = new Armor { itemName = name, uniqueName = name, isOfficialItem = true, armatureName = "Human" };
-        armor.meshData = new MeshData[32];
-        armor.meshDataArmorWithSkin = new MeshData[32];
-        for (int i = 0; i < armor.meshData.Length; i++)
-        {
-            armor.meshData[i] = new MeshData();
-            armor.meshDataArmorWithSkin[i] = new MeshData();
-        }
-        for (int i = 0; i < 3; i++)
-        {
-            armor.thumbnails.Add(new byte[1]);
-            armor.isUnlocked.Add(unlocked);
-        }
-        ItemDatabase.instance.armorDictionary["Human"].Add(name, armor);
-        return armor;
-    }
-
-    public static Weapon AddWeapon(string name, bool twoHanded, bool unlocked = true)
-    {
-        Weapon weapon = new Weapon { itemName = name, uniqueName = name, isOfficialItem = true, armatureName = "Human", isTwoHanded = twoHanded };
-        weapon.stats.itemType = ItemCreator.ItemType.Weapon;
-        weapon.stats.isTwoHanded = twoHanded;
-        weapon.meshData = new MeshData[] { new MeshData() };
-        weapon.thumbnails.Add(new byte[1]);
-        weapon.isUnlocked.Add(unlocked);
-        ItemDatabase.instance.weaponDictionary["Human"].Add(name, weapon);
-        return weapon;
     }
 
     private static void panelTemplate(Transform parent)

@@ -99,9 +99,9 @@ public class BattleSetupTests : GameTest
         Transform skinMenu = BattleSetupScene.Find("Canvas/CharacterEditMenu/SkinColor_Menu").transform;
 
         control.EditCharacter(BattleSetupScene.Panel(1, "Edit_Button").gameObject);
-        equip(control, menu, "WeaponR", "Claymore");
-        equip(control, menu, "WeaponL", "Sword");
-        equip(control, menu, "Head", "Helm");
+        equip(control, menu, "WeaponR", "Paladin's Claymore");
+        equip(control, menu, "WeaponL", "Paladin's Sword");
+        equip(control, menu, "Head", "Paladin's Armor");
         EngineLoop.Frame();
         control.RemoveItem(BattleSetupScene.Find("Canvas/CharacterEditMenu/EquippedItems_Menu/Item_List/Head"));
         for (int i = 0; i < 3; i++)
@@ -115,7 +115,7 @@ public class BattleSetupTests : GameTest
         EngineLoop.Frame();
 
         Loadout loadout = BattleSetupControl.loadouts[1];
-        Assert.Equal(new[] { "No Armor", null, "Sword" }, new[] { loadout.headArmor, loadout.weaponR, loadout.weaponL });
+        Assert.Equal(new[] { "No Armor", null, "Paladin's Sword" }, new[] { loadout.headArmor, loadout.weaponR, loadout.weaponL });
         Assert.Equal(new Color32(10, 20, 30, 255), loadout.skinColor);
         Transform equipped = BattleSetupScene.Find("Canvas/CharacterEditMenu/EquippedItems_Menu/Item_List").transform;
         Assert.Equal(new[] { "Head", "UpperBody", "LowerBody", "WeaponL" }, childNames(equipped, 1));
@@ -142,12 +142,12 @@ public class BattleSetupTests : GameTest
     {
         BattleSetupControl control = open(BattleControl.BattleMode.Singleplayer);
         control.EditCharacter(BattleSetupScene.Panel(0, "Edit_Button").gameObject);
-        equip(control, BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Human").transform, "Head", "Helm");
+        equip(control, BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Human").transform, "Head", "Paladin's Armor");
 
         control.StopEditingCharacter();
         GameProgressControl.LoadProgress();
 
-        Assert.Equal("Helm", GameProgressControl.gameProgress.singleplayerLoadout.headArmor);
+        Assert.Equal("Paladin's Armor", GameProgressControl.gameProgress.singleplayerLoadout.headArmor);
         Assert.True(BattleSetupScene.Find("Canvas_ItemChests").activeSelf);
     }
 
@@ -161,9 +161,15 @@ public class BattleSetupTests : GameTest
         {
             control.RandomizeCurrentCharacterLoadout();
             Loadout loadout = BattleSetupControl.loadouts[0];
-            Assert.Equal(new[] { "Helm", "Helm", "Helm" }, new[] { loadout.headArmor, loadout.upperBodyArmor, loadout.lowerBodyArmor });
-            Assert.Contains(loadout.weaponR, new[] { "Sword", "Claymore" });
-            Assert.Equal(loadout.weaponR == "Sword" ? "Sword" : null, loadout.weaponL);
+            string[] armor = { loadout.headArmor, loadout.upperBodyArmor, loadout.lowerBodyArmor };
+            for (int slot = 0; slot < 3; slot++)
+            {
+                Assert.True(armor[slot] != "No Armor" && ItemDatabase.instance.armorDictionary["Human"][armor[slot]].isUnlocked[slot]);
+            }
+            Weapon weaponR = ItemDatabase.instance.weaponDictionary["Human"][loadout.weaponR];
+            Assert.True(weaponR.isUnlocked[0]);
+            Assert.Equal(weaponR.isTwoHanded, loadout.weaponL == null);
+            Assert.True(loadout.weaponL == null || ItemDatabase.instance.weaponDictionary["Human"][loadout.weaponL].isUnlocked[0]);
         }
     }
 
@@ -174,8 +180,8 @@ public class BattleSetupTests : GameTest
         Transform menu = BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Human").transform;
         TMP_InputField input = BattleSetupScene.Find("Canvas/CharacterEditMenu/SaveLoadout_Popup/LoadoutName_Input").GetComponent<TMP_InputField>();
         control.EditCharacter(BattleSetupScene.Panel(0, "Edit_Button").gameObject);
-        equip(control, menu, "WeaponR", "Claymore");
-        equip(control, menu, "Head", "Helm");
+        equip(control, menu, "WeaponR", "Paladin's Claymore");
+        equip(control, menu, "Head", "Paladin's Armor");
 
         control.ToggleSaveLoadoutPopup();
         input.text = "Knight";
@@ -185,9 +191,9 @@ public class BattleSetupTests : GameTest
 
         Assert.True(input.transform.parent.gameObject.activeSelf);
         Assert.True(input.transform.parent.Find("Save_Button").GetComponent<CanvasGroup>().interactable);
-        Assert.DoesNotContain("Claymore", File.ReadAllText(Path.Combine(dataFolder, "Loadouts", "Human", "Knight.fh2l")));
+        Assert.DoesNotContain("Paladin's Claymore", File.ReadAllText(Path.Combine(dataFolder, "Loadouts", "Human", "Knight.fh2l")));
         Loadout saved = ItemCreator.ImportLoadout("Human", "Knight", "fh2l");
-        Assert.Equal(new[] { "Helm", "Claymore", "Helm", "Claymore" }, new[] { saved.headArmor, saved.weaponR, saved.headArmorName, saved.weaponRName });
+        Assert.Equal(new[] { "Paladin's Armor", "Paladin's Claymore", "Paladin's Armor", "Paladin's Claymore" }, new[] { saved.headArmor, saved.weaponR, saved.headArmorName, saved.weaponRName });
         Assert.True(new Texture2D(2, 2).LoadImage(saved.thumbnail));
 
         control.RemoveItem(BattleSetupScene.Find("Canvas/CharacterEditMenu/EquippedItems_Menu/Item_List/WeaponR"));
@@ -196,7 +202,7 @@ public class BattleSetupTests : GameTest
 
         Assert.True(menu.Find("Loadout_Menu").gameObject.activeSelf);
         Assert.False(menu.Find("Item_Menu").gameObject.activeSelf);
-        Assert.Equal(new[] { "Helm", "Claymore" }, new[] { BattleSetupControl.loadouts[0].headArmor, BattleSetupControl.loadouts[0].weaponR });
+        Assert.Equal(new[] { "Paladin's Armor", "Paladin's Claymore" }, new[] { BattleSetupControl.loadouts[0].headArmor, BattleSetupControl.loadouts[0].weaponR });
     }
 
     [Theory]
@@ -216,8 +222,8 @@ public class BattleSetupTests : GameTest
     }
 
     [Theory]
-    [InlineData("Helm", "Claymore", "Helm", "Claymore")]
-    [InlineData("Crown", "Glaive", "No Armor", null)]
+    [InlineData("Paladin's Armor", "Paladin's Claymore", "Paladin's Armor", "Paladin's Claymore")]
+    [InlineData("Knight's Armor", "Knight's Hammer", "No Armor", null)]
     [InlineData("Ghost", "Ghost", "No Armor", null)]
     public void LoadLoadoutAppliesOnlyUnlockedKnownItems(string head, string weaponR, string expectedHead, string expectedWeaponR)
     {
@@ -268,20 +274,26 @@ public class BattleSetupTests : GameTest
 
         control.OpenItemChest(chest);
         Assert.True(chest.transform.Find("Item").gameObject.activeSelf);
-        Assert.Equal("Crown", text(chest.transform.Find("Item/Name")));
+        Assert.Equal("Knight's Armor", text(chest.transform.Find("Item/Name")));
         control.CloseItemChest(chest);
         control.EditCharacter(BattleSetupScene.Panel(0, "Edit_Button").gameObject);
         EngineLoop.Frame();
         GameProgressControl.LoadProgress();
 
-        Assert.True(ItemDatabase.instance.armorDictionary["Human"]["Crown"].isUnlocked[0]);
-        Assert.Contains("Crown", GameProgressControl.gameProgress.unlockedHeadArmor);
+        Assert.True(ItemDatabase.instance.armorDictionary["Human"]["Knight's Armor"].isUnlocked[0]);
+        Assert.Contains("Knight's Armor", GameProgressControl.gameProgress.unlockedHeadArmor);
         Assert.Equal(9, GameProgressControl.gameProgress.keyCount);
         Assert.Equal("9", text(BattleSetupScene.Find("Canvas_ItemChests/KeyCount/Text").transform));
         Assert.True(chest.transform.Find("Chest").gameObject.activeSelf);
         Assert.False(chest.transform.Find("Item").gameObject.activeSelf);
+        // The starter armours and the one just unlocked, by name.
         Transform headGrid = BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Human/Item_Menu/Viewport/Head").transform;
-        Assert.Equal(new[] { "Crown", "Helm" }, new[] { text(headGrid.GetChild(0).Find("Name")), text(headGrid.GetChild(1).Find("Name")) });
+        string[] names = new string[headGrid.childCount];
+        for (int i = 0; i < names.Length; i++)
+        {
+            names[i] = text(headGrid.GetChild(i).Find("Name"));
+        }
+        Assert.Equal(new[] { "Assassin's Armor", "Knight's Armor", "Mage's Armor", "Paladin's Armor", "Ranger's Armor" }, names);
     }
 
     [Theory]
@@ -292,13 +304,13 @@ public class BattleSetupTests : GameTest
         BattleSetupControl control = open(BattleControl.BattleMode.Singleplayer);
         GameObject chest = BattleSetupScene.Find("Canvas_ItemChests/ItemChests/Weapons1H");
         GameProgressControl.gameProgress.keyCount = keys;
-        ItemDatabase.instance.weaponDictionary["Human"]["Dagger"].isUnlocked[0] = nothingLocked;
+        ItemDatabase.instance.weaponDictionary["Human"]["Knight's Mace"].isUnlocked[0] = nothingLocked;
 
         control.OpenItemChest(chest);
 
         Assert.Equal(keys, GameProgressControl.gameProgress.keyCount);
-        Assert.Equal(nothingLocked, ItemDatabase.instance.weaponDictionary["Human"]["Dagger"].isUnlocked[0]);
-        Assert.DoesNotContain("Dagger", GameProgressControl.gameProgress.unlockedWeapons1H);
+        Assert.Equal(nothingLocked, ItemDatabase.instance.weaponDictionary["Human"]["Knight's Mace"].isUnlocked[0]);
+        Assert.DoesNotContain("Knight's Mace", GameProgressControl.gameProgress.unlockedWeapons1H);
         Assert.False(chest.transform.Find("Item").gameObject.activeSelf);
     }
 
@@ -327,13 +339,13 @@ public class BattleSetupTests : GameTest
     }
 
     [Theory]
-    [InlineData("Sword", "Sword", "Shield")]
-    [InlineData("Claymore", "Claymore", null)]
-    [InlineData("Unknown", null, "Shield")]
+    [InlineData("Paladin's Sword", "Paladin's Sword", "Paladin's Shield")]
+    [InlineData("Paladin's Claymore", "Paladin's Claymore", null)]
+    [InlineData("Unknown", null, "Paladin's Shield")]
     public void SetWeaponRRefusesUnknownAndTwoHandedClearsLeftHand(string weaponR, string expectedR, string expectedL)
     {
         Loadout loadout = bootWithWeapons();
-        loadout.SetWeaponL("Shield");
+        loadout.SetWeaponL("Paladin's Shield");
 
         loadout.SetWeaponR(weaponR);
 
@@ -342,9 +354,9 @@ public class BattleSetupTests : GameTest
     }
 
     [Theory]
-    [InlineData("Sword", "Shield", "Sword", "Shield")]
-    [InlineData("Claymore", "Shield", null, "Shield")]
-    [InlineData("Claymore", "Unknown", "Claymore", null)]
+    [InlineData("Paladin's Sword", "Paladin's Shield", "Paladin's Sword", "Paladin's Shield")]
+    [InlineData("Paladin's Claymore", "Paladin's Shield", null, "Paladin's Shield")]
+    [InlineData("Paladin's Claymore", "Unknown", "Paladin's Claymore", null)]
     public void SetWeaponLRefusesUnknownAndClearsTwoHandedRight(string weaponR, string weaponL, string expectedR, string expectedL)
     {
         Loadout loadout = bootWithWeapons();
@@ -360,15 +372,13 @@ public class BattleSetupTests : GameTest
     public void ArmorSettersTurnUnknownAndWeaponNamesIntoNoArmor()
     {
         Boot();
-        BattleSetupScene.AddArmor("Helm");
-        BattleSetupScene.AddWeapon("Sword", false);
         Loadout loadout = new Loadout();
 
-        loadout.SetHeadArmor("Helm");
-        loadout.SetUpperBodyArmor("Sword");
+        loadout.SetHeadArmor("Paladin's Armor");
+        loadout.SetUpperBodyArmor("Paladin's Sword");
         loadout.SetLowerBodyArmor("Unknown");
 
-        Assert.Equal("Helm", loadout.GetHeadArmor());
+        Assert.Equal("Paladin's Armor", loadout.GetHeadArmor());
         Assert.Equal("No Armor", loadout.GetUpperBodyArmor());
         Assert.Equal("No Armor", loadout.GetLowerBodyArmor());
     }
@@ -379,9 +389,6 @@ public class BattleSetupTests : GameTest
     public void EnemyRandomizeHonoursAllowFlags(bool allow)
     {
         Boot();
-        BattleSetupScene.AddArmor("Helm");
-        BattleSetupScene.AddWeapon("Sword", false);
-        BattleSetupScene.AddWeapon("Claymore", true);
         Loadout loadout = new Loadout();
 
         for (int i = 0; i < 20; i++)
@@ -389,12 +396,13 @@ public class BattleSetupTests : GameTest
             BattleSetupControl.RandomizeSingleplayerEnemyLoadout(loadout, allow, allow, allow, allow, allow, allow);
         }
 
-        Assert.Equal(allow ? "Helm" : "No Armor", loadout.headArmor);
-        Assert.Equal(allow ? "Helm" : "No Armor", loadout.upperBodyArmor);
-        Assert.Equal(allow ? "Helm" : "No Armor", loadout.lowerBodyArmor);
+        foreach (string armor in new[] { loadout.headArmor, loadout.upperBodyArmor, loadout.lowerBodyArmor })
+        {
+            Assert.Equal(allow, armor != "No Armor" && ItemDatabase.instance.armorDictionary["Human"][armor].isOfficialItem);
+        }
         if (allow)
         {
-            Assert.Contains(loadout.weaponR, new[] { "Sword", "Claymore" });
+            Assert.True(ItemDatabase.instance.weaponDictionary["Human"][loadout.weaponR].isOfficialItem);
         }
         else
         {
@@ -406,21 +414,12 @@ public class BattleSetupTests : GameTest
     private Loadout bootWithWeapons()
     {
         Boot();
-        BattleSetupScene.AddWeapon("Sword", false);
-        BattleSetupScene.AddWeapon("Shield", false);
-        BattleSetupScene.AddWeapon("Claymore", true);
         return new Loadout();
     }
 
     private BattleSetupControl open(BattleControl.BattleMode mode)
     {
         Boot();
-        BattleSetupScene.AddArmor("Helm");
-        BattleSetupScene.AddArmor("Crown", false);
-        BattleSetupScene.AddWeapon("Sword", false);
-        BattleSetupScene.AddWeapon("Dagger", false, false);
-        BattleSetupScene.AddWeapon("Claymore", true);
-        BattleSetupScene.AddWeapon("Glaive", true, false);
         BattleControl.battleMode = mode;
         SceneManager.LoadScene("BattleSetup");
         EngineLoop.Frame();

@@ -35,8 +35,7 @@ public class BattleStageTests : GameTest
     public void CameraFramesTheFightersWithinBoundsShakesAndShowsTrailsBloodDamageTextAndWind()
     {
         Boot();
-        BattleScene.AddWeapon("Sword");
-        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1));
+        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 1));
         Transform cam = GameObject.Find("Main Camera").transform;
         CharacterControl a = BattleScene.Character(0);
         CharacterControl b = BattleScene.Character(1);
@@ -166,8 +165,7 @@ public class BattleStageTests : GameTest
     public void PotionPickupGrowsABoneForFiveSeconds(PotionControl.PotionType type, string bone)
     {
         Boot();
-        BattleScene.AddWeapon("Sword");
-        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1));
+        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 1));
         GameObject potion = new GameObject("Potion", typeof(Rigidbody), typeof(PotionControl));
         potion.GetComponent<PotionControl>().potionType = type;
         part(potion.transform, "ExplosionEffect").gameObject.SetActive(false);
@@ -188,8 +186,7 @@ public class BattleStageTests : GameTest
     public void CharacterPartsPoseFireRecolourOutlineAndCombine()
     {
         Boot();
-        BattleScene.AddWeapon("Sword");
-        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1));
+        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Paladin's Sword"), BattleScene.Fighter(2, 1));
         CharacterControl fighter = BattleScene.Character(0);
 
         LimbIK ik = fighter.gameObject.AddComponent<LimbIK>();

@@ -38,22 +38,20 @@ public class BattleTests : GameTest
     public void FighterBuildLayersArmourFirstAddsWeaponsProjectileOutlinesSkinAndSize()
     {
         Boot();
-        BattleScene.AddArmor("Plate");
-        BattleScene.AddWeapon("Bow", true);
-        BattleScene.AddWeapon("Sword");
-        Loadout loadout = BattleScene.Fighter(1, 0, "Bow", "Sword");
-        loadout.SetHeadArmor("Plate");
+        Loadout loadout = BattleScene.Fighter(1, 0, "Hunter's Bow");
+        loadout.SetHeadArmor("Paladin's Armor");
         loadout.sizeMult = 2;
         loadout.skinColor = new Color32(10, 20, 30, 255);
-        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, loadout, BattleScene.Fighter(0, 1));
+        BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle, loadout, BattleScene.Fighter(0, 1, "Paladin's Sword", "Paladin's Shield"));
 
         CharacterControl fighter = BattleScene.Character(0);
         int head = System.Array.FindIndex(fighter.GetBones(), x => x.name == "Head");
         List<BodyPartLayer> headLayers = fighter.GetBodyPartLayers()[head];
         Assert.Equal(2, headLayers.Count);
-        Assert.Equal(60, headLayers[0].stats.GetCurHealth());
+        Assert.Equal(100, headLayers[0].stats.GetCurHealth());
         Assert.Equal(100, headLayers[1].stats.GetCurHealth());
-        Assert.Equal(new[] { "Weapon_R", "Weapon_L" }, new[] { fighter.GetBones()[11].name, fighter.GetBones()[12].name });
+        Assert.Equal("Weapon_R", fighter.GetBones()[11].name);
+        Assert.Equal(new[] { "Weapon_R", "Weapon_L" }, new[] { BattleScene.Character(1).GetBones()[11].name, BattleScene.Character(1).GetBones()[12].name });
         Assert.True(fighter.IsBoneAWeapon(11));
         Assert.False(fighter.GetProjectileR().gameObject.activeSelf);
         Assert.Null(fighter.GetProjectileL());
@@ -62,8 +60,33 @@ public class BattleTests : GameTest
         Assert.NotNull(fighter.transform.Find("Mesh/OuterOutline"));
         List<Color32> colors = new List<Color32>();
         fighter.transform.Find("Mesh").GetComponent<SkinnedMeshRenderer>().sharedMesh.GetColors(colors);
-        Assert.Equal(new Color32(10, 20, 30, 255), colors[headLayers[0].verticesStartIndex]);
+        Assert.Equal(new Color32(10, 20, 30, 255), colors[headLayers[1].verticesStartIndex]);
         Assert.Equal(1, GameObject.Find("UI/Canvas/ReloadCircles").transform.childCount - 1);
+        Assert.Empty(BattleScene.Errors);
+    }
+
+    /// <summary>
+    /// The enemies are generated from the shipped official items: from level 4 they wear head and lower-body armour.
+    /// </summary>
+    [Theory]
+    [InlineData(BattleControl.BattleMode.Singleplayer, 1, 1)]
+    [InlineData(BattleControl.BattleMode.Singleplayer, 4, 1)]
+    [InlineData(BattleControl.BattleMode.Coop, 1, 2)]
+    public void SingleplayerAndCoopBattlesStartWithGeneratedEnemies(BattleControl.BattleMode mode, int level, int players)
+    {
+        Boot();
+        Loadout[] loadouts = mode == BattleControl.BattleMode.Coop ? new[] { BattleScene.Fighter(1, 0), BattleScene.Fighter(2, 0) } : new[] { BattleScene.Fighter(1, 0) };
+        BattleControl battle = BattleScene.Begin(mode, BattleControl.BattleType.TeamBattle, level, loadouts);
+
+        Assert.Equal(players + (level == 4 ? 2 : 1), battle.GetCharacterList().Count);
+        for (int i = players; i < battle.GetCharacterList().Count; i++)
+        {
+            Loadout enemy = BattleScene.Character(i).loadout;
+            Assert.True(ItemDatabase.instance.weaponDictionary["Human"][enemy.weaponR].isOfficialItem);
+            Assert.Equal(level == 4, enemy.headArmor != "No Armor" && enemy.lowerBodyArmor != "No Armor");
+            Assert.Equal("No Armor", enemy.upperBodyArmor);
+        }
+        Assert.True(battle.battleStarted);
         Assert.Empty(BattleScene.Errors);
     }
 
@@ -71,14 +94,13 @@ public class BattleTests : GameTest
     public void PlayerInputMovesSpinsFiresAndDrainsTheSlowmoMeter()
     {
         Boot();
-        BattleScene.AddWeapon("Bow", true);
         BattleScene.Begin(BattleControl.BattleMode.Multiplayer, BattleControl.BattleType.TeamBattle,
-            BattleScene.Fighter(1, 0, "Bow"), BattleScene.Fighter(0, 1));
+            BattleScene.Fighter(1, 0, "Hunter's Bow"), BattleScene.Fighter(0, 1));
         CharacterControl fighter = BattleScene.Character(0);
         BattleScene.Character(1).OverrideBotBehaviour("Idle");
         SpringJoint spring = BattleScene.Bone(fighter, "LowerArm_R").GetComponent<SpringJoint>();
         // The bow starts unloaded: its reload circle fills over the reload time first.
-        EngineLoop.RunFrames(40);
+        EngineLoop.RunFrames(130);
 
         Input.SetKey(KeyCode.D, true);
         Input.SetKey(KeyCode.RightArrow, true);
@@ -153,17 +175,16 @@ public class BattleTests : GameTest
     public void WinningALevelSavesItsKeyRewardAndLoadsTheNextLevel(int level, int oldProgress, int keys, int progress, int nextFighters)
     {
         Boot();
-        BattleScene.AddArmor("Plate");
-        BattleScene.AddWeapon("Sword");
         GameProgressControl.gameProgress.keyCount = 10;
         GameProgressControl.gameProgress.keyProgress = oldProgress;
-        BattleControl battle = BattleScene.Begin(BattleControl.BattleMode.Singleplayer, BattleControl.BattleType.TeamBattle, level, BattleScene.Fighter(1, 0, "Sword"));
+        BattleControl battle = BattleScene.Begin(BattleControl.BattleMode.Singleplayer, BattleControl.BattleType.TeamBattle, level, BattleScene.Fighter(1, 0, "Paladin's Sword"));
         string stage = StageControl.GetCurStageName();
         Assert.Equal(level + 1, battle.GetCharacterList().Count);
 
         for (int i = 1; i <= level; i++)
         {
             Assert.Equal(1, BattleScene.Character(i).loadout.teamNum);
+            BattleScene.Hit(BattleScene.Character(0), "Weapon_R", BattleScene.Character(i), "Head");
             BattleScene.Hit(BattleScene.Character(0), "Weapon_R", BattleScene.Character(i), "Head");
             BattleScene.Hit(BattleScene.Character(0), "Weapon_R", BattleScene.Character(i), "Head");
         }
@@ -189,11 +210,8 @@ public class BattleTests : GameTest
     public void LosingOrWinningLevelTenResetsToLevelOneAndReturnsToSetup(int level, bool playerWins, string banner, int keys)
     {
         Boot();
-        BattleScene.AddArmor("Plate");
-        BattleScene.AddWeapon("Sword");
-        BattleScene.AddWeapon("Halberd", twoHanded: true);
         GameProgressControl.gameProgress.keyCount = 10;
-        BattleControl battle = BattleScene.Begin(BattleControl.BattleMode.Singleplayer, BattleControl.BattleType.TeamBattle, level, BattleScene.Fighter(1, 0, "Sword"));
+        BattleControl battle = BattleScene.Begin(BattleControl.BattleMode.Singleplayer, BattleControl.BattleType.TeamBattle, level, BattleScene.Fighter(1, 0, "Paladin's Sword"));
         CharacterControl loser = BattleScene.Character(playerWins ? 1 : 0);
         CharacterControl winner = BattleScene.Character(playerWins ? 0 : 1);
         Assert.Equal(level == 10 ? 2 : 1, StageControl.GetCurSizeMult());

@@ -99,12 +99,51 @@ public class ItemCreatorTests : GameTest
         Assert.Equal("Plate", UI("Armor_Editor/Filename_Input").GetComponent<TMP_InputField>().text);
         Assert.Equal(288, Voxels(editor, "Chest").Count);
         Assert.Equal(11, GameObject.Find("ItemCreator/Character/Human/Meshes").transform.childCount);
+    }
 
-        editor.ResetItemCreator();
+    [Fact]
+    public void CopyOfTheShippedNoArmorOpensForEachArmatureAndTheAddToolDrawsOnItsBody()
+    {
+        Boot();
+        ItemCreator editor = Open();
+        foreach (string armature in new[] { "Human", "Dragon" })
+        {
+            editor.SetArmature(UI("Startup/Armature_Menu/Viewport/Content/" + armature).gameObject);
+            editor.EditItem(Icon(armature, "Armor", "No Armor"));
+            EngineLoop.Frame();
+            Assert.Equal("Copy of No Armor", UI("Armor_Editor/Filename_Input").GetComponent<TMP_InputField>().text);
+            int count = Voxels(editor, "Chest").Count;
+
+            // The body's chest spans z = -2..1: its front face is at z = 2.
+            Drag(new Vector3(-2.5f, 30.5f, 2f), new Vector3(-2.5f, 30.5f, 2f));
+
+            Assert.Equal(count + 1, Voxels(editor, "Chest").Count);
+            Assert.True(Voxels(editor, "Chest").ContainsKey(new Vector3Int(-3, 30, 2)));
+            editor.ResetItemCreator();
+            EngineLoop.Frame();
+        }
+    }
+
+    [Fact]
+    public void WeaponTabListsTheUnlockedStarterWeaponsAndOpensACopyOfOne()
+    {
+        Boot();
+        ItemCreator editor = Open();
+        editor.SwitchItemTab(UI("Startup/Item_Menus/Human/Item_Tabs/Weapon").gameObject);
+        foreach (string weapon in new[] { "Paladin's Sword", "Paladin's Shield", "Hunter's Axe", "Assassin's Dagger", "Paladin's Claymore", "Mage's Staff", "Hunter's Bow", "Assassin's Glaive" })
+        {
+            Assert.NotNull(Icon("Human", "Weapon", weapon));
+        }
+        // A locked official weapon is listed but can't be opened.
+        Assert.False(Icon("Human", "Weapon", "Knight's Mace").GetComponent<CanvasGroup>().interactable);
+
+        editor.EditItem(Icon("Human", "Weapon", "Paladin's Sword"));
         EngineLoop.Frame();
-        editor.EditItem(Icon("Human", "Armor", "No Armor"));
-        Assert.Equal("Copy of No Armor", UI("Armor_Editor/Filename_Input").GetComponent<TMP_InputField>().text);
-        Assert.Empty(Voxels(editor, "Chest"));
+
+        Assert.True(UI("Weapon_Editor").gameObject.activeSelf);
+        Assert.Equal("Copy of Paladin's Sword", UI("Weapon_Editor/Filename_Input").GetComponent<TMP_InputField>().text);
+        Assert.Equal(14, Voxels(editor, "Weapon_R").Count);
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
     }
 
     [Fact]
