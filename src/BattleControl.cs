@@ -751,6 +751,7 @@ public class BattleControl : MonoBehaviour
                         if (!characterB.DamageBone(boneNumB, stats.rangedDamage, teamColors[characterA.loadout.teamNum]))
                         {
                             bWasKilled = true;
+                            UIControl.instance.HidePlayerMarker(characterB);
                         }
                     }
 
@@ -1028,6 +1029,8 @@ public class BattleControl : MonoBehaviour
                         characters[i].DamageBone(j, 20, Color.white);
                     }
                 }
+                if (!characters[i].GetIsAlive())
+                    UIControl.instance.HidePlayerMarker(characters[i]);
                 // GetIsAlive is read after the damage, so a character killed by this tick gets the
                 // lower pitch and the kill flags.
                 AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitMelee, characters[i].GetRootRbPos(), true, characters[i].GetIsAlive() ? 1f : 0.8f, characters[i].GetIsAlive() ? false : true, characters[i].GetIsAlive() ? false : true);

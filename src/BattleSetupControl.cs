@@ -780,9 +780,7 @@ public class BattleSetupControl : MonoBehaviour
 			}
         }
 
-		// Looks the menu up from the loadout's armature rather than the argument. SetArmature
-		// therefore calls this before updating the loadout's armature name.
-		Transform itemMenu2 = GameObject.Find("UI/Canvas/CharacterEditMenu/Item_Menus/" + loadouts[editingCharacterIndex].armatureName + "/Item_Tabs").transform;
+		Transform itemMenu2 = GameObject.Find("UI/Canvas/CharacterEditMenu/Item_Menus/" + armatureName + "/Item_Tabs").transform;
 		SwitchItemTab(itemMenu2.GetChild(0).gameObject);
 	}
 

@@ -661,11 +661,7 @@ public partial class ItemCreator : MonoBehaviour {
 		fileNamesWithoutExtension.AddRange(Directory.GetFiles(directory, "*." + extentionToSearch));
 
 		for(int i = 0; i < fileNamesWithoutExtension.Count; i++) {
-			// Splitting on '/' and '.' takes the second-last piece as the name. For
-			// "Addons/Human/Armor/helm.fh2a" that gives "helm". A name that contains a dot is cut
-			// short, and on Windows GetFiles may return '\' separators.
-			string[] separatedString = fileNamesWithoutExtension[i].Split(new char[] { '/', '.' });
-			fileNamesWithoutExtension[i] = separatedString[separatedString.Length - 2];
+			fileNamesWithoutExtension[i] = Path.GetFileNameWithoutExtension(fileNamesWithoutExtension[i]);
 		}
 
 		return fileNamesWithoutExtension.ToArray();
@@ -685,8 +681,7 @@ public partial class ItemCreator : MonoBehaviour {
 		fileNamesWithoutExtension.AddRange(Directory.GetFiles(directory, "*." + extentionToSearch));
 
 		for(int i = 0; i < fileNamesWithoutExtension.Count; i++) {
-			string[] separatedString = fileNamesWithoutExtension[i].Split(new char[] { '/', '.' });
-			fileNamesWithoutExtension[i] = separatedString[separatedString.Length - 2];
+			fileNamesWithoutExtension[i] = Path.GetFileNameWithoutExtension(fileNamesWithoutExtension[i]);
 		}
 
 		return fileNamesWithoutExtension.ToArray();

@@ -122,13 +122,14 @@ public partial class ItemCreator : MonoBehaviour {
 
         string[] toolNames = Enum.GetNames(typeof(Tool));
         string keyString, localisedString;
+        tools = new List<string>();
         List<TMP_Dropdown.OptionData> toolOptions = new List<TMP_Dropdown.OptionData>(toolNames.Length);
 
-        // This rebuilds only the dropdown options and leaves tools untouched, so the index-to-name
-        // list used by SetTool stays as Initialize built it.
+        // tools is rebuilt with the options, as in Initialize, so SetTool's index lines up.
         for (int i = 0; i < toolNames.Length; i++) {
             if (debugMode || toolNames[i] != "EditPermission") {
                 if (curItemType == ItemType.Armor || (toolNames[i] != "Joint" && toolNames[i] != "Robe")) {
+                    tools.Add(toolNames[i]);
                     keyString = "<ItemCreator_Tool_" + toolNames[i] + ">";
                     localisedString = LanguageDatabase.instance.GetStringFromKey(keyString);
                     toolOptions.Add(new TMP_Dropdown.OptionData(localisedString));

@@ -678,16 +678,14 @@ public class ItemDatabase : MonoBehaviour
 		for ( int i = 0; i < loadoutNames.Length; i++ )
 		{
 			// Assumes '/' separators. For ".../Loadouts/Human/Knight.fh2l", armatureName is
-			// "Human", loadoutName is "Knight" and extension is "fh2l". A name with an extra dot
-			// keeps only its first segment.
+			// "Human", loadoutName is "Knight" and extension is "fh2l".
 			string[] tempFilePath = loadoutNames[i].Split('/');
 			// A folder not named after an Armature value makes the later Add throw, and that is
 			// logged.
 			string armatureName = tempFilePath[tempFilePath.Length - 2];
 
-			tempFilePath = tempFilePath[tempFilePath.Length - 1].Split('.');
-			string loadoutName = tempFilePath[0];
-			string extension = tempFilePath[1];
+			string loadoutName = Path.GetFileNameWithoutExtension(loadoutNames[i]);
+			string extension = Path.GetExtension(loadoutNames[i]).Substring(1);
 
 			lock ( locker )
 				jobCount++;

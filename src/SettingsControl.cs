@@ -423,10 +423,9 @@ public class SettingsControl : MonoBehaviour {
 			// nothing and leaves the current values alone.
 			if(qualityPresetValue < 3) { // This will be false if "Custom" is selected.
 				string selectedQualityPreset = QualityPresetLevels[qualityPresetValue];
-				// The preset resource file is found by the translated label of the preset key. The
-				// file name therefore depends on the current language, and a translation that
-				// renames the label will not find its file.
-				string qualityPresetFilename = LanguageDatabase.instance.GetStringFromKey(selectedQualityPreset);
+				// The preset resource file is named after the last word of the preset key
+				// ("<SettingsMenu_Quality_Low>" gives "Low"), the same in every language.
+				string qualityPresetFilename = selectedQualityPreset.Split('_', '>')[2];
 				// Only the four quality fields are copied from the preset, so resolution, audio,
 				// language and the toggles keep their current values. The new values are saved
 				// here but not pushed to QualitySettings.

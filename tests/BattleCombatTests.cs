@@ -155,6 +155,24 @@ public class BattleCombatTests : GameTest
     }
 
     [Fact]
+    public void ProjectileKillHidesTheMarker()
+    {
+        BattleScene.AddWeapon("Launcher", true);
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Launcher"), BattleScene.Fighter(2, 1));
+        EngineLoop.RunFrames(40);
+        Input.SetKey(KeyCode.E, true);
+        EngineLoop.RunFrames(2);
+        Input.SetKey(KeyCode.E, false);
+        Transform chest = BattleScene.Bone(c[1], "Chest").transform;
+        c[1].GetBodyPartLayers()[0][0].stats.SetCurHealth(15);
+
+        BattleScene.Collide(GameObject.Find("Projectile(Clone)").GetComponent<ProjectileControl>(), chest, chest.position, Vector3.left);
+
+        Assert.False(c[1].GetIsAlive());
+        Assert.False(GameObject.Find("UI/Canvas/PlayerMarkers").transform.GetChild(2).gameObject.activeSelf);
+    }
+
+    [Fact]
     public void WeaponOnWeaponOnlyBlocks()
     {
         List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Sword"), BattleScene.Fighter(2, 1, "Sword"));

@@ -138,6 +138,19 @@ public class BattleSetupTests : GameTest
     }
 
     [Fact]
+    public void SetArmatureOpensTheFirstTabOfTheChosenArmaturesMenu()
+    {
+        BattleSetupControl control = open(BattleControl.BattleMode.Multiplayer);
+        Transform dragonTabs = BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Dragon/Item_Tabs").transform;
+        control.EditCharacter(BattleSetupScene.Panel(0, "Edit_Button").gameObject);
+        control.SwitchItemTab(dragonTabs.GetChild(1).gameObject);
+
+        control.SetArmature(new GameObject("Dragon"));
+
+        Assert.Equal(170f, dragonTabs.GetChild(0).GetComponent<RectTransform>().sizeDelta.x);
+    }
+
+    [Fact]
     public void StopEditingOutsideMultiplayerSavesTheLoadoutToProgress()
     {
         BattleSetupControl control = open(BattleControl.BattleMode.Singleplayer);
@@ -197,6 +210,19 @@ public class BattleSetupTests : GameTest
         Assert.True(menu.Find("Loadout_Menu").gameObject.activeSelf);
         Assert.False(menu.Find("Item_Menu").gameObject.activeSelf);
         Assert.Equal(new[] { "Helm", "Claymore" }, new[] { BattleSetupControl.loadouts[0].headArmor, BattleSetupControl.loadouts[0].weaponR });
+    }
+
+    [Fact]
+    public void LoadoutWithADottedNameIsListedAfterARestart()
+    {
+        Directory.CreateDirectory(Path.Combine(dataFolder, "Loadouts", "Human"));
+        File.WriteAllText(Path.Combine(dataFolder, "Loadouts", "Human", "Knight v1.2.fh2l"), ItemCreator.ed(Newtonsoft.Json.JsonConvert.SerializeObject(new Loadout { headArmor = "Helm" })));
+        BattleSetupControl control = open(BattleControl.BattleMode.Singleplayer);
+        control.EditCharacter(BattleSetupScene.Panel(0, "Edit_Button").gameObject);
+
+        control.LoadLoadout(loadoutCard(BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Human").transform, "Knight v1.2").gameObject);
+
+        Assert.Equal("Helm", BattleSetupControl.loadouts[0].headArmor);
     }
 
     [Theory]

@@ -143,6 +143,7 @@ public class BattleTests : GameTest
 
         Assert.True(EngineLoop.RunUntil(() => battle.battleOver, 1200));
         Assert.False(BattleScene.Character(0).GetIsAlive() || BattleScene.Character(1).GetIsAlive());
+        Assert.False(GameObject.Find("UI/Canvas/PlayerMarkers").transform.GetChild(1).gameObject.activeSelf || GameObject.Find("UI/Canvas/PlayerMarkers").transform.GetChild(2).gameObject.activeSelf);
         Assert.Equal("Tie!", GameObject.Find("UI/Canvas/BattleOverBanner/Background/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.Empty(BattleScene.Errors);
     }

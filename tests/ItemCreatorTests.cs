@@ -287,6 +287,18 @@ public class ItemCreatorTests : GameTest
     }
 
     [Fact]
+    public void EditPermissionToolCanBePickedWhenDebugModeIsTurnedOnWithAnItemOpen()
+    {
+        ItemCreator editor = openPlate();
+        UI("DebugMode_Toggle").GetComponent<Toggle>().isOn = true;
+        editor.ToggleDebugMode(UI("DebugMode_Toggle").gameObject);
+
+        setTool(editor, ItemCreator.Tool.EditPermission);
+
+        Assert.Equal(ItemCreator.Tool.EditPermission, Field<ItemCreator.Tool>(editor, "curTool"));
+    }
+
+    [Fact]
     public void MouseOrbitsPansAndZoomsAndResetCameraAndSwitchPanelRestore()
     {
         ItemCreator editor = openPlate();
@@ -581,6 +593,18 @@ public class ItemCreatorTests : GameTest
         knight.headArmor = "Plate";
         File.WriteAllText(ItemDatabase.loadoutDirectory + "Human/Knight.fh2l", ItemCreator.ed(JsonConvert.SerializeObject(knight)));
         Assert.Equal("Plate", ItemCreator.ImportLoadout("Human", "Knight", "fh2l").headArmor);
+    }
+
+    [Fact]
+    public void ListersKeepDottedNamesWholeSoTheProjectLoadsAtBoot()
+    {
+        WriteProject(Project<ArmorProject>("Scales v1.5", "Chest", chestMin, chestMax, Voxel(red)), "Scales v1.5");
+        Boot();
+        File.WriteAllText(Application.dataPath + "/../Addons/Human/Armor/Scales v1.5.fh2a", "");
+
+        Assert.Equal(new string[] { "Scales v1.5" }, ItemCreator.GetItemProjectFileNames(ItemCreator.Armature.Human, ItemCreator.ItemType.Armor));
+        Assert.Equal(new string[] { "Scales v1.5" }, ItemCreator.GetItemFileNames(ItemCreator.Armature.Human, ItemCreator.ItemType.Armor, false));
+        Assert.True(ItemDatabase.instance.armorProjectDictionary["Human"].ContainsKey("Scales v1.5|7"));
     }
 
     [Theory]

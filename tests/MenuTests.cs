@@ -255,6 +255,23 @@ public class MenuTests : GameTest, IDisposable
         Assert.Equal(antiAliasing, graphicsDropdown(settings, "AntiAliasing_Dropdown").value);
     }
 
+    [Fact]
+    public void QualityPresetCopiesItsValuesInATranslation()
+    {
+        Directory.CreateDirectory(Path.Combine(dataFolder, "Languages"));
+        File.WriteAllText(Path.Combine(dataFolder, "Languages", "French.json"),
+            "{\"languageName\":\"French\",\"author\":\"Menus\",\"dictionary\":{\"<SettingsMenu_Quality_Low>\":\"Bas\"}}");
+        bootControllers();
+        LanguageDatabase.instance.LoadLanguage("French (Menus)");
+        SettingsControl.gameSettings.antiAliasing = 2;
+        SettingsControl settings = openSettings("Graphics");
+
+        settings.SetQualityPreset(setDropdown(settings, "QualityPreset_Dropdown", 0));
+
+        Assert.Equal(0, SettingsControl.gameSettings.antiAliasing);
+        Assert.Equal("Bas", graphicsDropdown(settings, "QualityPreset_Dropdown").options[0].text);
+    }
+
     // ---- settings menu: sound, language (job 12) ----
 
     [Fact]
