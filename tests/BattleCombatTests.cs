@@ -163,9 +163,8 @@ public class BattleCombatTests : GameTest
     [Fact]
     public void ProjectileKillHidesTheMarker()
     {
-        BattleScene.AddWeapon("Launcher", true);
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Launcher"), BattleScene.Fighter(2, 1));
-        EngineLoop.RunFrames(40);
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Hunter's Bow"), BattleScene.Fighter(2, 1));
+        EngineLoop.RunFrames(130);
         Input.SetKey(KeyCode.E, true);
         EngineLoop.RunFrames(2);
         Input.SetKey(KeyCode.E, false);

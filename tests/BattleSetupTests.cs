@@ -222,13 +222,13 @@ public class BattleSetupTests : GameTest
     public void LoadoutWithADottedNameIsListedAfterARestart()
     {
         Directory.CreateDirectory(Path.Combine(dataFolder, "Loadouts", "Human"));
-        File.WriteAllText(Path.Combine(dataFolder, "Loadouts", "Human", "Knight v1.2.fh2l"), ItemCreator.ed(Newtonsoft.Json.JsonConvert.SerializeObject(new Loadout { headArmor = "Helm" })));
+        File.WriteAllText(Path.Combine(dataFolder, "Loadouts", "Human", "Knight v1.2.fh2l"), ItemCreator.ed(Newtonsoft.Json.JsonConvert.SerializeObject(new Loadout { headArmor = "Paladin's Armor" })));
         BattleSetupControl control = open(BattleControl.BattleMode.Singleplayer);
         control.EditCharacter(BattleSetupScene.Panel(0, "Edit_Button").gameObject);
 
         control.LoadLoadout(loadoutCard(BattleSetupScene.Find("Canvas/CharacterEditMenu/Item_Menus/Human").transform, "Knight v1.2").gameObject);
 
-        Assert.Equal("Helm", BattleSetupControl.loadouts[0].headArmor);
+        Assert.Equal("Paladin's Armor", BattleSetupControl.loadouts[0].headArmor);
     }
 
     [Theory]
