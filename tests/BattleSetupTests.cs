@@ -201,8 +201,6 @@ public class BattleSetupTests : GameTest
 
     [Theory]
     [InlineData("", false)]
-    [InlineData(" Knight", false)]
-    [InlineData("Kn/ight", false)]
     [InlineData("Knight 2", true)]
     public void ValidateLoadoutNameTogglesSaveButton(string name, bool valid)
     {

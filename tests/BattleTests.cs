@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using InControl;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -122,6 +123,15 @@ public class BattleTests : GameTest
         pauseMenu.GetComponent<PauseMenuControl>().ResumeBattle();
         Assert.False(battle.paused || AudioListener.pause || pauseMenu.Find("Pause_Menu").gameObject.activeSelf);
         Assert.Equal(0.25f, Time.timeScale);
+
+        // A pad's Pause button held over two frames pauses once.
+        InputDevice pad = new InputDevice("Pad");
+        InputManager.AttachDevice(pad);
+        pad.GetControl(InputControlType.Command).IsPressed = true;
+        EngineLoop.RunFrames(2);
+        Assert.True(battle.paused);
+        InputManager.DetachDevice(pad);
+        pauseMenu.GetComponent<PauseMenuControl>().ResumeBattle();
     }
 
     [Fact]

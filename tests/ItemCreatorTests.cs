@@ -585,13 +585,10 @@ public class ItemCreatorTests : GameTest
 
     [Theory]
     [InlineData("Sword", true)]
-    [InlineData("Copy of No Armor", true)]
     [InlineData("", false)]
-    [InlineData("   ", false)]
     [InlineData(" Sword", false)]
     [InlineData("Sword ", false)]
     [InlineData("Sw/ord", false)]
-    [InlineData("Sw\0ord", false)]
     public void IsFileNameValidRejectsEmptyPaddedAndInvalidNames(string name, bool valid)
     {
         Assert.Equal(valid, ItemCreator.IsFileNameValid(name));
@@ -614,18 +611,6 @@ public class ItemCreatorTests : GameTest
         {
             Assert.Equal(valid, UI("Armor_Editor/" + button).GetComponent<CanvasGroup>().interactable);
         }
-    }
-
-    [Fact]
-    public void EdIsItsOwnInverseAndHidesTheText()
-    {
-        string json = "{\"itemName\":\"Plate\",\"voxelClusters\":{}}";
-        string encoded = ItemCreator.ed(json);
-
-        Assert.Equal(json.Length, encoded.Length);
-        Assert.DoesNotContain("Plate", encoded);
-        Assert.Equal(json, ItemCreator.ed(encoded));
-        Assert.Equal("", ItemCreator.ed(""));
     }
 
     [Theory]

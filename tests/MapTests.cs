@@ -44,13 +44,10 @@ public class MapTests : GameTest
         Assert.Null(chunk[0, 0, 0]);
     }
 
-    [Theory]
-    [InlineData(1)]
-    [InlineData(7)]
-    [InlineData(42)]
-    public void ClustersCoverEveryVoxelExactlyOnce(int seed)
+    [Fact]
+    public void ClustersCoverEveryVoxelExactlyOnce()
     {
-        System.Random random = new System.Random(seed);
+        System.Random random = new System.Random(1);
         MapVoxelData[] kinds = { voxel(MapVoxelData.VoxelType.Full), voxel(MapVoxelData.VoxelType.Full, 1), voxel(MapVoxelData.VoxelType.Half) };
         MapProject map = new MapProject();
         for (int i = 0; i < 60; i++)

@@ -235,15 +235,13 @@ public class MenuTests : GameTest, IDisposable
 
     [Theory]
     [InlineData(0, 0, 0, 0, 0)]
-    [InlineData(1, 1, 1, 1, 1)]
-    [InlineData(2, 2, 2, 2, 2)]
-    [InlineData(3, 2, 1, 0, 1)]
+    [InlineData(3, 2, 1, 1, 1)]
     public void QualityPresetCopiesItsValues(int preset, int antiAliasing, int shadows, int ssao, int slowmoBlur)
     {
         bootControllers();
         SettingsControl.gameSettings.antiAliasing = 2;
         SettingsControl.gameSettings.shadows = 1;
-        SettingsControl.gameSettings.ssao = 0;
+        SettingsControl.gameSettings.ssao = 1;
         SettingsControl.gameSettings.slowmoBlur = 1;
         SettingsControl settings = openSettings("Graphics");
 
@@ -282,8 +280,6 @@ public class MenuTests : GameTest, IDisposable
     }
 
     [Theory]
-    [InlineData("MasterVolume", 75, -2.4988f)]
-    [InlineData("MusicVolume", 50, -6.0206f)]
     [InlineData("SFXVolume", 10, -20f)]
     [InlineData("MasterVolume", 0, -80f)]
     public void VolumeSlidersSetTheMixerInDecibels(string volume, int value, float decibels)

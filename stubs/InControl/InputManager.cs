@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using UnityEngine;
 
 namespace InControl
 {
@@ -63,13 +64,33 @@ namespace InControl
     }
 
     /// <summary>
-    /// Holds the state a test sets.
+    /// Holds the state a test sets; WasPressed is worked out from IsPressed across frames.
     /// </summary>
     public class InputControl
     {
         public float Value;
         public bool IsPressed;
-        public bool WasPressed;
+
+        private int frame = -1;
+        private bool thisState;
+        private bool lastState;
+
+        /// <summary>
+        /// Pressed in this frame and not in the last. The control keeps the state it read in its last frame.
+        /// </summary>
+        public bool WasPressed
+        {
+            get
+            {
+                if (frame != Time.frameCount)
+                {
+                    lastState = thisState;
+                    thisState = IsPressed;
+                    frame = Time.frameCount;
+                }
+                return thisState && !lastState;
+            }
+        }
     }
 
     public enum InputControlType

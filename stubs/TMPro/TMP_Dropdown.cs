@@ -25,13 +25,12 @@ namespace TMPro
         private List<OptionData> m_Options = new List<OptionData>();
         private int m_Value;
 
-        public TMP_Text captionText;
         [NoClone] public DropdownEvent onValueChanged = new DropdownEvent();
 
         public List<OptionData> options
         {
             get { return m_Options; }
-            set { m_Options = value; RefreshShownValue(); }
+            set { m_Options = value; }
         }
 
         public int value
@@ -49,14 +48,7 @@ namespace TMPro
         {
             if (input == m_Value || m_Options.Count == 0) return;
             m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(m_Value);
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText == null) return;
-            captionText.text = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text : "";
         }
     }
 }

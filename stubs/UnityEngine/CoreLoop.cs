@@ -20,7 +20,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static int mainThreadId = Thread.CurrentThread.ManagedThreadId;
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> messageCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
-        static int fixedStepCount;
 
         internal static double timeNow
         {
@@ -38,16 +37,8 @@ namespace UnityEngine
             while (Time.fixedDeltaTime > 0f && Time.m_FixedTime + Time.fixedDeltaTime <= Time.m_Time + 1e-6)
             {
                 Time.m_FixedTime += Time.fixedDeltaTime;
-                fixedStepCount++;
                 Time.m_InFixed = true;
                 callAll("FixedUpdate");
-                foreach (Coroutine c in coroutines.ToArray())
-                {
-                    if (!c.done && c.wait is WaitForFixedUpdate && c.fixedStamp < fixedStepCount && ownerAlive(c))
-                    {
-                        step(c);
-                    }
-                }
                 Time.m_InFixed = false;
             }
             runStarts();
@@ -68,13 +59,6 @@ namespace UnityEngine
                 }
             }
             callAll("LateUpdate");
-            foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (!c.done && c.wait is WaitForEndOfFrame && ownerAlive(c))
-                {
-                    step(c);
-                }
-            }
             processDestroys();
             SceneManagement.SceneManager.processLoads();
             processDestroys();
@@ -127,7 +111,6 @@ namespace UnityEngine
             Application.reset();
             Debug.reset();
             quitRequested = false;
-            fixedStepCount = 0;
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 
@@ -406,10 +389,6 @@ namespace UnityEngine
             {
                 return ((Coroutine)wait).done;
             }
-            if (wait is WaitForEndOfFrame || wait is WaitForFixedUpdate)
-            {
-                return false;
-            }
             if (c.stepFrame >= Time.frameCount)
             {
                 return false;
@@ -428,7 +407,6 @@ namespace UnityEngine
         static void step(Coroutine c)
         {
             c.stepFrame = Time.frameCount;
-            c.fixedStamp = fixedStepCount;
             c.wait = null;
             while (c.stack.Count > 0)
             {
@@ -482,7 +460,6 @@ namespace UnityEngine
         internal object wait;
         internal double waitUntil;
         internal int stepFrame;
-        internal int fixedStamp;
         internal bool done;
     }
 
@@ -494,14 +471,6 @@ namespace UnityEngine
         {
             m_Seconds = seconds;
         }
-    }
-
-    public sealed class WaitForEndOfFrame
-    {
-    }
-
-    public sealed class WaitForFixedUpdate
-    {
     }
 
     public abstract class CustomYieldInstruction : IEnumerator

@@ -46,7 +46,7 @@ namespace UnityEngine.UI
             m_IsOn = value;
             if (m_Group != null)
             {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
+                if (m_IsOn || !m_Group.AnyTogglesOn())
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this, sendCallback);
@@ -58,8 +58,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff;
-
         private List<Toggle> m_Toggles = new List<Toggle>();
 
         public void RegisterToggle(Toggle toggle)
