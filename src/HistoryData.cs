@@ -12,26 +12,10 @@ public class HistoryData
     public Stats stats;
     public List<string> itemTraits;
 
-    // Weapon settings, only read for weapon projects.
-    public ItemCreator.WeaponType weaponType;
-    public bool isTwoHanded;
-    public bool isRanged;
-    public bool showWeaponTrail;
-    public bool showProjectile;
-    public ItemCreator.ProjectileType projectileType;
-    public ItemCreator.FiringStyle firingStyle;
-    public Vector3 firingDirection;
-    public Vector3 projectileColliderStartPos;
-    public Vector3 projectileColliderEndPos;
-    public Vector3 trailStartPos;
-    public Vector3 trailEndPos;
-    public float upperArmRDefaultRot;
-    public float lowerArmRDefaultRot;
-    public float upperArmLDefaultRot;
-    public float lowerArmLDefaultRot;
-    public float weaponDefaultRot;
-    public float weaponMinRot;
-    public float weaponMaxRot;
+    /// <summary>
+    /// A copy of the weapon settings; null for armour projects.
+    /// </summary>
+    public WeaponProject weaponSettings;
 
     public HistoryData(ItemProject itemProject)
     {
@@ -42,25 +26,8 @@ public class HistoryData
         WeaponProject weaponProject = itemProject as WeaponProject;
         if (weaponProject != null)
         {
-            weaponType = weaponProject.weaponType;
-            isTwoHanded = weaponProject.isTwoHanded;
-            isRanged = weaponProject.isRanged;
-            showWeaponTrail = weaponProject.showWeaponTrail;
-            showProjectile = weaponProject.showProjectile;
-            projectileType = weaponProject.projectileType;
-            firingStyle = weaponProject.firingStyle;
-            firingDirection = weaponProject.firingDirection;
-            projectileColliderStartPos = weaponProject.projectileColliderStartPos;
-            projectileColliderEndPos = weaponProject.projectileColliderEndPos;
-            trailStartPos = weaponProject.trailStartPos;
-            trailEndPos = weaponProject.trailEndPos;
-            upperArmRDefaultRot = weaponProject.upperArmRDefaultRot;
-            lowerArmRDefaultRot = weaponProject.lowerArmRDefaultRot;
-            upperArmLDefaultRot = weaponProject.upperArmLDefaultRot;
-            lowerArmLDefaultRot = weaponProject.lowerArmLDefaultRot;
-            weaponDefaultRot = weaponProject.weaponDefaultRot;
-            weaponMinRot = weaponProject.weaponMinRot;
-            weaponMaxRot = weaponProject.weaponMaxRot;
+            weaponSettings = new WeaponProject();
+            copyWeaponSettings(weaponProject, weaponSettings);
         }
     }
 
@@ -77,26 +44,31 @@ public class HistoryData
         WeaponProject weaponProject = itemProject as WeaponProject;
         if (weaponProject != null)
         {
-            weaponProject.weaponType = weaponType;
-            weaponProject.isTwoHanded = isTwoHanded;
-            weaponProject.isRanged = isRanged;
-            weaponProject.showWeaponTrail = showWeaponTrail;
-            weaponProject.showProjectile = showProjectile;
-            weaponProject.projectileType = projectileType;
-            weaponProject.firingStyle = firingStyle;
-            weaponProject.firingDirection = firingDirection;
-            weaponProject.projectileColliderStartPos = projectileColliderStartPos;
-            weaponProject.projectileColliderEndPos = projectileColliderEndPos;
-            weaponProject.trailStartPos = trailStartPos;
-            weaponProject.trailEndPos = trailEndPos;
-            weaponProject.upperArmRDefaultRot = upperArmRDefaultRot;
-            weaponProject.lowerArmRDefaultRot = lowerArmRDefaultRot;
-            weaponProject.upperArmLDefaultRot = upperArmLDefaultRot;
-            weaponProject.lowerArmLDefaultRot = lowerArmLDefaultRot;
-            weaponProject.weaponDefaultRot = weaponDefaultRot;
-            weaponProject.weaponMinRot = weaponMinRot;
-            weaponProject.weaponMaxRot = weaponMaxRot;
+            copyWeaponSettings(weaponSettings, weaponProject);
         }
+    }
+
+    private static void copyWeaponSettings(WeaponProject from, WeaponProject to)
+    {
+        to.weaponType = from.weaponType;
+        to.isTwoHanded = from.isTwoHanded;
+        to.isRanged = from.isRanged;
+        to.showWeaponTrail = from.showWeaponTrail;
+        to.showProjectile = from.showProjectile;
+        to.projectileType = from.projectileType;
+        to.firingStyle = from.firingStyle;
+        to.firingDirection = from.firingDirection;
+        to.projectileColliderStartPos = from.projectileColliderStartPos;
+        to.projectileColliderEndPos = from.projectileColliderEndPos;
+        to.trailStartPos = from.trailStartPos;
+        to.trailEndPos = from.trailEndPos;
+        to.upperArmRDefaultRot = from.upperArmRDefaultRot;
+        to.lowerArmRDefaultRot = from.lowerArmRDefaultRot;
+        to.upperArmLDefaultRot = from.upperArmLDefaultRot;
+        to.lowerArmLDefaultRot = from.lowerArmLDefaultRot;
+        to.weaponDefaultRot = from.weaponDefaultRot;
+        to.weaponMinRot = from.weaponMinRot;
+        to.weaponMaxRot = from.weaponMaxRot;
     }
 
     public static Dictionary<string, List<Dictionary<Vector3Int, VoxelData>>> CopyVoxelDictionaries(Dictionary<string, List<Dictionary<Vector3Int, VoxelData>>> source)

@@ -242,7 +242,7 @@ public partial class ItemCreator : MonoBehaviour
     }
 
     /// <summary>
-    /// The converters ImportItemProject reads project files with.
+    /// The converters project files are written and read with: save, Load's copy and ImportItemProject.
     /// </summary>
     private static JsonSerializerSettings itemProjectSerializerSettings()
     {

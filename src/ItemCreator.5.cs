@@ -492,18 +492,9 @@ public partial class ItemCreator : MonoBehaviour
         {
             try
             {
-                JsonSerializerSettings settings = new JsonSerializerSettings();
                 // Projects need more converters than items, including single Vector2, Vector3Int
                 // and Color32 values.
-                settings.Converters.Add(new Vector2JsonConverter());
-                settings.Converters.Add(new Vector3JsonConverter());
-                settings.Converters.Add(new Vector3IntJsonConverter());
-                settings.Converters.Add(new Color32JsonConverter());
-                settings.Converters.Add(new Vector2ListJsonConverter());
-                settings.Converters.Add(new Vector3ListJsonConverter());
-                settings.Converters.Add(new Color32ListJsonConverter());
-                settings.Converters.Add(new BoneWeightListJsonConverter());
-                settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
+                JsonSerializerSettings settings = itemProjectSerializerSettings();
                 string jsonString = (preloadedJsonString == null) ? File.ReadAllText(filePath) : preloadedJsonString;
                 jsonString = ed(jsonString);
 
