@@ -980,9 +980,9 @@ public class BattleControl : MonoBehaviour
                     indexOfLastTeam = i;
                 }
             }
-            // Each further kill after the end can call this again while the banner is still
-            // fading, and each call starts another banner coroutine.
-            if (teamsWithCount <= 1)
+            // The banner sets canPause to false, so a kill after the end, while the banner is
+            // still fading, starts no second banner.
+            if (teamsWithCount <= 1 && canPause)
             {
                 winningTeamIndex = indexOfLastTeam;
                 StartCoroutine(showBattleOverBanner(indexOfLastTeam));
@@ -1002,7 +1002,7 @@ public class BattleControl : MonoBehaviour
             }
             // In free-for-all the index passed on is a position in the character list, not a team.
             // -1 means no one survived.
-            if (charactersAlive <= 1)
+            if (charactersAlive <= 1 && canPause)
             {
                 StartCoroutine(showBattleOverBanner(indexOfLastCharacter));
             }

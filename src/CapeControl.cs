@@ -3,6 +3,7 @@ using UnityEngine;
 public class CapeControl : MonoBehaviour
 {
     private bool initialized;
+    private Material assetMaterial;
 
     public void Initialize()
     {
@@ -26,13 +27,19 @@ public class CapeControl : MonoBehaviour
         Color32 originalColor = new Color32(255, 255, 255, 255);
         SkinnedMeshRenderer skinMeshRend = transform.Find("Mesh").GetComponent<SkinnedMeshRenderer>();
         // On recolours after the first, the previous generated texture and material instance are
-        // destroyed before reading again. The material access then hands back a new instance, so
-        // each call recolours from the asset texture rather than the already recoloured one.
+        // destroyed and the asset material kept from the first call is put back. The material
+        // access then hands back a new instance, so each call recolours from the asset texture
+        // rather than the already recoloured one.
         if (initialized)
         {
             Destroy(skinMeshRend.material.mainTexture);
             Destroy(skinMeshRend.material);
             Resources.UnloadUnusedAssets();
+            skinMeshRend.sharedMaterial = assetMaterial;
+        }
+        else
+        {
+            assetMaterial = skinMeshRend.sharedMaterial;
         }
         Texture2D t = (Texture2D)skinMeshRend.material.mainTexture;
 

@@ -893,11 +893,11 @@ public class CharacterControl : MonoBehaviour {
     }
 
     public bool CanFireWeaponR() {
-        return Mathf.Approximately(this.projectileRCooldown, 0f);
+        return this.projectileRTimer >= this.projectileRCooldown;
     }
 
     public bool CanFireWeaponL() {
-        return Mathf.Approximately(this.projectileLCooldown, 0f);
+        return this.projectileLTimer >= this.projectileLCooldown;
     }
     
     public Transform GetProjectileR() {
@@ -1183,6 +1183,8 @@ public class CharacterControl : MonoBehaviour {
 
             this.bodyMesh.SetColors(bodyMeshColors);
             this.outerOutlineMesh.SetColors(outerOutlineMeshColors);
+            // The flash never changes the outline, so it gets its health tint back.
+            this.setOutlineColor(boneIndex);
             
             this.flashingBones.RemoveAt(listIndex);
         }

@@ -74,9 +74,10 @@ public class GenerateRagdollOutline : MonoBehaviour
             }
         }
 
-        // Order matters: colors are set after extrusion, and joint vertices are pulled in only
-        // after the outward push has been applied.
+        // Order matters: winding is reversed and colors are set after extrusion, and joint
+        // vertices are pulled in only after the outward push has been applied.
         extrudeVertices();
+        flipNormals();
         setVertexColors();
         offsetJointVertices();
     }

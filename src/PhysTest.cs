@@ -17,10 +17,10 @@ public class PhysTest : MonoBehaviour
     }
 
     /// <summary>
-    /// Key events are polled in FixedUpdate, which can run zero or several times per frame, so a
-    /// press may be missed or seen twice.
+    /// Key events are polled once per frame, so each press is seen once however many physics
+    /// steps run in that frame.
     /// </summary>
-    private void FixedUpdate()
+    private void Update()
     {
         if (Input.GetKeyDown(KeyCode.Space))
         {

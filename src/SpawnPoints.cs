@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Per-team spawn positions in the stage's local units; StageControl multiplies the team arrays by
-/// the size multiplier at load.
+/// Per-team spawn positions in the stage's local units; StageControl multiplies the team and
+/// free-for-all arrays by the size multiplier at load.
 /// </summary>
 public class SpawnPoints : MonoBehaviour
 {

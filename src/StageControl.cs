@@ -139,8 +139,8 @@ public class StageControl : MonoBehaviour
 
             if (spawnPoints != null)
             {
-                // All four team arrays must be non-null here, unlike in the gizmo code;
-                // free-for-all points are not scaled.
+                // All four team arrays and the free-for-all points must be non-null here, unlike
+                // in the gizmo code.
                 for (int i = 0; i < spawnPoints.teamA.Length; i++)
                 {
                     spawnPoints.teamA[i] *= curSizeMult;
@@ -156,6 +156,10 @@ public class StageControl : MonoBehaviour
                 for (int i = 0; i < spawnPoints.teamD.Length; i++)
                 {
                     spawnPoints.teamD[i] *= curSizeMult;
+                }
+                for (int i = 0; i < spawnPoints.freeForAll.Length; i++)
+                {
+                    spawnPoints.freeForAll[i] *= curSizeMult;
                 }
             }
 

@@ -40,6 +40,12 @@ public class BattleCombatTests : GameTest
         Assert.Equal(50, health(c[0], "Weapon_R"));
         Assert.Equal(2, damageText.childCount);
         Assert.Equal(0.25f, Time.timeScale);
+
+        // A second hit while the first flash still fades keeps the outline's health tint.
+        EngineLoop.RunFrames(20);
+        BattleScene.Collide(BattleScene.Bone(c[0], "Weapon_R"), BattleScene.Bone(c[1], "Chest"), Vector3.zero, Vector3.right);
+        Color32 outline = c[1].transform.Find("Mesh/OuterOutline").GetComponent<SkinnedMeshRenderer>().sharedMesh.colors32[c[1].GetBodyPartLayers()[0][0].verticesStartIndex];
+        Assert.Equal(Color32.Lerp(CharacterControl.damageColor, CharacterControl.outlineColor, 10f / 50f), outline);
         Assert.Empty(BattleScene.Errors);
     }
 
@@ -161,20 +167,27 @@ public class BattleCombatTests : GameTest
     }
 
     [Fact]
-    public void ProjectileKillHidesTheMarker()
+    public void ProjectileKillHidesTheMarkerAndAKillAfterTheEndKeepsTheWinner()
     {
-        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Hunter's Bow"), BattleScene.Fighter(2, 1));
+        List<CharacterControl> c = begin(BattleControl.BattleType.TeamBattle, BattleScene.Fighter(1, 0, "Hunter's Bow"), BattleScene.Fighter(2, 1, "Paladin's Sword"));
         EngineLoop.RunFrames(130);
         Input.SetKey(KeyCode.E, true);
         EngineLoop.RunFrames(2);
         Input.SetKey(KeyCode.E, false);
         Transform chest = BattleScene.Bone(c[1], "Chest").transform;
         c[1].GetBodyPartLayers()[0][0].stats.SetCurHealth(15);
+        // The archer dies while the arrow is in flight, which decides the battle.
+        BattleScene.Hit(c[1], "Weapon_R", c[0], "Head");
+        BattleScene.Hit(c[1], "Weapon_R", c[0], "Head");
+        BattleScene.Hit(c[1], "Weapon_R", c[0], "Head");
+        Assert.False(c[0].GetIsAlive());
 
         BattleScene.Collide(GameObject.Find("Projectile(Clone)").GetComponent<ProjectileControl>(), chest, chest.position, Vector3.left);
 
         Assert.False(c[1].GetIsAlive());
         Assert.False(GameObject.Find("UI/Canvas/PlayerMarkers").transform.GetChild(2).gameObject.activeSelf);
+        EngineLoop.RunFrames(200);
+        Assert.Equal("Blue team wins!", GameObject.Find("UI/Canvas/BattleOverBanner/Background/Text").GetComponent<TextMeshProUGUI>().text);
     }
 
     [Fact]

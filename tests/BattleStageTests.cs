@@ -93,6 +93,7 @@ public class BattleStageTests : GameTest
         Assert.Equal(Vector3.one * 2f, stage.transform.localScale);
         Assert.Equal(new Vector3(-20f, 0f, 0f), stage.GetSpawnPoints(0)[0]);
         Assert.Equal(new Vector3(-10f, 0f, 0f), prefab.transform.Find("SpawnPoints").GetComponent<SpawnPoints>().teamA[0]);
+        Assert.Equal(new Vector3(-56f, 0f, 0f), stage.GetFreeForAllSpawnPoints()[0]);
         Assert.Equal(-80f, stage.transform.Find("CameraBounds").GetComponent<CameraBounds>().left[0]);
         Assert.Equal(0.015f, RenderSettings.fogDensity, 5);
         Assert.Equal(4f, stage.transform.Find("Background/Water").localScale.x);
@@ -183,6 +184,24 @@ public class BattleStageTests : GameTest
     }
 
     [Fact]
+    public void PhysTestTakesEachKeyPressOnceWhateverTheNumberOfPhysicsSteps()
+    {
+        Rigidbody sphereA = new GameObject("Sphere A", typeof(Rigidbody)).GetComponent<Rigidbody>();
+        new GameObject("Sphere B", typeof(Rigidbody));
+        new GameObject("PhysTest", typeof(PhysTest));
+
+        // The first frame runs no physics step.
+        Input.SetKey(KeyCode.Space, true);
+        EngineLoop.Frame();
+        Assert.Equal(0.2f, Time.timeScale);
+
+        // At 0.001 s a step, several run in one frame.
+        Input.SetKey(KeyCode.A, true);
+        EngineLoop.Frame();
+        Assert.Equal(20f, sphereA.velocity.x);
+    }
+
+    [Fact]
     public void CharacterPartsPoseFireRecolourOutlineAndCombine()
     {
         Boot();
@@ -223,6 +242,9 @@ public class BattleStageTests : GameTest
         cape.GetComponent<CapeControl>().Initialize();
         cape.GetComponent<CapeControl>().SetCapeColor(Color.red);
         Assert.Equal(new Color32[] { Color.red, Color.black }, ((Texture2D)capeMesh.material.mainTexture).GetPixels32());
+        cape.GetComponent<CapeControl>().SetCapeColor(Color.blue);
+        EngineLoop.Frame();
+        Assert.Equal(new Color32[] { Color.blue, Color.black }, ((Texture2D)capeMesh.material.mainTexture).GetPixels32());
 
         GameObject box = new GameObject("Box", typeof(MeshFilter), typeof(MeshRenderer), typeof(GenerateOutline), typeof(SkinnedMeshRenderer), typeof(GenerateRagdollOutline));
         box.GetComponent<MeshFilter>().mesh = quad();
@@ -241,6 +263,7 @@ public class BattleStageTests : GameTest
         Assert.Equal(new Vector3(-1.02f, -0.02f, -0.02f), outline.vertices[0]);
         Assert.Equal(Color.black, (Color)outline.colors32[0]);
         Assert.Equal(4, box.transform.GetChild(1).GetComponent<SkinnedMeshRenderer>().sharedMesh.vertexCount);
+        Assert.Equal(new[] { 3, 2, 0, 2, 1, 0 }, box.transform.GetChild(1).GetComponent<SkinnedMeshRenderer>().sharedMesh.triangles);
         Assert.Equal(8, meshes.Find("CombinedMesh").GetComponent<SkinnedMeshRenderer>().sharedMesh.vertexCount);
         Assert.False(meshes.Find("A").gameObject.activeSelf);
         Assert.Empty(BattleScene.Errors);

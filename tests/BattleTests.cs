@@ -101,7 +101,9 @@ public class BattleTests : GameTest
         BattleScene.Character(1).OverrideBotBehaviour("Idle");
         SpringJoint spring = BattleScene.Bone(fighter, "LowerArm_R").GetComponent<SpringJoint>();
         // The bow starts unloaded: its reload circle fills over the reload time first.
+        Assert.False(fighter.CanFireWeaponR());
         EngineLoop.RunFrames(130);
+        Assert.True(fighter.CanFireWeaponR());
 
         Input.SetKey(KeyCode.D, true);
         Input.SetKey(KeyCode.RightArrow, true);

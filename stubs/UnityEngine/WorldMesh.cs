@@ -267,7 +267,7 @@ namespace UnityEngine
             }
         }
 
-        /// The renderer's own copy of the first material, made on first access (a destroyed copy is remade from the material it came from).
+        /// The renderer's own copy of the first material, made on first access.
         public Material material
         {
             get
@@ -292,7 +292,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (!ReferenceEquals(m_Materials[i], m_Instanced[i]) || m_Materials[i] == null || m_Materials[i].m_PendingDestroy)
+                    if (!ReferenceEquals(m_Materials[i], m_Instanced[i]))
                     {
                         m_Materials[i] = new Material(m_Sources[i]);
                         m_Instanced[i] = m_Materials[i];
