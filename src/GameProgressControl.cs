@@ -63,9 +63,12 @@ public class GameProgressControl : MonoBehaviour {
                 JsonSerializerSettings settings = new JsonSerializerSettings {
                     ReferenceLoopHandling = ReferenceLoopHandling.Serialize
                 };
-                // A file whose text is "null" deserializes to null without throwing, leaving
-                // gameProgress null.
+                // An empty file, or one whose text is "null", deserializes to null without
+                // throwing, so it is treated as unreadable.
                 gameProgress = JsonConvert.DeserializeObject<GameProgress>(contents, settings);
+                if(gameProgress == null) {
+                    throw new Exception("The save holds no game progress.");
+                }
 
                 Debug.Log("Game progress loaded!");
             }catch(Exception e){

@@ -110,8 +110,9 @@ public class SettingsControl : MonoBehaviour {
 		Resolution[] resolutions = Screen.resolutions;
 
 		if(File.Exists(gameSettingsFilePath)) {
-			// Fields missing from the file keep the defaults of the GameSettings constructor.
-			gameSettings = JsonConvert.DeserializeObject<GameSettings>(File.ReadAllText(gameSettingsFilePath));
+			// Fields missing from the file keep the defaults of the GameSettings constructor, and an
+			// empty file, which deserializes to null, gives all of them.
+			gameSettings = JsonConvert.DeserializeObject<GameSettings>(File.ReadAllText(gameSettingsFilePath)) ?? new GameSettings();
 			
 			// The screen resolution and refresh rate values will be clamped to the closest ones supported by the user system.
 			for(int i = resolutions.Length - 1; i >= 0; i--) {
@@ -506,9 +507,10 @@ public class SettingsControl : MonoBehaviour {
 	public void ToggleFullscreen (GameObject uiObject) {
 		if(initialized) {
 			gameSettings.fullscreen = uiObject.GetComponent<Toggle>().isOn;
+			// The window changes only when the frame is finished, so the menu is not refreshed
+			// here: it would read the old state back into the toggle and the setting.
 			Screen.SetResolution(gameSettings.width, gameSettings.height, gameSettings.fullscreen);
 			SaveSettings();
-			UpdateCurrentSettingsMenu();
 		}
 	}
 	

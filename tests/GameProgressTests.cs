@@ -22,16 +22,18 @@ public class GameProgressTests : GameTest
         Assert.Contains("Dragon's Halberd", GameProgressControl.gameProgress.unlockedWeapons2H);
     }
 
-    [Fact]
-    public void AnUnreadableSaveIsReplacedByTheDefaultProfile()
+    [Theory]
+    [InlineData("not a save")]
+    [InlineData("")]
+    public void AnUnreadableOrEmptySaveIsReplacedByTheDefaultProfile(string save)
     {
         Directory.CreateDirectory(dataFolder);
-        File.WriteAllText(Path.Combine(dataFolder, "save.fh2"), "not a save");
+        File.WriteAllText(Path.Combine(dataFolder, "save.fh2"), save);
 
         Boot();
 
         Assert.Equal(10, GameProgressControl.gameProgress.keyCount);
         Assert.Contains("No Armor", GameProgressControl.gameProgress.unlockedHeadArmor);
-        Assert.NotEqual("not a save", File.ReadAllText(Path.Combine(dataFolder, "save.fh2")));
+        Assert.NotEqual(save, File.ReadAllText(Path.Combine(dataFolder, "save.fh2")));
     }
 }

@@ -218,6 +218,9 @@ public class MenuTests : GameTest, IDisposable
         settings.SetShadows(setDropdown(settings, "Shadows_Dropdown", 0));
         settings.SetResolution(setDropdown(settings, "Resolution_Dropdown", 0));
         settings.ToggleFullscreen(setToggle(settings, "Fullscreen_Toggle", true));
+        // The window takes its new size and mode when the frame is finished, before the next click.
+        EngineLoop.Frame();
+        Assert.True(SettingsControl.gameSettings.fullscreen);
         settings.ToggleVSync(setToggle(settings, "VSync_Toggle", false));
         settings.ToggleShowCursor(setToggle(settings, "ShowCursor_Toggle", true));
 

@@ -29,6 +29,11 @@ public class SettingsFileTests : GameTest
         float musicVolume;
         AudioControl.instance.audioMixer.GetFloat("MusicVolume", out musicVolume);
         Assert.Equal(Mathf.Log10(0.3f) * 20f, musicVolume, 3);
+
+        // An empty file, as an interrupted write leaves it, gives the defaults.
+        File.WriteAllText(settingsFile, "");
+        SettingsControl.LoadSettings();
+        Assert.Equal(100, SettingsControl.gameSettings.musicVolume);
     }
 
     [Theory]
@@ -41,6 +46,7 @@ public class SettingsFileTests : GameTest
         File.WriteAllText(settingsFile, "{ \"width\": " + width + ", \"height\": " + height + ", \"refreshRate\": " + refreshRate + ", \"antiAliasing\": 1 }");
 
         SettingsControl.LoadSettings();
+        EngineLoop.Frame();
 
         Assert.Equal(expectedWidth, SettingsControl.gameSettings.width);
         Assert.Equal(expectedHeight, SettingsControl.gameSettings.height);

@@ -137,18 +137,33 @@ namespace UnityEngine
 
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        public static bool fullScreen { get; private set; } = true;
+        static Resolution? pending;
+        static bool pendingFullScreen;
 
         public static Resolution[] resolutions
         {
             get { return (Resolution[])list.Clone(); }
         }
 
+        /// <summary>
+        /// Takes effect when the current frame is finished, as in Unity.
+        /// </summary>
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
+            pending = new Resolution { width = width, height = height };
+            pendingFullScreen = fullscreen;
+        }
+
+        internal static void applyPending()
+        {
+            if (pending.HasValue)
+            {
+                width = pending.Value.width;
+                height = pending.Value.height;
+                fullScreen = pendingFullScreen;
+                pending = null;
+            }
         }
     }
 

@@ -65,6 +65,7 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
             behaviours.RemoveAll(b => b.m_Destroyed);
             Debug.flushQueue();
+            Screen.applyPending();
             Time.advance();
         }
 
