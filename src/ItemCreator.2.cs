@@ -105,15 +105,18 @@ public partial class ItemCreator : MonoBehaviour {
 					if(Physics.Raycast(ray, out voxelHit, 1000f, mask)) {
 						Vector3 visualBoneOffset = bones[curBoneIndex].position;
 
-						Vector3 viPosF = voxelHit.point;
+						// The hit is moved half a voxel up the axis of the struck face, so rounding
+						// just below or above the face plane floors to the same cell.
+						Vector3 viPosF = voxelHit.point + Vector3.Scale(voxelHit.normal, voxelHit.normal) * 0.5f;
 						Vector3Int viPosInt = new Vector3Int((int)Mathf.Floor(viPosF.x), (int)Mathf.Floor(viPosF.y), (int)Mathf.Floor(viPosF.z));
 						Vector3 normalF = voxelHit.normal;
 						Vector3Int normalInt = new Vector3Int((int)Mathf.Round(normalF.x), (int)Mathf.Round(normalF.y), (int)Mathf.Round(normalF.z));
 
 						// Floor of a hit on a face with a positive normal lands in the voxel on
 						// the far side, so step back one along the normal to get the voxel that
-						// was struck. A hit at x = 3.0 on the +X face floors to 3, and subtracting
-						// (1,0,0) gives voxel 2.
+						// was struck. A hit at x = 3.0 on the +X face moves to 3.5 and floors to 3,
+						// and subtracting (1,0,0) gives voxel 2; a hit at x = 2.0 on the -X face
+						// of voxel 2 moves to 2.5 and floors to 2 itself.
 						if(normalInt.x + normalInt.y + normalInt.z > 0) {
 							viPosInt -= normalInt;
 						}

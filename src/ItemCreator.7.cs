@@ -133,10 +133,10 @@ partial class ItemCreator
                         moveVoxels(symBoneIndex, curLayerIndex, posDifferenceFlipped);
                     }
 
-                    // Resetting HandleB to HandleA turns the next handleMoved call into a delta
-                    // from here, so one drag does not apply the same offset twice. The sub-voxel
-                    // remainder is also dropped with it.
-                    handleB.position = handleAPos;
+                    // Moving HandleB by the whole voxels applied turns the next handleMoved call
+                    // into a delta from here, so one drag does not apply the same offset twice.
+                    // The sub-voxel remainder is kept, so a slow drag still moves the voxels.
+                    handleB.position = handleBPos + posDifference;
                 }
             }
             else if (currentPanelTransform.name == "Weapon")

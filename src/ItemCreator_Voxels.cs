@@ -265,6 +265,9 @@ public partial class ItemCreator : MonoBehaviour
 
             // Convert transparent tex to png
             curThumbnail = transparentTex.EncodeToPNG();
+            Destroy(lightTex);
+            Destroy(darkTex);
+            Destroy(transparentTex);
         }
 
         // RESTORE POSE

@@ -79,7 +79,8 @@ public class ItemDatabase : MonoBehaviour
 	private void OnDestroy()
 	{
 		// Stops the pool's worker threads so no job touches this object after it is destroyed.
-		if ( ThreadPool.instance != null )
+		// A duplicate destroyed by Awake leaves the pool to the surviving instance.
+		if ( instance == this && ThreadPool.instance != null )
 			ThreadPool.instance.End();
 		Resources.UnloadUnusedAssets();
 	}
@@ -295,12 +296,12 @@ public class ItemDatabase : MonoBehaviour
 			// Buffer size passed to Steam for the folder path.
 			uint dirlen = 260;
 			uint timestamp;
-			if ( SteamUGC.GetItemInstallInfo(curWorkshopItemID, out sizeOnDisk, out folderPath, dirlen, out timestamp) )
+			if ( SteamUGC.GetItemInstallInfo(curWorkshopItemID, out sizeOnDisk, out folderPath, dirlen, out timestamp) && Directory.GetFiles(folderPath).Length > 0 )
 			{
 
 				// Get file
 				string[] resultFiles = Directory.GetFiles(folderPath);
-				// Only the first file in the item folder is examined. An empty folder throws here.
+				// Only the first file in the item folder is examined.
 				string filePath = resultFiles[0];
 
 				// If it's a text file
@@ -333,8 +334,8 @@ public class ItemDatabase : MonoBehaviour
 			}
 			else
 			{
-				// Diagnostics for a failed install-info lookup. The item is skipped, no job is
-				// queued, and it is counted as loaded.
+				// Diagnostics for a failed install-info lookup or an empty item folder. The item is
+				// skipped, no job is queued, and it is counted as loaded.
 				print(sizeOnDisk);
 				print(folderPath);
 				print(dirlen);

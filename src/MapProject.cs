@@ -60,7 +60,7 @@ public class MapProject
 						{
                             voxelDictionary[pos] = voxel;
                         }
-					}else
+					}else if (voxel.voxelType != MapVoxelData.VoxelType.Empty)
                     {
                         voxelDictionary.Add(pos, voxel);
 					}

@@ -37,6 +37,15 @@ public class Stats
     }
 
     /// <summary>
+    /// curHealth is not saved, so a loaded item starts at its loaded maxHealth.
+    /// </summary>
+    [System.Runtime.Serialization.OnDeserialized]
+    private void onDeserialized(System.Runtime.Serialization.StreamingContext context)
+    {
+        curHealth = maxHealth;
+    }
+
+    /// <summary>
     /// Copies a source with health multiplied by mult and projectile speed by half of mult using
     /// integer division, at least 1. With mult 5, health is 5x and speed 2x; with mult 1, speed is
     /// unchanged.

@@ -308,28 +308,9 @@ public static class ItemCreatorScene
         EngineLoop.Frame();
     }
 
-    /// <summary>
-    /// The screen point over a world point on a voxel face, nudged by a fraction of a pixel where the ray's hit
-    /// would land a hair on the inner side of the face (the editor floors the hit point).
-    /// </summary>
     private static Vector3 aim(Vector3 target)
     {
-        Camera cam = GameObject.Find("ItemCreator/CamPivot/Main Camera").GetComponent<Camera>();
-        Vector3 screen = cam.WorldToScreenPoint(target);
-        foreach (float offset in new float[] { 0f, 0.25f, -0.25f, 0.5f, -0.5f })
-        {
-            Vector3 nudged = screen + new Vector3(offset, offset, 0f);
-            RaycastHit hit;
-            if (Physics.Raycast(cam.ScreenPointToRay(nudged), out hit, 1000f, 1 << LayerMask.NameToLayer("Default")))
-            {
-                int axis = Mathf.Abs(hit.normal.x) > 0.5f ? 0 : Mathf.Abs(hit.normal.y) > 0.5f ? 1 : 2;
-                if (hit.point[axis] >= Mathf.Round(hit.point[axis]))
-                {
-                    return nudged;
-                }
-            }
-        }
-        return screen;
+        return GameObject.Find("ItemCreator/CamPivot/Main Camera").GetComponent<Camera>().WorldToScreenPoint(target);
     }
 
     public static T Field<T>(object target, string name)

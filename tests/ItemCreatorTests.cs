@@ -264,8 +264,13 @@ public class ItemCreatorTests : GameTest
         Input.mousePosition = cam.WorldToScreenPoint(handle.position);
         Input.SetMouseButton(0, true);
         EngineLoop.Frame();
-        Input.mousePosition = cam.WorldToScreenPoint(handle.position + cam.transform.right * 3f + cam.transform.up * 2f);
-        EngineLoop.Frame();
+        // A slow drag: each frame moves the handle less than half a voxel.
+        Vector3 start = handle.position;
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.mousePosition = cam.WorldToScreenPoint(start + (cam.transform.right * 3f + cam.transform.up * 2f) * i / 10f);
+            EngineLoop.Frame();
+        }
         Vector3 moved = handle.position;
         Input.SetMouseButton(0, false);
         EngineLoop.Frame();
@@ -609,7 +614,9 @@ public class ItemCreatorTests : GameTest
         Boot();
         string addons = Application.dataPath + "/../Addons/";
         Assert.True(Directory.Exists(addons + "Dragon/Weapon"));
-        WriteProject(Project<ArmorProject>("Plate", "Chest", chestMin, chestMax, Voxel(red)), "Plate");
+        ArmorProject written = Project<ArmorProject>("Plate", "Chest", chestMin, chestMax, Voxel(red));
+        written.stats.SetMaxHealth(80);
+        WriteProject(written, "Plate");
         File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources/Items/Human/Armor/No Armor.json"), addons + "Human/Armor/Bare.fh2a");
 
         Assert.Equal(new string[] { "Plate" }, ItemCreator.GetItemProjectFileNames(ItemCreator.Armature.Human, ItemCreator.ItemType.Armor));
@@ -617,6 +624,7 @@ public class ItemCreatorTests : GameTest
         ItemProject plate = ItemCreator.ImportItemProject("Human", "Plate", ItemCreator.ItemType.Armor);
         Assert.True(plate.isUnlocked && !plate.isOfficialItemProject);
         Assert.Single(plate.voxelClusters["Chest"][0]);
+        Assert.Equal(80, plate.stats.GetCurHealth());
         Item bare = ItemCreator.Import("Human", "Bare", ItemCreator.ItemType.Armor);
         Assert.Equal(11, bare.meshData.Length);
         Assert.Equal(new List<bool> { true, true, true }, bare.isUnlocked);

@@ -45,4 +45,18 @@ public class ThreadPoolTests : GameTest
         lock (logged)
             Assert.Contains("Exception InvalidOperationException: bad file", logged);
     }
+
+    [Fact]
+    public void ADuplicateItemDatabaseLeavesThePoolRunningForTheLoaders()
+    {
+        Boot();
+        new GameObject("ItemDatabase", typeof(ItemDatabase));
+        EngineLoop.Frame();
+        int loaded = ItemDatabase.instance.itemsLoaded;
+
+        ItemDatabase.instance.StartCoroutine(ItemDatabase.instance.InitializeItems());
+
+        // The counters add up over loads: every item is loaded a second time.
+        Assert.True(SpinWait.SpinUntil(() => ItemDatabase.instance.itemsLoaded == 2 * loaded, 10000));
+    }
 }

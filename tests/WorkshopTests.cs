@@ -164,15 +164,17 @@ public class WorkshopTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ItemNotInstalledIsCountedSoTheLoadingBarEnds()
+    public void ItemNotInstalledOrEmptyIsCountedSoTheLoadingBarEnds()
     {
         WorkshopScene.Subscribe(1, null, null);
+        Directory.CreateDirectory(Path.Combine(WorkshopScene.Subscribe(3, null, null), "content"));
         WorkshopScene.Subscribe(2, "Helm.fh2a", WorkshopScene.ArmorFile("Helm"));
 
         Boot();
 
-        Assert.Equal(2, ItemDatabase.instance.workshopItemsLoaded);
+        Assert.Equal(3, ItemDatabase.instance.workshopItemsLoaded);
         Assert.Contains("Failed to install/update workshop item: 1", errors);
+        Assert.Contains("Failed to install/update workshop item: 3", errors);
         Assert.True(ItemDatabase.instance.armorDictionary["Human"].ContainsKey("2"));
     }
 
