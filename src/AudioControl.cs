@@ -175,10 +175,13 @@ public class AudioControl : MonoBehaviour
     /// </summary>
     public void SetBattleMusic()
     {
-        // Unlike SetBackgroundMusic, this does not stop a running fade, so an earlier fade can
-        // keep raising the volume alongside this one.
         if (curBattleMusic != null)
         {
+            // As in SetBackgroundMusic, an unfinished fade is stopped first.
+            if (fadeInReference != null)
+            {
+                StopCoroutine(fadeInReference);
+            }
             fadeInReference = fadeInMusicVolume(null, curBattleMusic);
             StartCoroutine(fadeInReference);
         }

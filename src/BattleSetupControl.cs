@@ -1437,8 +1437,12 @@ public class BattleSetupControl : MonoBehaviour
         }
 
         tex.SetPixels(arrayC);
+        byte[] thumbnail = tex.EncodeToPNG();
 
-        return tex.EncodeToPNG();
+        Destroy(texWhiteCover);
+        Destroy(texBlackCover);
+        Destroy(tex);
+        return thumbnail;
     }
 
     /// <summary>

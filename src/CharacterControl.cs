@@ -1028,7 +1028,7 @@ public class CharacterControl : MonoBehaviour {
             // Rotates the clone from its authored firing direction to the trimmed one, so the mesh
             // faces where it flies.
             Quaternion rotTo = Quaternion.FromToRotation(cloneProjectileControl.firingDirection, newLocalDirection);
-            projTransform.localEulerAngles = rotTo.eulerAngles + projTransform.localEulerAngles;
+            projTransform.localRotation = projTransform.localRotation * rotTo;
             // Position is reapplied after the rotation change, before its Z is squashed.
             projTransform.position = projectile.transform.position;
 
