@@ -39,11 +39,13 @@ public class GameProgressControl : MonoBehaviour {
             // calling it identically.
             contents = encodeDecode(contents);
 
-            // Deleting first means the file holds only the new contents.
+            // Written beside the save first, so a failed write leaves the old save in place.
+            IO.File.WriteAllText(filePath + ".tmp", contents);
             if(IO.File.Exists(filePath)) {
-                IO.File.Delete(filePath);
+                IO.File.Replace(filePath + ".tmp", filePath, null);
+            }else{
+                IO.File.Move(filePath + ".tmp", filePath);
             }
-            IO.File.WriteAllText(filePath, contents);
 
             Debug.Log("Game progress saved!");
         }catch(Exception e){

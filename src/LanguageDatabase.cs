@@ -110,23 +110,23 @@ public class LanguageDatabase : MonoBehaviour
 		File.WriteAllText(directory + "/" + translationTemplate.languageName + ".json", jsonString);
 
 		// Add downloaded translations
-		try
+		string[] languageFiles = Directory.GetFiles(directory, "*.json");
+		for ( int i = 0; i < languageFiles.Length; i++ )
 		{
-			string[] languageFiles = Directory.GetFiles(directory, "*.json");
-			for ( int i = 0; i < languageFiles.Length; i++ )
+			try
 			{
 				jsonString = File.ReadAllText(languageFiles[i]);
 
 				// Files lacking a name or author are skipped. A duplicate key or bad file throws,
-				// which ends the whole scan and keeps only the earlier files.
+				// which is logged and skips only that file.
 				curLanguage = JsonConvert.DeserializeObject<LanguageData>(jsonString, jsonSettings);
 				if ( curLanguage.languageName != null && curLanguage.author != null )
 					languageDictionary.Add(curLanguage.languageName + " (" + curLanguage.author + ")", curLanguage);
 			}
-		}
-		catch ( System.Exception e )
-		{
-			Debug.LogError(e);
+			catch ( System.Exception e )
+			{
+				Debug.LogError(e);
+			}
 		}
 	}
 
