@@ -168,6 +168,6 @@ public class LanguageDatabase : MonoBehaviour
 	// Get language names
 	public string[] GetLanguageList()
 	{
-		return (languageDictionary.Keys as IEnumerable<string>).ToArray();
+		return languageDictionary.Keys.ToArray();
 	}
 }

@@ -52,7 +52,7 @@ public class StartupControl : MonoBehaviour
         {
             if (ItemDatabase.instance.itemsFound > 0)
             {
-                progress = (float)ItemDatabase.instance.itemsLoaded / (float)ItemDatabase.instance.itemsFound;
+                progress = (float)ItemDatabase.instance.itemsLoaded / ItemDatabase.instance.itemsFound;
             }
             else
             {
@@ -75,7 +75,7 @@ public class StartupControl : MonoBehaviour
         {
             if (ItemDatabase.instance.itemProjectsFound > 0)
             {
-                progress = (float)ItemDatabase.instance.itemProjectsLoaded / (float)ItemDatabase.instance.itemProjectsFound;
+                progress = (float)ItemDatabase.instance.itemProjectsLoaded / ItemDatabase.instance.itemProjectsFound;
             }
             else
             {
@@ -96,7 +96,7 @@ public class StartupControl : MonoBehaviour
         {
             if (ItemDatabase.instance.loadoutsFound > 0)
             {
-                progress = (float)ItemDatabase.instance.loadoutsLoaded / (float)ItemDatabase.instance.loadoutsFound;
+                progress = (float)ItemDatabase.instance.loadoutsLoaded / ItemDatabase.instance.loadoutsFound;
             }
             else
             {
@@ -120,7 +120,7 @@ public class StartupControl : MonoBehaviour
             {
                 if (ItemDatabase.instance.workshopItemsFound > 0)
                 {
-                    progress = (float)ItemDatabase.instance.workshopItemsLoaded / (float)ItemDatabase.instance.workshopItemsFound;
+                    progress = (float)ItemDatabase.instance.workshopItemsLoaded / ItemDatabase.instance.workshopItemsFound;
                 }
                 else
                 {
