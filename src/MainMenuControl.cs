@@ -78,11 +78,11 @@ public class MainMenuControl : MonoBehaviour {
 			else {
 				// Device options come after "None" and "Keyboard & Mouse" for players 2 to 4, and
 				// after the keyboard only for player 1, which gives the offsets 2 and 1.
-				int id = devices.IndexOf(ControllerControl.instance.controllers[i - 1]);
-				if(id == -1)
+				int controllerIndex = devices.IndexOf(ControllerControl.instance.controllers[i - 1]);
+				if(controllerIndex == -1)
 					playerDropdown.value = 0;
 				else
-					playerDropdown.value = id + (i == 1 ? 1 : 2);
+					playerDropdown.value = controllerIndex + (i == 1 ? 1 : 2);
 			}
 		}
 	}
@@ -116,7 +116,7 @@ public class MainMenuControl : MonoBehaviour {
 
 	IEnumerator fadeInMenu() {
 		AudioControl.instance.SetBackgroundMusic(AudioControl.menuTheme);
-		float value = 1.0f;
+		float panelAlpha = 1.0f;
 		float fadeSpeed = 0.75f;
 		Image panel = GameObject.Find("UI/Canvas/FadeIn_Panel").GetComponent<Image>();
 		Color curColor = panel.color;
@@ -129,25 +129,25 @@ public class MainMenuControl : MonoBehaviour {
 		float zEnd = -18.0f;
 		curCamPos.z = zStart;
 		camTransform.position = curCamPos;
-		curColor.a = value;
+		curColor.a = panelAlpha;
 		panel.color = curColor;
 		logoColor.a = 0.0f;
 		logo.color = logoColor;
 		buttonsCanvasGroup.alpha = 0.0f;
 		buttonsCanvasGroup.interactable = false;
 
-		while(value > 0.0f) {
+		while(panelAlpha > 0.0f) {
 			// Unscaled time keeps the fade running while time scale is zero. At 0.75 per second it
 			// takes about 1.33 seconds.
-			value -= fadeSpeed * Time.unscaledDeltaTime;
-			value = Mathf.Clamp(value, 0.0f, 1.0f);
-			curColor.a = value;
+			panelAlpha -= fadeSpeed * Time.unscaledDeltaTime;
+			panelAlpha = Mathf.Clamp(panelAlpha, 0.0f, 1.0f);
+			curColor.a = panelAlpha;
 			panel.color = curColor;
-			logoColor.a = 1.0f - value;
+			logoColor.a = 1.0f - panelAlpha;
 			logo.color = logoColor;
-			buttonsCanvasGroup.alpha = 1.0f - value;
+			buttonsCanvasGroup.alpha = 1.0f - panelAlpha;
 			// The camera moves from a Z of -22 to -18 as the panel fades.
-			curCamPos.z = Mathf.Lerp(zEnd, zStart, value);
+			curCamPos.z = Mathf.Lerp(zEnd, zStart, panelAlpha);
 			camTransform.position = curCamPos;
 			yield return null;
 		}
