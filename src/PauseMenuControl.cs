@@ -79,14 +79,14 @@ public class PauseMenuControl : MonoBehaviour
     /// </summary>
     public void ToggleCreditsMenu()
     {
-        GameObject obj = transform.Find("Credits_Menu").gameObject;
-        obj.SetActive(!obj.activeSelf);
+        GameObject creditsMenu = transform.Find("Credits_Menu").gameObject;
+        creditsMenu.SetActive(!creditsMenu.activeSelf);
 
         switch (SceneManager.GetActiveScene().name)
         {
             case "MainMenu":
-                transform.parent.Find("Main_Menu/Menu_Buttons").gameObject.SetActive(!obj.activeSelf);
-                transform.parent.Find("Main_Menu/Logo").gameObject.SetActive(!obj.activeSelf);
+                transform.parent.Find("Main_Menu/Menu_Buttons").gameObject.SetActive(!creditsMenu.activeSelf);
+                transform.parent.Find("Main_Menu/Logo").gameObject.SetActive(!creditsMenu.activeSelf);
                 break;
         }
     }
