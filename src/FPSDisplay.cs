@@ -4,9 +4,9 @@ using TMPro;
 public class FPSDisplay : MonoBehaviour
 {
     private int frameCount = 0;
-    private float dt = 0.0f;
+    private float elapsedTime = 0.0f;
     private float fps = 0.0f;
-    private float updateRate = 0.25f;
+    private float updateInterval = 0.25f;
     private Color[] colors = {
         Color.white,
         Color.yellow,
@@ -18,29 +18,29 @@ public class FPSDisplay : MonoBehaviour
     /// is always chosen for any non-negative fps.
     /// </summary>
     private float[] minFPS = { 55.0f, 45.0f, 30.0f, 0 };
-    private TextMeshProUGUI tmp;
+    private TextMeshProUGUI fpsText;
 
 
     // Use this for initialization
     void Start () {
-        tmp = GetComponent<TextMeshProUGUI>();
+        fpsText = GetComponent<TextMeshProUGUI>();
     }
     
     // Update is called once per frame
     void Update () {
         frameCount++;
         // Uses unscaled time so the readout stays correct when timeScale is changed or set to 0.
-        dt += Time.unscaledDeltaTime;
-        if (dt > updateRate){
+        elapsedTime += Time.unscaledDeltaTime;
+        if (elapsedTime > updateInterval){
             // The average over a window of just over 0.25 s. For example, 16 frames in 0.266 s
             // gives about 60.15 FPS.
-            fps = frameCount / dt;
+            fps = frameCount / elapsedTime;
             frameCount = 0;
-            dt = 0;
-            tmp.text = fps.ToString("n2") + " FPS";
+            elapsedTime = 0;
+            fpsText.text = fps.ToString("n2") + " FPS";
             for (int i = 0; i < colors.Length; i++) {
                 if (fps >= minFPS[i]) {
-                    tmp.color = colors[i];
+                    fpsText.color = colors[i];
                     break;
                 }
             }
