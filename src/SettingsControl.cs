@@ -430,12 +430,12 @@ public class SettingsControl : MonoBehaviour {
 				// Only the four quality fields are copied from the preset, so resolution, audio,
 				// language and the toggles keep their current values. The new values are saved
 				// here but not pushed to QualitySettings.
-				GameSettings settings = JsonConvert.DeserializeObject<GameSettings>(((TextAsset)Resources.Load("GameSettingsPresets/"+qualityPresetFilename)).text);
+				GameSettings presetSettings = JsonConvert.DeserializeObject<GameSettings>(((TextAsset)Resources.Load("GameSettingsPresets/"+qualityPresetFilename)).text);
 				
-				gameSettings.antiAliasing = settings.antiAliasing;
-				gameSettings.shadows = settings.shadows;
-				gameSettings.ssao = settings.ssao;
-				gameSettings.slowmoBlur = settings.slowmoBlur;
+				gameSettings.antiAliasing = presetSettings.antiAliasing;
+				gameSettings.shadows = presetSettings.shadows;
+				gameSettings.ssao = presetSettings.ssao;
+				gameSettings.slowmoBlur = presetSettings.slowmoBlur;
 				SaveSettings();
 
 				UpdateCurrentSettingsMenu();
