@@ -299,10 +299,10 @@ public class DebugConsoleControl : MonoBehaviour
             }
         }
         // Copy the string to clipboard
-        TextEditor te = new TextEditor();
-        te.text = outputString;
-        te.SelectAll();
-        te.Copy();
+        TextEditor textEditor = new TextEditor();
+        textEditor.text = outputString;
+        textEditor.SelectAll();
+        textEditor.Copy();
     }
 
     public void ToggleWaitingForDebugCommand( bool waiting )
@@ -348,12 +348,12 @@ public class DebugConsoleControl : MonoBehaviour
 
     public void ScrollWithMouseWheel()
     {
-        float maxScroll = 20;
+        float scrollStep = 20;
         // Converts the scrollbar fraction to a pixel offset, moves it 20 pixels per wheel notch,
         // then converts back.
         float heightToProcess = Mathf.Max( totalHeight + spacing - debugWindowHeight, 0.0f ) * scrollbar.value;
 
-        float scrollVal = Input.mouseScrollDelta.y * maxScroll;
+        float scrollVal = Input.mouseScrollDelta.y * scrollStep;
         
         heightToProcess -= scrollVal;
         // Not clamped here; RedrawDebugLog clamps the value to 0..1 before use.
