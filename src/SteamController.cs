@@ -23,10 +23,10 @@ public class SteamController : MonoBehaviour
     {
         if (pCallback.m_bActive != 0)
         {
-            GameObject battleController = GameObject.Find("BattleControl");
-            if (battleController != null)
+            GameObject battleControlObject = GameObject.Find("BattleControl");
+            if (battleControlObject != null)
             {
-                BattleControl battleControl = battleController.GetComponent<BattleControl>();
+                BattleControl battleControl = battleControlObject.GetComponent<BattleControl>();
                 // Checks the paused flag first because TogglePause would otherwise unpause a
                 // battle that was already paused.
                 if (!battleControl.paused)
