@@ -46,7 +46,7 @@ public class BackgroundControl : MonoBehaviour
             // divided by the current stage size multiplier. Water that is found but has no
             // MeshRenderer throws here.
             if (water != null && water.GetComponent<MeshRenderer>().sharedMaterial.GetFloat("_HorizonEdge") > 0.5f)
-                water.localScale /= (float)StageControl.GetCurSizeMult();
+                water.localScale /= StageControl.GetCurSizeMult();
             // Set only after every combine step has succeeded, so an exception above leaves the
             // control uninitialized.
             initialized = true;
@@ -602,10 +602,10 @@ public class BackgroundControl : MonoBehaviour
             else
                 print("ERROR! Invalid normal!");
 
-            tile = (int)wd.faceTile;
+            tile = wd.faceTile;
             // Atlas offset in a 4 x 4 grid. Example: tile 6 gives tx = (6 % 4) / 4 = 0.5 and ty =
             // floor(6 / 4) / 4 = 0.25. Floor is needed because the division is done in floats.
-            tx = (float)tile % tilesPerRow / tilesPerRow;
+            tx = tile % tilesPerRow / tilesPerRow;
             ty = (Mathf.Floor(tile / tilesPerRow) / tilesPerRow);
 
             // The vertex color packs the atlas offset into RG and the flow speed into BA. Every

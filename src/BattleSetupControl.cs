@@ -1349,7 +1349,7 @@ public class BattleSetupControl : MonoBehaviour
         keyCountPanel.Find("Text").GetComponent<TextMeshProUGUI>().text = keyCount.ToString();
 
         // keyProgress is treated as a percentage and drawn as the fill's x scale; 75 gives 0.75.
-        float keyProgress = (float)GameProgressControl.gameProgress.keyProgress / 100f;
+        float keyProgress = GameProgressControl.gameProgress.keyProgress / 100f;
         Vector3 newLocalScale = new Vector3(keyProgress, 1f, 1f);
         keyCountPanel.Find("Fill").GetComponent<RectTransform>().localScale = newLocalScale;
     }
@@ -1479,7 +1479,7 @@ public class BattleSetupControl : MonoBehaviour
 
         int panelCount = character_Panels.Count;
 		// Example: 2 characters plus the add button give 3 panels, so ceil(3 / 4) = 1 row.
-		int actualRowCount = Mathf.Min(Mathf.CeilToInt((float)panelCount / (float)colCount), rowCount);
+		int actualRowCount = Mathf.Min(Mathf.CeilToInt((float)panelCount / colCount), rowCount);
 
 		if (BattleControl.battleMode == BattleControl.BattleMode.Multiplayer)
         {

@@ -1128,7 +1128,7 @@ public class CharacterControl : MonoBehaviour {
             curBodyPartLayer = this.bodyPartLayers[boneIndex][i];
             // Every layer of the bone gets the same colour, taken from the top layer's stats.
             Stats curStats = bodyPartLayer0.stats;
-            float curHealthRatio = (Mathf.Approximately(manualRatio, -1f)) ? (float)curStats.GetCurHealth() / (float)curStats.GetMaxHealth() : manualRatio;
+            float curHealthRatio = (Mathf.Approximately(manualRatio, -1f)) ? (float)curStats.GetCurHealth() / curStats.GetMaxHealth() : manualRatio;
             Color32 curColor = Color32.Lerp(damageColor, outlineColor, curHealthRatio);
             List<Color32> curOutlineColors = new List<Color32>();
             // Reads and writes the full outline colour list once per layer.
