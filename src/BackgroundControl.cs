@@ -229,7 +229,7 @@ public class BackgroundControl : MonoBehaviour
         {
             Mesh mesh = meshFilters[i].mesh;
             verts = mesh.vertices;
-            var triss = mesh.triangles;
+            var tris = mesh.triangles;
 
             position = meshFilters[i].transform.position;
             scale = meshFilters[i].transform.localScale;
@@ -316,8 +316,8 @@ public class BackgroundControl : MonoBehaviour
         MeshFilter[] meshFilters = groundOb.GetComponentsInChildren<MeshFilter>();
 
         float shiftOut = 0.01f;
-        Vector2 shiftUV = Vector2.right * shiftOut;
-        Vector2 shriftUV = Vector2.up * shiftOut;
+        Vector2 shiftU = Vector2.right * shiftOut;
+        Vector2 shiftV = Vector2.up * shiftOut;
 
         #region Variables
         Mesh newMesh = new Mesh();
@@ -350,7 +350,7 @@ public class BackgroundControl : MonoBehaviour
         {
             Mesh mesh = meshFilters[i].mesh;
             verts = mesh.vertices;
-            var triss = mesh.triangles;
+            var tris = mesh.triangles;
             uvs = mesh.uv;
             normals = mesh.normals;
 
@@ -423,45 +423,45 @@ public class BackgroundControl : MonoBehaviour
                     // face to match that face's corner order.
                     if (ii == 0)
                     {
-                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] - shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] + shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftUV - shriftUV;
+                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] - shiftU - shiftV;
+                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftU + shiftV;
+                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] + shiftU + shiftV;
+                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftU - shiftV;
                     }
                     else if (ii == 1)
                     {
-                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] + shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] - shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftUV + shriftUV;
+                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] + shiftU - shiftV;
+                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftU - shiftV;
+                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] - shiftU + shiftV;
+                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftU + shiftV;
                     }
                     else if (ii == 2)
                     {
-                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] - shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] + shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] + shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] - shiftUV - shriftUV;
+                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] - shiftU + shiftV;
+                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] + shiftU + shiftV;
+                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] + shiftU - shiftV;
+                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] - shiftU - shiftV;
                     }
                     else if (ii == 3)
                     {
-                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] + shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] - shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftUV + shriftUV;
+                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] + shiftU - shiftV;
+                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftU - shiftV;
+                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] - shiftU + shiftV;
+                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftU + shiftV;
                     }
                     else if (ii == 4)
                     {
-                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] + shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] + shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] - shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] - shiftUV + shriftUV;
+                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] + shiftU + shiftV;
+                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] + shiftU - shiftV;
+                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] - shiftU - shiftV;
+                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] - shiftU + shiftV;
                     }
                     else if (ii == 5)
                     {
-                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] - shiftUV - shriftUV;
-                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] + shiftUV + shriftUV;
-                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftUV - shriftUV;
+                        uvCoords[setOfVerts - 4] = uvCoords[setOfVerts - 4] - shiftU - shiftV;
+                        uvCoords[setOfVerts - 3] = uvCoords[setOfVerts - 3] - shiftU + shiftV;
+                        uvCoords[setOfVerts - 2] = uvCoords[setOfVerts - 2] + shiftU + shiftV;
+                        uvCoords[setOfVerts - 1] = uvCoords[setOfVerts - 1] + shiftU - shiftV;
                     }
 
                     tile = faceTiles[ii];
@@ -543,7 +543,7 @@ public class BackgroundControl : MonoBehaviour
         {
             Mesh mesh = meshFilters[i].mesh;
             verts = mesh.vertices;
-            var triss = mesh.triangles;
+            var tris = mesh.triangles;
             uvs = mesh.uv;
             normals = mesh.normals;
 
@@ -673,7 +673,7 @@ public class BackgroundControl : MonoBehaviour
                 Mesh mesh = meshFilter.sharedMesh;
 
                 var vrts = mesh.vertices;
-                var triss = mesh.triangles;
+                var tris = mesh.triangles;
                 var cols = mesh.colors32;
                 int count = vertices.Count;
 
@@ -684,8 +684,8 @@ public class BackgroundControl : MonoBehaviour
                     vertices.Add(matrix.MultiplyPoint3x4(vrts[v]));
                 // Triangle indices are shifted by the number of vertices already merged so they
                 // keep pointing at this prop's vertices.
-                for (int j = 0; j < triss.Length; j++)
-                    indices.Add(triss[j] + count);
+                for (int j = 0; j < tris.Length; j++)
+                    indices.Add(tris[j] + count);
                 // Each prop mesh needs one color per vertex. A mesh without colors adds none, and
                 // the color list then falls out of step with the vertices.
                 colors.AddRange(cols);
@@ -747,11 +747,11 @@ public class BackgroundControl : MonoBehaviour
         Mesh newMesh = new Mesh();
         newMesh.subMeshCount = 2;
 
-        List<Vector3> vertices0 = new List<Vector3>();
-        List<int> tris0 = new List<int>();
-        List<int> tris10 = new List<int>();
-        List<Vector2> uvs0 = new List<Vector2>();
-        List<Color32> cols0 = new List<Color32>();
+        List<Vector3> mergedVertices = new List<Vector3>();
+        List<int> mergedTris = new List<int>();
+        List<int> mergedTris1 = new List<int>();
+        List<Vector2> mergedUVs = new List<Vector2>();
+        List<Color32> mergedCols = new List<Color32>();
 
         for (int i = 0; i < tr.Length; i++)
         {
@@ -775,19 +775,19 @@ public class BackgroundControl : MonoBehaviour
 
                 // Both submeshes are shifted by the same offset because they share one vertex
                 // list.
-                count = vertices0.Count;
+                count = mergedVertices.Count;
 
                 matrix = meshFilter.transform.localToWorldMatrix;
                 for (int v = 0; v < vertices.Count; v++)
-                    vertices0.Add(matrix.MultiplyPoint3x4(vertices[v]));
+                    mergedVertices.Add(matrix.MultiplyPoint3x4(vertices[v]));
                 for (int j = 0; j < tris.Count; j++)
-                    tris0.Add(tris[j] + count);
+                    mergedTris.Add(tris[j] + count);
                 for (int j = 0; j < tris1.Count; j++)
-                    tris10.Add(tris1[j] + count);
+                    mergedTris1.Add(tris1[j] + count);
                 // UVs and colors are appended unchanged. Each source mesh must have one of each
                 // per vertex to stay in step with the vertices.
-                uvs0.AddRange(uvs);
-                cols0.AddRange(cols);
+                mergedUVs.AddRange(uvs);
+                mergedCols.AddRange(cols);
 
                 colliders = tr[i].GetComponents<BoxCollider>();
                 for (int c = 0; c < colliders.Length; c++)
@@ -800,11 +800,11 @@ public class BackgroundControl : MonoBehaviour
                 }
             }
         }
-        newMesh.SetVertices(vertices0);
-        newMesh.SetTriangles(tris0, 0);
-        newMesh.SetTriangles(tris10, 1);
-        newMesh.SetUVs(0, uvs0);
-        newMesh.SetColors(cols0);
+        newMesh.SetVertices(mergedVertices);
+        newMesh.SetTriangles(mergedTris, 0);
+        newMesh.SetTriangles(mergedTris1, 1);
+        newMesh.SetUVs(0, mergedUVs);
+        newMesh.SetColors(mergedCols);
         newMesh.RecalculateBounds();
         newMesh.RecalculateNormals();
         newMesh.RecalculateTangents();
@@ -832,7 +832,7 @@ public class BackgroundControl : MonoBehaviour
 
         Vector3[] verts;
         Vector2[] uvs;
-        int[] triss;
+        int[] tris;
         Vector3 position, scale;
         int setOfVerts;
         #endregion Variables
@@ -843,7 +843,7 @@ public class BackgroundControl : MonoBehaviour
         {
             Mesh mesh = meshFilters[i].mesh;
             verts = mesh.vertices;
-            triss = mesh.triangles;
+            tris = mesh.triangles;
             uvs = mesh.uv;
 
             position = meshFilters[i].transform.position;
@@ -856,8 +856,8 @@ public class BackgroundControl : MonoBehaviour
             for (int j = 0; j < verts.Length; j++)
                 vertices.Add(matrix.MultiplyPoint3x4(verts[j]));
 
-            for (int j = 0; j < triss.Length; j++)
-                indices.Add(triss[j] + setOfVerts);
+            for (int j = 0; j < tris.Length; j++)
+                indices.Add(tris[j] + setOfVerts);
 
             uvCoords.AddRange(uvs);
         }
