@@ -15,7 +15,7 @@ public class FloatingText : MonoBehaviour {
     private Vector3 tempPos;
     private Vector3 screenPos;
     private Camera worldCam;
-    private Transform damageTestCanvas;
+    private Transform damageTextCanvas;
     private TextMeshProUGUI tmp;
 
     void Start() {
@@ -26,7 +26,7 @@ public class FloatingText : MonoBehaviour {
         worldPos.z = 0;
 
         worldCam = CameraControl.instance.GetCamera();
-        damageTestCanvas = UIControl.instance.GetDamageTextCanvas();
+        damageTextCanvas = UIControl.instance.GetDamageTextCanvas();
     }
 
     void FixedUpdate() {

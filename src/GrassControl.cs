@@ -123,13 +123,13 @@ public class GrassControl : MonoBehaviour
                 grassVertices.Add(randPos + new Vector3(defaultGrassSize.x + randSize.x, defaultGrassSize.y + randSize.y, 0f));
                 grassVertices.Add(randPos + new Vector3(defaultGrassSize.x + randSize.x, 0f, 0f));
 
-                int gCount = grassVertices.Count;
-                grassTriangles.Add(gCount - 4);
-                grassTriangles.Add(gCount - 3);
-                grassTriangles.Add(gCount - 2);
-                grassTriangles.Add(gCount - 4);
-                grassTriangles.Add(gCount - 2);
-                grassTriangles.Add(gCount - 1);
+                int vertCount = grassVertices.Count;
+                grassTriangles.Add(vertCount - 4);
+                grassTriangles.Add(vertCount - 3);
+                grassTriangles.Add(vertCount - 2);
+                grassTriangles.Add(vertCount - 4);
+                grassTriangles.Add(vertCount - 2);
+                grassTriangles.Add(vertCount - 1);
 
                 grassUVs.Add(new Vector3(0.0f, 0.0f, 0.0f));
                 grassUVs.Add(new Vector3(0.0f, 1.0f, 0.0f));
@@ -138,12 +138,12 @@ public class GrassControl : MonoBehaviour
 
                 // Vertex color carries per-quad wind data for the shader: a position-based phase
                 // in red, magnitude in blue, frequency in alpha.
-                Color testC = new Color(randPos.x + randPos.z, 0f, windMagnitude, windFrequency);
+                Color windData = new Color(randPos.x + randPos.z, 0f, windMagnitude, windFrequency);
 
-                grassUVWs.Add(testC);
-                grassUVWs.Add(testC);
-                grassUVWs.Add(testC);
-                grassUVWs.Add(testC);
+                grassUVWs.Add(windData);
+                grassUVWs.Add(windData);
+                grassUVWs.Add(windData);
+                grassUVWs.Add(windData);
             }
         }
 

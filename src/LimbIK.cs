@@ -47,7 +47,7 @@ public class LimbIK : MonoBehaviour {
 
 			// Normal of the plane holding the joint hint and the elbow or knee; the bend is
 			// rotated about this axis.
-			Vector3 v = Vector3.Cross(curLimb.joint.position - curLimb.upperLimb.position, curLimb.lowerLimb.position - curLimb.upperLimb.position);
+			Vector3 bendAxis = Vector3.Cross(curLimb.joint.position - curLimb.upperLimb.position, curLimb.lowerLimb.position - curLimb.upperLimb.position);
 
 			targetDistance = Vector3.Distance(curLimb.upperLimb.position, curLimb.target.position);
 			// Clamped to full reach so the law of cosines below stays valid; a target beyond reach
@@ -59,11 +59,11 @@ public class LimbIK : MonoBehaviour {
 			// Converts radians to degrees. A distance of zero divides by zero and gives NaN here.
 			angle = Mathf.Acos(adjacent / curLimb.upperLimbLength) * 57.29578f;
 
-			curLimb.upperLimb.RotateAround(curLimb.upperLimb.position, v, -angle);
+			curLimb.upperLimb.RotateAround(curLimb.upperLimb.position, bendAxis, -angle);
 
 			// The lower bone is aimed only after the upper bone has been turned, because its
 			// position depends on that turn.
-			curLimb.lowerLimb.LookAt(curLimb.target, v);
+			curLimb.lowerLimb.LookAt(curLimb.target, bendAxis);
 			curLimb.lowerLimb.Rotate(curLimb.lowerLimbRotOffset);
 			// The end point is read again after the final pose so the two-hander joint uses the
 			// current hand position.

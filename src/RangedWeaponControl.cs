@@ -19,7 +19,7 @@ public class RangedWeaponControl : MonoBehaviour
     bool initialized;
 
     float curCooldown;
-    Vector3 projectilePos;
+    Vector3 bowstringPos;
 
     // Start is called before the first frame update
     void Start()
@@ -65,7 +65,7 @@ public class RangedWeaponControl : MonoBehaviour
             setupProjectile(mat, uvOffset);
 
             // The bowstring's start position is stored so reload can put it back.
-            projectilePos = transform.Find("Bowstring").localPosition;
+            bowstringPos = transform.Find("Bowstring").localPosition;
 
             initialized = true;
         }
@@ -89,13 +89,13 @@ public class RangedWeaponControl : MonoBehaviour
             // object.
             GameObject thisArrow = Instantiate(projectile, transform);
             thisArrow.transform.parent = character.transform.Find("Projectiles");
-            Vector3 temp = thisArrow.transform.right;
+            Vector3 arrowDirection = thisArrow.transform.right;
             // Unless the arrow points mostly along z, the z part is dropped so it flies in the x-y
             // plane, then it is rolled at random.
-            if (Mathf.Abs(temp.z) <= 0.8f)
+            if (Mathf.Abs(arrowDirection.z) <= 0.8f)
             {
-                temp.z = 0;
-                thisArrow.transform.right = temp.normalized;
+                arrowDirection.z = 0;
+                thisArrow.transform.right = arrowDirection.normalized;
                 thisArrow.transform.RotateAround(thisArrow.transform.position, thisArrow.transform.right, Random.Range(0f, 180f));
             }
         }
@@ -109,7 +109,7 @@ public class RangedWeaponControl : MonoBehaviour
 
     private void reload()
     {
-        transform.Find("Bowstring").localPosition = projectilePos;
+        transform.Find("Bowstring").localPosition = bowstringPos;
         // Expects a child named "Projectile" and shows it again when the cooldown ends.
         transform.Find("Projectile").gameObject.SetActive(true);
     }
