@@ -627,7 +627,7 @@ public class BattleControl : MonoBehaviour
                     int damageToA = stats_B.GetMeleeDamage();
                     int damageToB = stats_A.GetMeleeDamage();
 
-                    int aWasKilled = 0;
+                    int killCount = 0;
 
                     // Weapon bones are never damaged. A weapon-on-weapon contact only pushes the
                     // characters apart and plays the block effect.
@@ -637,7 +637,7 @@ public class BattleControl : MonoBehaviour
                         // signal to hide the marker and run the battle-over check.
                         if (!characterA.DamageBone(boneNumA, damageToA, teamColors[characterB.loadout.teamNum]))
                         {
-                            aWasKilled++;
+                            killCount++;
                             UIControl.instance.HidePlayerMarker(characterA);
                         }
                     }
@@ -645,14 +645,14 @@ public class BattleControl : MonoBehaviour
                     {
                         if (!characterB.DamageBone(boneNumB, damageToB, teamColors[characterA.loadout.teamNum]))
                         {
-                            aWasKilled++;
+                            killCount++;
                             UIControl.instance.HidePlayerMarker(characterB);
                         }
                     }
 
                     // A plain hit gives a short shake and a 0.1 s slow motion. A kill gives a long
                     // shake, a 2 s slow motion and a reverb boost that Update then fades back out.
-                    if (aWasKilled == 0)
+                    if (killCount == 0)
                     {
                         CameraControl.instance.ShakeCamera(0.5f, 5f, 0.3f);
                         forceSlowMo(0.1f);
@@ -681,7 +681,7 @@ public class BattleControl : MonoBehaviour
                         ParticleControl.instance.SpawnParticle("Blood/BloodExplosion", collision.contacts[0].point, Quaternion.identity, Vector3.one);
                         if (boneControlA.boneType != BoneControl.BoneType.Weapon && boneControlB.boneType != BoneControl.BoneType.Weapon)
                         {
-                            AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitMelee, collision.contacts[0].point, true, aWasKilled > 0 ? 0.8f : 1f, aWasKilled == 0, aWasKilled > 0);
+                            AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitMelee, collision.contacts[0].point, true, killCount > 0 ? 0.8f : 1f, killCount == 0, killCount > 0);
                         }
                         else
                         {
@@ -693,18 +693,18 @@ public class BattleControl : MonoBehaviour
 
                             if (weaponType == ItemCreator.WeaponType.Sharp)
                             {
-                                AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitWeaponSharp, collision.contacts[0].point, true, aWasKilled > 0 ? 0.8f : 1f, aWasKilled == 0, aWasKilled > 0);
+                                AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitWeaponSharp, collision.contacts[0].point, true, killCount > 0 ? 0.8f : 1f, killCount == 0, killCount > 0);
                             }
                             else if (weaponType == ItemCreator.WeaponType.Blunt)
                             {
-                                AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitWeaponBlunt, collision.contacts[0].point, true, aWasKilled > 0 ? 0.8f : 1f, aWasKilled == 0, aWasKilled > 0);
+                                AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitWeaponBlunt, collision.contacts[0].point, true, killCount > 0 ? 0.8f : 1f, killCount == 0, killCount > 0);
                             }
                         }
                     }
                     else
                     {
                         ParticleControl.instance.SpawnParticle("Combat/Nova/CircleNova", collision.contacts[0].point, Quaternion.LookRotation(collision.contacts[0].normal, Vector3.up), Vector3.one);
-                        AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.Block, collision.contacts[0].point, true, aWasKilled > 0 ? 0.8f : 1f, aWasKilled == 0, aWasKilled > 0);
+                        AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.Block, collision.contacts[0].point, true, killCount > 0 ? 0.8f : 1f, killCount == 0, killCount > 0);
                     }
                 }
             }
@@ -856,25 +856,25 @@ public class BattleControl : MonoBehaviour
         if (battleType == BattleType.TeamBattle)
         {
             List<Vector3[]> copyPoints = new List<Vector3[]>();
-            List<List<Vector3>> spawnPoints_Team1 = new List<List<Vector3>>();
-            List<List<Vector3>> spawnPoints_Team2 = new List<List<Vector3>>();
+            List<List<Vector3>> spawnPoints_First = new List<List<Vector3>>();
+            List<List<Vector3>> spawnPoints_Second = new List<List<Vector3>>();
 
             for (int i = 0; i < 4; i++)
             {
                 copyPoints.Add(StageControl.instance.GetSpawnPoints(i));
-                spawnPoints_Team1.Add(new List<Vector3>());
-                spawnPoints_Team2.Add(new List<Vector3>());
+                spawnPoints_First.Add(new List<Vector3>());
+                spawnPoints_Second.Add(new List<Vector3>());
                 for (int j = 0; j < copyPoints[i].Length; j++)
                 {
                     // Odd indices are filled first in team battles, while free-for-all fills even
                     // indices first.
                     if (j % 2 == 1)
                     {
-                        spawnPoints_Team1[i].Add(copyPoints[i][j]);
+                        spawnPoints_First[i].Add(copyPoints[i][j]);
                     }
                     else
                     {
-                        spawnPoints_Team2[i].Add(copyPoints[i][j]);
+                        spawnPoints_Second[i].Add(copyPoints[i][j]);
                     }
                 }
             }
@@ -892,17 +892,17 @@ public class BattleControl : MonoBehaviour
                 // teamNum indexes the four spawn sets, so it must be in 0..3.
                 int teamIndex = characters_Sorted[i].loadout.teamNum;
                 int pointIndex;
-                if (spawnPoints_Team1[teamIndex].Count > 0)
+                if (spawnPoints_First[teamIndex].Count > 0)
                 {
-                    pointIndex = Random.Range(0, spawnPoints_Team1[teamIndex].Count);
-                    characters_Sorted[i].transform.position = spawnPoints_Team1[teamIndex][pointIndex];
-                    spawnPoints_Team1[teamIndex].RemoveAt(pointIndex);
+                    pointIndex = Random.Range(0, spawnPoints_First[teamIndex].Count);
+                    characters_Sorted[i].transform.position = spawnPoints_First[teamIndex][pointIndex];
+                    spawnPoints_First[teamIndex].RemoveAt(pointIndex);
                 }
-                else if (spawnPoints_Team2[teamIndex].Count > 0)
+                else if (spawnPoints_Second[teamIndex].Count > 0)
                 {
-                    pointIndex = Random.Range(0, spawnPoints_Team2[teamIndex].Count);
-                    characters_Sorted[i].transform.position = spawnPoints_Team2[teamIndex][pointIndex];
-                    spawnPoints_Team2[teamIndex].RemoveAt(pointIndex);
+                    pointIndex = Random.Range(0, spawnPoints_Second[teamIndex].Count);
+                    characters_Sorted[i].transform.position = spawnPoints_Second[teamIndex][pointIndex];
+                    spawnPoints_Second[teamIndex].RemoveAt(pointIndex);
                 }
                 else
                 {
@@ -913,36 +913,36 @@ public class BattleControl : MonoBehaviour
         else
         {
             Vector3[] copyPoints;
-            List<Vector3> spawnPoints_Team1 = new List<Vector3>();
-            List<Vector3> spawnPoints_Team2 = new List<Vector3>();
+            List<Vector3> spawnPoints_First = new List<Vector3>();
+            List<Vector3> spawnPoints_Second = new List<Vector3>();
 
             copyPoints = StageControl.instance.GetFreeForAllSpawnPoints();
             for (int i = 0; i < copyPoints.Length; i++)
             {
                 if (i % 2 == 0)
                 {
-                    spawnPoints_Team1.Add(copyPoints[i]);
+                    spawnPoints_First.Add(copyPoints[i]);
                 }
                 else
                 {
-                    spawnPoints_Team2.Add(copyPoints[i]);
+                    spawnPoints_Second.Add(copyPoints[i]);
                 }
             }
 
             for (int i = 0; i < characters.Count; i++)
             {
                 int pointIndex;
-                if (spawnPoints_Team1.Count > 0)
+                if (spawnPoints_First.Count > 0)
                 {
-                    pointIndex = Random.Range(0, spawnPoints_Team1.Count);
-                    characters[i].transform.position = spawnPoints_Team1[pointIndex];
-                    spawnPoints_Team1.RemoveAt(pointIndex);
+                    pointIndex = Random.Range(0, spawnPoints_First.Count);
+                    characters[i].transform.position = spawnPoints_First[pointIndex];
+                    spawnPoints_First.RemoveAt(pointIndex);
                 }
-                else if (spawnPoints_Team2.Count > 0)
+                else if (spawnPoints_Second.Count > 0)
                 {
-                    pointIndex = Random.Range(0, spawnPoints_Team2.Count);
-                    characters[i].transform.position = spawnPoints_Team2[pointIndex];
-                    spawnPoints_Team2.RemoveAt(pointIndex);
+                    pointIndex = Random.Range(0, spawnPoints_Second.Count);
+                    characters[i].transform.position = spawnPoints_Second[pointIndex];
+                    spawnPoints_Second.RemoveAt(pointIndex);
                 }
                 else
                 {
@@ -1021,8 +1021,8 @@ public class BattleControl : MonoBehaviour
             if (characters[i].GetIsAlive())
             {
                 charsAlive++;
-                int bones = characters[i].GetBones().Length;
-                for (int j = 0; j < bones; j++)
+                int boneCount = characters[i].GetBones().Length;
+                for (int j = 0; j < boneCount; j++)
                 {
                     if (!characters[i].IsBoneAWeapon(j))
                     {
