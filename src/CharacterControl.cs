@@ -286,10 +286,10 @@ public class CharacterControl : MonoBehaviour {
             // The spring joints on the forearms set how stiffly the weapons follow the body.
             // Either may be missing, in which case the null-conditional leaves it null and it is
             // skipped.
-            Transform rightWeapon = System.Array.Find<Transform>(this.bones, x => x.name == "LowerArm_R");
-            Transform leftWeapon = System.Array.Find<Transform>(this.bones, x => x.name == "LowerArm_L");
-            SpringJoint rightWeaponSpringJoint = rightWeapon?.GetComponent<SpringJoint>();
-            SpringJoint leftWeaponSpringJoint = leftWeapon?.GetComponent<SpringJoint>();
+            Transform forearmR = System.Array.Find<Transform>(this.bones, x => x.name == "LowerArm_R");
+            Transform forearmL = System.Array.Find<Transform>(this.bones, x => x.name == "LowerArm_L");
+            SpringJoint rightWeaponSpringJoint = forearmR?.GetComponent<SpringJoint>();
+            SpringJoint leftWeaponSpringJoint = forearmL?.GetComponent<SpringJoint>();
             ControllerActionSet curControllerActionSet = null;
             // playerNum 0 is a bot; players start at 1 and use controller set playerNum - 1.
             if (this.loadout.playerNum > 0) {
@@ -2787,12 +2787,12 @@ public class CharacterControl : MonoBehaviour {
         MeshFilter curProjectileFilter = curProjectile.AddComponent<MeshFilter>();
         MeshRenderer curProjectileRenderer = curProjectile.AddComponent<MeshRenderer>();
         Mesh projectileMesh = new Mesh();
-        List<Vector3> projectileMeshData1 = new List<Vector3>();
-        projectileMeshData1.AddRange(projectileMeshData.vertices);
-        List<int> projectileMeshData2 = new List<int>();
-        projectileMeshData2.AddRange(projectileMeshData.triangles);
-        List<int> projectileMeshData3 = new List<int>();
-        projectileMeshData3.AddRange(projectileMeshData.transparentTriangles);
+        List<Vector3> projectileVertices = new List<Vector3>();
+        projectileVertices.AddRange(projectileMeshData.vertices);
+        List<int> projectileTriangles = new List<int>();
+        projectileTriangles.AddRange(projectileMeshData.triangles);
+        List<int> projectileTransparentTriangles = new List<int>();
+        projectileTransparentTriangles.AddRange(projectileMeshData.transparentTriangles);
 
         // Create a projectile that is rotated and properly positioned depending on the weapon hand
         Vector3 offset = curProjectile.transform.localPosition;
@@ -2803,26 +2803,26 @@ public class CharacterControl : MonoBehaviour {
         Vector3 projectileCenter = origCenter + offset;
         
         if (flipMesh) {
-            for (int i = 0; i < projectileMeshData1.Count; i++) {
-                projectileMeshData1[i] = new Vector3(projectileMeshData1[i].x * -1, projectileMeshData1[i].y, projectileMeshData1[i].z);
+            for (int i = 0; i < projectileVertices.Count; i++) {
+                projectileVertices[i] = new Vector3(projectileVertices[i].x * -1, projectileVertices[i].y, projectileVertices[i].z);
                 // Vertices are moved so the projectile centre is the mesh origin, and the object
                 // is then placed at that centre, so the mesh stays where it was drawn.
-                projectileMeshData1[i] += offset - projectileCenter;
+                projectileVertices[i] += offset - projectileCenter;
             }
-            projectileMeshData2.Reverse();
-            projectileMeshData3.Reverse();
+            projectileTriangles.Reverse();
+            projectileTransparentTriangles.Reverse();
         } else {
-            for (int i = 0; i < projectileMeshData1.Count; i++) {
-                projectileMeshData1[i] += offset - projectileCenter;
+            for (int i = 0; i < projectileVertices.Count; i++) {
+                projectileVertices[i] += offset - projectileCenter;
             }
         }
         
         curProjectile.transform.localPosition = offset + (origCenter);
 
         projectileMesh.subMeshCount = 2;
-        projectileMesh.SetVertices(projectileMeshData1);
-        projectileMesh.SetTriangles(projectileMeshData2, 0);
-        projectileMesh.SetTriangles(projectileMeshData3, 1);
+        projectileMesh.SetVertices(projectileVertices);
+        projectileMesh.SetTriangles(projectileTriangles, 0);
+        projectileMesh.SetTriangles(projectileTransparentTriangles, 1);
         projectileMesh.SetUVs(0, projectileMeshData.uvs);
         projectileMesh.SetColors(projectileMeshData.vertexColors);
         projectileMesh.RecalculateBounds();
