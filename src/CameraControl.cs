@@ -165,17 +165,17 @@ public class CameraControl : MonoBehaviour
     }
 
     /// <summary>
-    /// The min and max names are swapped on purpose. max_x starts at the right bound and shrinks to
-    /// the leftmost fighter edge, while min_x starts at the left bound and grows to the rightmost
-    /// edge. The result is the span of all fighters, widened to at least the bounds box.
+    /// left_x starts at the right bound and shrinks to the leftmost fighter edge, while right_x
+    /// starts at the left bound and grows to the rightmost edge. The result is the span of all
+    /// fighters, widened to at least the bounds box.
     /// </summary>
     private void calculateTargetCamPos()
     {
         float radius;
-        float max_x = camBoundsMax.x;
-        float min_x = camBoundsMin.x;
-        float max_y = camBoundsMax.y;
-        float min_y = camBoundsMin.y;
+        float left_x = camBoundsMax.x;
+        float right_x = camBoundsMin.x;
+        float bottom_y = camBoundsMax.y;
+        float top_y = camBoundsMin.y;
         Vector3 rootRbPos;
         float screen_x, screen_y, center_x, center_y, relative_y;
         float radius_x, radius_y;
@@ -202,21 +202,21 @@ public class CameraControl : MonoBehaviour
                     }
                 }
 
-                if (rootRbPos.x - radius < max_x)
+                if (rootRbPos.x - radius < left_x)
                 {
-                    max_x = rootRbPos.x - radius;
+                    left_x = rootRbPos.x - radius;
                 }
-                if (rootRbPos.x + radius > min_x)
+                if (rootRbPos.x + radius > right_x)
                 {
-                    min_x = rootRbPos.x + radius;
+                    right_x = rootRbPos.x + radius;
                 }
-                if (rootRbPos.y - radius < max_y)
+                if (rootRbPos.y - radius < bottom_y)
                 {
-                    max_y = rootRbPos.y - radius;
+                    bottom_y = rootRbPos.y - radius;
                 }
-                if (rootRbPos.y + radius > min_y)
+                if (rootRbPos.y + radius > top_y)
                 {
-                    min_y = rootRbPos.y + radius;
+                    top_y = rootRbPos.y + radius;
                 }
             }
         }
@@ -225,13 +225,13 @@ public class CameraControl : MonoBehaviour
         // framing.
         if (onStageCount > 0)
         {
-            center_x = (max_x + min_x) / 2;
-            center_y = (max_y + min_y) / 2;
+            center_x = (left_x + right_x) / 2;
+            center_y = (bottom_y + top_y) / 2;
             // Half-width and half-height are converted to the distances needed to fit them. Width
             // is divided by aspect because the field of view is vertical. For example, half-width
             // 16 with tan 0.5 and aspect 2 needs 16, and half-height 6 needs 12, so 16 is used.
-            screen_x = (center_x - max_x) / halfAngleTan / cam.aspect;
-            screen_y = (center_y - max_y) / halfAngleTan;
+            screen_x = (center_x - left_x) / halfAngleTan / cam.aspect;
+            screen_y = (center_y - bottom_y) / halfAngleTan;
             float zoom_target = Mathf.Max(screen_x, screen_y);
             // The zoom is kept between minZoom and limit, so a tight cluster never zooms in past
             // 10 units.
