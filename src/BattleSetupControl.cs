@@ -1725,10 +1725,10 @@ public class BattleSetupControl : MonoBehaviour
 							tempTransform.Find("Stats/BaseStats/RangedDamage").gameObject.SetActive(false);
 						}
 
-						ItemInfo temp2 = tempItem.GetComponent<ItemInfo>();
-                        temp2.itemName = curItem.itemName;
-                        temp2.creatorID = curItem.creatorID;
-                        temp2.uniqueName = curItem.uniqueName;
+						ItemInfo itemInfo = tempItem.GetComponent<ItemInfo>();
+                        itemInfo.itemName = curItem.itemName;
+                        itemInfo.creatorID = curItem.creatorID;
+                        itemInfo.uniqueName = curItem.uniqueName;
                     }
 				}
 			}
@@ -1783,10 +1783,10 @@ public class BattleSetupControl : MonoBehaviour
 								}
 							}
 
-							ItemInfo temp2 = tempItem.GetComponent<ItemInfo>();
-                            temp2.itemName = curItem.itemName;
-                            temp2.creatorID = curItem.creatorID;
-                            temp2.uniqueName = curItem.uniqueName;
+							ItemInfo itemInfo = tempItem.GetComponent<ItemInfo>();
+                            itemInfo.itemName = curItem.itemName;
+                            itemInfo.creatorID = curItem.creatorID;
+                            itemInfo.uniqueName = curItem.uniqueName;
                         }
 					}
 				}
