@@ -780,8 +780,8 @@ public class BattleSetupControl : MonoBehaviour
 			}
         }
 
-		Transform itemMenu2 = GameObject.Find("UI/Canvas/CharacterEditMenu/Item_Menus/" + armatureName + "/Item_Tabs").transform;
-		SwitchItemTab(itemMenu2.GetChild(0).gameObject);
+		Transform itemTabs = GameObject.Find("UI/Canvas/CharacterEditMenu/Item_Menus/" + armatureName + "/Item_Tabs").transform;
+		SwitchItemTab(itemTabs.GetChild(0).gameObject);
 	}
 
     public void SwitchItemTab(GameObject uiObject)
@@ -862,9 +862,9 @@ public class BattleSetupControl : MonoBehaviour
 		updateCharacter(editingCharacterIndex);
 	}
 
-	public void RemoveItem(GameObject uiObect)
+	public void RemoveItem(GameObject uiObject)
 	{
-		string itemSlot = uiObect.name;
+		string itemSlot = uiObject.name;
 
 		Loadout loadout = loadouts[editingCharacterIndex];
 		string armatureName = loadout.armatureName;
@@ -1115,75 +1115,75 @@ public class BattleSetupControl : MonoBehaviour
         string armatureName = "Human";
 
         int itemSlot = -1;
-        List<string> tempArray = null;
+        List<string> candidateKeys = null;
         switch (objectName)
         {
             // Candidates are official, still-locked items of the chest's kind. One-handed chests
             // exclude two-handed weapons, and armour chests exclude "No Armor".
             case "Weapons1H":
                 itemSlot = 3;
-                tempArray = ItemDatabase.instance.weaponDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.weaponDictionary[armatureName][x].isOfficialItem).ToList();
+                candidateKeys = ItemDatabase.instance.weaponDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.weaponDictionary[armatureName][x].isOfficialItem).ToList();
                 // Iterates backwards so RemoveAt does not shift entries that have not been checked
                 // yet.
-                for (int i = tempArray.Count - 1; i >= 0; i--)
+                for (int i = candidateKeys.Count - 1; i >= 0; i--)
                 {
-                    Weapon curItem = ItemDatabase.instance.weaponDictionary[armatureName][tempArray[i]];
+                    Weapon curItem = ItemDatabase.instance.weaponDictionary[armatureName][candidateKeys[i]];
 
                     if (curItem.isUnlocked[0] || curItem.stats.isTwoHanded)
                     {
-                        tempArray.RemoveAt(i);
+                        candidateKeys.RemoveAt(i);
                     }
                 }
                 break;
             case "Weapons2H":
                 itemSlot = 3;
-				tempArray = ItemDatabase.instance.weaponDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.weaponDictionary[armatureName][x].isOfficialItem).ToList();
-                for (int i = tempArray.Count - 1; i >= 0; i--)
+				candidateKeys = ItemDatabase.instance.weaponDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.weaponDictionary[armatureName][x].isOfficialItem).ToList();
+                for (int i = candidateKeys.Count - 1; i >= 0; i--)
                 {
-                    Weapon curItem = ItemDatabase.instance.weaponDictionary[armatureName][tempArray[i]];
+                    Weapon curItem = ItemDatabase.instance.weaponDictionary[armatureName][candidateKeys[i]];
 
                     if (curItem.isUnlocked[0] || !curItem.stats.isTwoHanded)
                     {
-                        tempArray.RemoveAt(i);
+                        candidateKeys.RemoveAt(i);
                     }
                 }
                 break;
             case "HeadArmor":
                 itemSlot = 0;
-				tempArray = ItemDatabase.instance.armorDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.armorDictionary[armatureName][x].isOfficialItem).ToList();
-				for (int i = tempArray.Count - 1; i >= 0; i--)
+				candidateKeys = ItemDatabase.instance.armorDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.armorDictionary[armatureName][x].isOfficialItem).ToList();
+				for (int i = candidateKeys.Count - 1; i >= 0; i--)
                 {
-                    Armor curItem = ItemDatabase.instance.armorDictionary[armatureName][tempArray[i]];
+                    Armor curItem = ItemDatabase.instance.armorDictionary[armatureName][candidateKeys[i]];
 
-                    if(curItem.isUnlocked[0] || tempArray[i] == "No Armor")
+                    if(curItem.isUnlocked[0] || candidateKeys[i] == "No Armor")
                     {
-                        tempArray.RemoveAt(i);
+                        candidateKeys.RemoveAt(i);
                     }
                 }
                 break;
             case "UpperBodyArmor":
                 itemSlot = 1;
-				tempArray = ItemDatabase.instance.armorDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.armorDictionary[armatureName][x].isOfficialItem).ToList();
-				for (int i = tempArray.Count - 1; i >= 0; i--)
+				candidateKeys = ItemDatabase.instance.armorDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.armorDictionary[armatureName][x].isOfficialItem).ToList();
+				for (int i = candidateKeys.Count - 1; i >= 0; i--)
 				{
-					Armor curItem = ItemDatabase.instance.armorDictionary[armatureName][tempArray[i]];
+					Armor curItem = ItemDatabase.instance.armorDictionary[armatureName][candidateKeys[i]];
 
-					if (curItem.isUnlocked[1] || tempArray[i] == "No Armor")
+					if (curItem.isUnlocked[1] || candidateKeys[i] == "No Armor")
 					{
-						tempArray.RemoveAt(i);
+						candidateKeys.RemoveAt(i);
 					}
 				}
 				break;
             case "LowerBodyArmor":
                 itemSlot = 2;
-				tempArray = ItemDatabase.instance.armorDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.armorDictionary[armatureName][x].isOfficialItem).ToList();
-				for (int i = tempArray.Count - 1; i >= 0; i--)
+				candidateKeys = ItemDatabase.instance.armorDictionary[armatureName].Keys.Where(x => ItemDatabase.instance.armorDictionary[armatureName][x].isOfficialItem).ToList();
+				for (int i = candidateKeys.Count - 1; i >= 0; i--)
 				{
-					Armor curItem = ItemDatabase.instance.armorDictionary[armatureName][tempArray[i]];
+					Armor curItem = ItemDatabase.instance.armorDictionary[armatureName][candidateKeys[i]];
 
-					if (curItem.isUnlocked[2] || tempArray[i] == "No Armor")
+					if (curItem.isUnlocked[2] || candidateKeys[i] == "No Armor")
 					{
-						tempArray.RemoveAt(i);
+						candidateKeys.RemoveAt(i);
 					}
 				}
 				break;
@@ -1191,10 +1191,10 @@ public class BattleSetupControl : MonoBehaviour
         
         // Opening needs at least one candidate and one key; otherwise only the closing sound plays
         // and nothing is spent.
-        if (tempArray.Count > 0 && GameProgressControl.gameProgress.keyCount > 0)
+        if (candidateKeys.Count > 0 && GameProgressControl.gameProgress.keyCount > 0)
         {        
-            int index = UnityEngine.Random.Range(0, tempArray.Count);
-            string itemName = tempArray[index];
+            int index = UnityEngine.Random.Range(0, candidateKeys.Count);
+            string itemName = candidateKeys[index];
 
             generateChestItemCard(armatureName, itemName, itemSlot, uiObject.transform.Find("Item"));
 
@@ -1406,16 +1406,16 @@ public class BattleSetupControl : MonoBehaviour
 
         characters[editingCharacterIndex].transform.eulerAngles = curEuler;
 
-        Color[] arrayA = texWhiteCover.GetPixels();
-        Color[] arrayB = texBlackCover.GetPixels();
-        Color[] arrayC = new Color[arrayA.Length];
+        Color[] whitePixels = texWhiteCover.GetPixels();
+        Color[] blackPixels = texBlackCover.GetPixels();
+        Color[] thumbnailPixels = new Color[whitePixels.Length];
         // Rebuilds transparency from the two renders. A pixel with colour c and coverage a reads
         // c·a + (1 − a) on white and c·a on black. The difference is 1 − a, so alpha comes out as
         // a. For example, c = 0.4 and a = 0.5 give 0.7 and 0.2, so alpha is 0.5 and colour 0.2 /
         // 0.5 = 0.4. Only the red channel is used to measure coverage.
-        for (int i = 0; i < arrayC.Length; ++i)
+        for (int i = 0; i < thumbnailPixels.Length; ++i)
         {
-            float alpha = arrayA[i].r - arrayB[i].r;
+            float alpha = whitePixels[i].r - blackPixels[i].r;
             alpha = 1 - alpha;
 
             Color pixelColor;
@@ -1428,15 +1428,15 @@ public class BattleSetupControl : MonoBehaviour
             {
                 // Divides out the coverage so edge pixels keep their true colour rather than a
                 // darkened one.
-                pixelColor = arrayB[i] / alpha;
+                pixelColor = blackPixels[i] / alpha;
             }
 
             pixelColor.a = alpha;
 
-            arrayC[i] = pixelColor;
+            thumbnailPixels[i] = pixelColor;
         }
 
-        tex.SetPixels(arrayC);
+        tex.SetPixels(thumbnailPixels);
         byte[] thumbnail = tex.EncodeToPNG();
 
         Destroy(texWhiteCover);
@@ -1656,22 +1656,22 @@ public class BattleSetupControl : MonoBehaviour
 		GameObject itemTab = itemTabs.Find("ItemType").gameObject;
 
 		GameObject item;
-		string[] arr = humanLoadoutSlots;
+		string[] slots = humanLoadoutSlots;
 
-		for (int i = 0; i < arr.Length; i++)
+		for (int i = 0; i < slots.Length; i++)
 		{
             if(armatureName == "Dragon" && i >= 3)
             {
                 continue;
             }
 			item = Instantiate(itemTab, itemTabs);
-			item.name = arr[i];
-			string labelKey = "<EquipmentSlot_" + arr[i] + ">";
+			item.name = slots[i];
+			string labelKey = "<EquipmentSlot_" + slots[i] + ">";
 			item.transform.Find("Text").GetComponent<UIObjectData>().SetLabelKey(labelKey);
 			item.GetComponent<UIObjectData>().SetTooltipKey(labelKey);
 
 			item = Instantiate(grid, itemGrid);
-			item.name = arr[i];
+			item.name = slots[i];
 
 			if (i > 0) item.SetActive(false);
 
@@ -1818,14 +1818,14 @@ public class BattleSetupControl : MonoBehaviour
             Destroy(loadoutContent.GetChild(i).gameObject);
         }
 
-        List<string> arr = ItemDatabase.instance.loadoutDictionary[armatureName].Keys.OrderBy(f => f).ToList();
+        List<string> loadoutNames = ItemDatabase.instance.loadoutDictionary[armatureName].Keys.OrderBy(f => f).ToList();
         GameObject LoadoutCard = loadoutContent.Find("Loadout_Template").gameObject;
 
         GameObject tempLoadout = null;
         string[] slot = humanLoadoutSlots;
-        for (int i = 0; i < arr.Count; i++)
+        for (int i = 0; i < loadoutNames.Count; i++)
         {
-            string loadoutName = arr[i];
+            string loadoutName = loadoutNames[i];
             Loadout curLoadout = ItemDatabase.instance.loadoutDictionary[armatureName][loadoutName];
             tempLoadout = Instantiate(LoadoutCard, loadoutContent);
 
