@@ -57,7 +57,7 @@ public class LimbIK : MonoBehaviour {
 			// and 1 long bones with a distance of 1 give 0.5, so acos(0.5) gives 60 degrees.
 			adjacent = ((curLimb.upperLimbLength * curLimb.upperLimbLength) - (curLimb.lowerLimbLength * curLimb.lowerLimbLength) + (targetDistance * targetDistance)) / (targetDistance * 2);
 			// Converts radians to degrees. A distance of zero divides by zero and gives NaN here.
-			angle = Mathf.Acos(adjacent / curLimb.upperLimbLength) * 57.29578f;
+			angle = Mathf.Acos(adjacent / curLimb.upperLimbLength) * Mathf.Rad2Deg;
 
 			curLimb.upperLimb.RotateAround(curLimb.upperLimb.position, bendAxis, -angle);
 
