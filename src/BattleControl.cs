@@ -1033,7 +1033,7 @@ public class BattleControl : MonoBehaviour
                     UIControl.instance.HidePlayerMarker(characters[i]);
                 // GetIsAlive is read after the damage, so a character killed by this tick gets the
                 // lower pitch and the kill flags.
-                AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitMelee, characters[i].GetRootRbPos(), true, characters[i].GetIsAlive() ? 1f : 0.8f, characters[i].GetIsAlive(), characters[i].GetIsAlive() ? false : true);
+                AudioControl.instance.PlaySoundEffect(AudioControl.SoundEffectType.HitMelee, characters[i].GetRootRbPos(), true, characters[i].GetIsAlive() ? 1f : 0.8f, characters[i].GetIsAlive(), !characters[i].GetIsAlive());
             }
         }
         checkBattleOver();
