@@ -340,13 +340,13 @@ public partial class ItemCreator : MonoBehaviour
                         // parents instead of the bones themselves.
                         if (Mathf.Approximately(meshData.vertices[vertexIndex - i].y, pos.y))
                         {
-                            int trueRobeIndex = -1;
-                            int priorRobeIndex = -1;
-                            trueRobeIndex = Array.FindIndex(bones, x => x.name == bones[curBoneIndex].parent.name);
-                            priorRobeIndex = Array.FindIndex(bones, x => x.name == bones[robeIndex].parent.name);
-                            boneWeight.boneIndex0 = trueRobeIndex;
+                            int boneParentIndex = -1;
+                            int robeParentIndex = -1;
+                            boneParentIndex = Array.FindIndex(bones, x => x.name == bones[curBoneIndex].parent.name);
+                            robeParentIndex = Array.FindIndex(bones, x => x.name == bones[robeIndex].parent.name);
+                            boneWeight.boneIndex0 = boneParentIndex;
                             boneWeight.weight0 = 0.5f;
-                            boneWeight.boneIndex1 = priorRobeIndex;
+                            boneWeight.boneIndex1 = robeParentIndex;
                             boneWeight.weight1 = 0.5f;
                         }
                         else
@@ -417,8 +417,8 @@ public partial class ItemCreator : MonoBehaviour
 
             int i, j, k;
             int tempz = 0;
-            int tempy = 0;
-            bool flag = false;
+            int tempx = 0;
+            bool mismatchFound = false;
 
             for (int j1 = 0; j1 < voxelCube.GetLength(1); j1++)
             {
@@ -478,43 +478,43 @@ public partial class ItemCreator : MonoBehaviour
                             j = j1 + 1;
                             for (; j < voxelCube.GetLength(1); j++)
                             {
-                                tempy = i1;
-                                flag = false;
-                                for (; tempy <= i; tempy++)
+                                tempx = i1;
+                                mismatchFound = false;
+                                for (; tempx <= i; tempx++)
                                 {
                                     tempz = k1;
                                     for (; tempz <= k; tempz++)
                                     {
-                                        compVoxel = voxelCube[tempy, j, tempz];
-                                        if (!(compVoxel != null && voxelCubeTracker[tempy, j, tempz] == false && isClusterEquivalent(curVoxel, compVoxel)))
+                                        compVoxel = voxelCube[tempx, j, tempz];
+                                        if (!(compVoxel != null && voxelCubeTracker[tempx, j, tempz] == false && isClusterEquivalent(curVoxel, compVoxel)))
                                         {
-                                            flag = true;
+                                            mismatchFound = true;
                                             break;
                                         }
                                     }
                                     tempz--;
-                                    if (flag)
+                                    if (mismatchFound)
                                     {
-                                        flag = false;
+                                        mismatchFound = false;
                                         break;
                                     }
                                 }
-                                tempy--;
+                                tempx--;
 
                                 // Growth in y likewise needs the whole x-by-z slab to match. The
                                 // first failing slot ends the search.
-                                if (tempy != i || tempz != k)
+                                if (tempx != i || tempz != k)
                                 {
                                     break;
                                 }
 
-                                tempy = i1;
-                                for (; tempy <= i; tempy++)
+                                tempx = i1;
+                                for (; tempx <= i; tempx++)
                                 {
                                     tempz = k1;
                                     for (; tempz <= k; tempz++)
                                     {
-                                        voxelCubeTracker[tempy, j, tempz] = true;
+                                        voxelCubeTracker[tempx, j, tempz] = true;
                                     }
                                 }
                             }
@@ -554,7 +554,7 @@ public partial class ItemCreator : MonoBehaviour
         int i, j, k;
         int tempx = 0;
         int tempz = 0;
-        bool interiorFound = false;
+        bool mismatchFound = false;
 
         for (int j1 = 0; j1 < voxelCube.GetLength(1); j1++)
         {
@@ -613,14 +613,14 @@ public partial class ItemCreator : MonoBehaviour
                                 {
                                     if (!(voxelCube[tempx, j, tempz] != null && voxelCubeTracker[tempx, j, tempz] == false))
                                     {
-                                        interiorFound = true;
+                                        mismatchFound = true;
                                         break;
                                     }
                                 }
                                 tempz--;
-                                if (interiorFound)
+                                if (mismatchFound)
                                 {
-                                    interiorFound = false;
+                                    mismatchFound = false;
                                     break;
                                 }
                             }
