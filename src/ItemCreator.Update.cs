@@ -157,49 +157,49 @@ public partial class ItemCreator : MonoBehaviour {
 							Vector3Int localDragStartPos = dragStartPos - globalVoxelSymmetryOrigin + oddOffset;
 							Vector3Int localDragEndPos = dragEndPos - globalVoxelSymmetryOrigin + oddOffset;
 
-							Vector3Int a;
-							Vector3Int b;
+							Vector3Int mirrorStartPos;
+							Vector3Int mirrorEndPos;
 
 							if(voxelSymmetryX) {
-								a = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, dragStartPos.y, dragStartPos.z);
-								b = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, dragEndPos.y, dragEndPos.z);
-								applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+								mirrorStartPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, dragStartPos.y, dragStartPos.z);
+								mirrorEndPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, dragEndPos.y, dragEndPos.z);
+								applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 							}
 
 							if(voxelSymmetryY) {
-								a = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, dragStartPos.z);
-								b = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, dragEndPos.z);
-								applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+								mirrorStartPos = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, dragStartPos.z);
+								mirrorEndPos = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, dragEndPos.z);
+								applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 
 								// The X-and-Y combination is applied only when both flags are set,
 								// so all 2^n mirror images are covered once. Skipping these nested
 								// calls would leave the diagonal copy unedited.
 								if(voxelSymmetryX) {
-									a = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, dragStartPos.z);
-									b = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, dragEndPos.z);
-									applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+									mirrorStartPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, dragStartPos.z);
+									mirrorEndPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, dragEndPos.z);
+									applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 								}
 							}
 
 							if(voxelSymmetryZ) {
-								a = new Vector3Int(dragStartPos.x, dragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
-								b = new Vector3Int(dragEndPos.x, dragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
-								applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+								mirrorStartPos = new Vector3Int(dragStartPos.x, dragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
+								mirrorEndPos = new Vector3Int(dragEndPos.x, dragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
+								applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 
 								if(voxelSymmetryX) {
-									a = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, dragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
-									b = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, dragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
-									applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+									mirrorStartPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, dragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
+									mirrorEndPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, dragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
+									applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 								}
 								if(voxelSymmetryY) {
-									a = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
-									b = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
-									applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+									mirrorStartPos = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
+									mirrorEndPos = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
+									applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 
 									if(voxelSymmetryX) {
-										a = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
-										b = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
-										applyToolToSelection(a, b, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
+										mirrorStartPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragStartPos.x, globalVoxelSymmetryOrigin.y - localDragStartPos.y, globalVoxelSymmetryOrigin.z - localDragStartPos.z);
+										mirrorEndPos = new Vector3Int(globalVoxelSymmetryOrigin.x - localDragEndPos.x, globalVoxelSymmetryOrigin.y - localDragEndPos.y, globalVoxelSymmetryOrigin.z - localDragEndPos.z);
+										applyToolToSelection(mirrorStartPos, mirrorEndPos, curBoneIndex, curLayerIndex, curJointIndex, voxelsToChange);
 									}
 								}
 							}
@@ -251,42 +251,42 @@ public partial class ItemCreator : MonoBehaviour {
 								applyToolToSelection(symStartPos, symEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 
 								if(voxelSymmetryX) {
-									a = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symStartPos.z);
-									b = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symEndPos.z);
-									applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+									mirrorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symStartPos.z);
+									mirrorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symEndPos.z);
+									applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 								}
 
 								if(voxelSymmetryY) {
-									a = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
-									b = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
-									applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+									mirrorStartPos = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
+									mirrorEndPos = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
+									applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 
 									if(voxelSymmetryX) {
-										a = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
-										b = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
-										applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+										mirrorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
+										mirrorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
+										applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 									}
 								}
 
 								if(voxelSymmetryZ) {
-									a = new Vector3Int(symStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-									b = new Vector3Int(symEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-									applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+									mirrorStartPos = new Vector3Int(symStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+									mirrorEndPos = new Vector3Int(symEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+									applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 
 									if(voxelSymmetryX) {
-										a = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-										b = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-										applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+										mirrorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+										mirrorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+										applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 									}
 									if(voxelSymmetryY) {
-										a = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-										b = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-										applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+										mirrorStartPos = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+										mirrorEndPos = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+										applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 
 										if(voxelSymmetryX) {
-											a = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-											b = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-											applyToolToSelection(a, b, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
+											mirrorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+											mirrorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+											applyToolToSelection(mirrorStartPos, mirrorEndPos, symmetricalBoneIndex, curLayerIndex, symmetricalJointIndex, voxelsToChange);
 										}
 									}
 								}
@@ -329,46 +329,46 @@ public partial class ItemCreator : MonoBehaviour {
 						Vector3Int localDragStartPos2 = dragStartPos - globalVoxelSymmetryOrigin2 + oddOffset2;
 						Vector3Int localDragEndPos2 = dragEndPos - globalVoxelSymmetryOrigin2 + oddOffset2;
 
-						Vector3Int c;
-						Vector3Int d;
+						Vector3Int cursorStartPos;
+						Vector3Int cursorEndPos;
 
 						if(voxelSymmetryX) {
-							c = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, dragStartPos.y, dragStartPos.z);
-							d = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, dragEndPos.y, dragEndPos.z);
-							drawVoxelCursor(c, d);
+							cursorStartPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, dragStartPos.y, dragStartPos.z);
+							cursorEndPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, dragEndPos.y, dragEndPos.z);
+							drawVoxelCursor(cursorStartPos, cursorEndPos);
 						}
 
 						if(voxelSymmetryY) {
-							c = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, dragStartPos.z);
-							d = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, dragEndPos.z);
-							drawVoxelCursor(c, d);
+							cursorStartPos = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, dragStartPos.z);
+							cursorEndPos = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, dragEndPos.z);
+							drawVoxelCursor(cursorStartPos, cursorEndPos);
 
 							if(voxelSymmetryX) {
-								c = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, dragStartPos.z);
-								d = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, dragEndPos.z);
-								drawVoxelCursor(c, d);
+								cursorStartPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, dragStartPos.z);
+								cursorEndPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, dragEndPos.z);
+								drawVoxelCursor(cursorStartPos, cursorEndPos);
 							}
 						}
 
 						if(voxelSymmetryZ) {
-							c = new Vector3Int(dragStartPos.x, dragStartPos.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
-							d = new Vector3Int(dragEndPos.x, dragEndPos.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
-							drawVoxelCursor(c, d);
+							cursorStartPos = new Vector3Int(dragStartPos.x, dragStartPos.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
+							cursorEndPos = new Vector3Int(dragEndPos.x, dragEndPos.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
+							drawVoxelCursor(cursorStartPos, cursorEndPos);
 
 							if(voxelSymmetryX) {
-								c = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, dragStartPos.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
-								d = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, dragEndPos.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
-								drawVoxelCursor(c, d);
+								cursorStartPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, dragStartPos.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
+								cursorEndPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, dragEndPos.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
+								drawVoxelCursor(cursorStartPos, cursorEndPos);
 							}
 							if(voxelSymmetryY) {
-								c = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
-								d = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
-								drawVoxelCursor(c, d);
+								cursorStartPos = new Vector3Int(dragStartPos.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
+								cursorEndPos = new Vector3Int(dragEndPos.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
+								drawVoxelCursor(cursorStartPos, cursorEndPos);
 
 								if(voxelSymmetryX) {
-									c = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
-									d = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
-									drawVoxelCursor(c, d);
+									cursorStartPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragStartPos2.x, globalVoxelSymmetryOrigin2.y - localDragStartPos2.y, globalVoxelSymmetryOrigin2.z - localDragStartPos2.z);
+									cursorEndPos = new Vector3Int(globalVoxelSymmetryOrigin2.x - localDragEndPos2.x, globalVoxelSymmetryOrigin2.y - localDragEndPos2.y, globalVoxelSymmetryOrigin2.z - localDragEndPos2.z);
+									drawVoxelCursor(cursorStartPos, cursorEndPos);
 								}
 							}
 						}
@@ -405,42 +405,42 @@ public partial class ItemCreator : MonoBehaviour {
 							drawVoxelCursor(symStartPos, symEndPos);
 
 							if(voxelSymmetryX) {
-								c = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symStartPos.z);
-								d = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symEndPos.z);
-								drawVoxelCursor(c, d);
+								cursorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symStartPos.z);
+								cursorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symEndPos.z);
+								drawVoxelCursor(cursorStartPos, cursorEndPos);
 							}
 
 							if(voxelSymmetryY) {
-								c = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
-								d = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
-								drawVoxelCursor(c, d);
+								cursorStartPos = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
+								cursorEndPos = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
+								drawVoxelCursor(cursorStartPos, cursorEndPos);
 
 								if(voxelSymmetryX) {
-									c = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
-									d = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
-									drawVoxelCursor(c, d);
+									cursorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symStartPos.z);
+									cursorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symEndPos.z);
+									drawVoxelCursor(cursorStartPos, cursorEndPos);
 								}
 							}
 
 							if(voxelSymmetryZ) {
-								c = new Vector3Int(symStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-								d = new Vector3Int(symEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-								drawVoxelCursor(c, d);
+								cursorStartPos = new Vector3Int(symStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+								cursorEndPos = new Vector3Int(symEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+								drawVoxelCursor(cursorStartPos, cursorEndPos);
 
 								if(voxelSymmetryX) {
-									c = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-									d = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-									drawVoxelCursor(c, d);
+									cursorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+									cursorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+									drawVoxelCursor(cursorStartPos, cursorEndPos);
 								}
 								if(voxelSymmetryY) {
-									c = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-									d = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-									drawVoxelCursor(c, d);
+									cursorStartPos = new Vector3Int(symStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+									cursorEndPos = new Vector3Int(symEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+									drawVoxelCursor(cursorStartPos, cursorEndPos);
 
 									if(voxelSymmetryX) {
-										c = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
-										d = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
-										drawVoxelCursor(c, d);
+										cursorStartPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragStartPos.x, symGblVoxelSymOrigin.y - symLocDragStartPos.y, symGblVoxelSymOrigin.z - symLocDragStartPos.z);
+										cursorEndPos = new Vector3Int(symGblVoxelSymOrigin.x - symLocDragEndPos.x, symGblVoxelSymOrigin.y - symLocDragEndPos.y, symGblVoxelSymOrigin.z - symLocDragEndPos.z);
+										drawVoxelCursor(cursorStartPos, cursorEndPos);
 									}
 								}
 							}
