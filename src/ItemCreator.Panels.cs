@@ -316,21 +316,21 @@ public partial class ItemCreator : MonoBehaviour {
     public void SwitchPanel(GameObject uiObject) {
 		// The button's parent holds all panel buttons, and its sibling "Panels" holds the panels,
 		// matched one-to-one by name.
-		Transform key = uiObject.transform.parent;
-		Transform value = uiObject.transform.parent.parent.Find("Panels");
+		Transform panelButtons = uiObject.transform.parent;
+		Transform panels = uiObject.transform.parent.parent.Find("Panels");
 
 		currentPanelTransform = currentStepTransform.Find("Panels/" + uiObject.name);
 
-		for (int i = 0; i < value.childCount; i++) {
-			GameObject panel = value.GetChild(i).gameObject;
+		for (int i = 0; i < panels.childCount; i++) {
+			GameObject panel = panels.GetChild(i).gameObject;
 			if (panel.name == uiObject.name) {
-				value.GetChild(i).gameObject.SetActive(true);
+				panels.GetChild(i).gameObject.SetActive(true);
 				// The chosen panel's button is widened to 240 and the others set to 200, which
 				// marks the active tab.
-				key.Find(panel.name).GetComponent<RectTransform>().sizeDelta = new Vector2(240, 50);
+				panelButtons.Find(panel.name).GetComponent<RectTransform>().sizeDelta = new Vector2(240, 50);
 			} else {
-				value.GetChild(i).gameObject.SetActive(false);
-				key.Find(panel.name).GetComponent<RectTransform>().sizeDelta = new Vector2(200, 50);
+				panels.GetChild(i).gameObject.SetActive(false);
+				panelButtons.Find(panel.name).GetComponent<RectTransform>().sizeDelta = new Vector2(200, 50);
 			}
 		}
 
@@ -476,11 +476,11 @@ public partial class ItemCreator : MonoBehaviour {
 					// The firing direction is treated as a unit axis: the axis whose magnitude is
 					// about 1 picks the group, falling back to z. For (0, -1, 0) the group is 1
 					// and invDir is 0, so child 3 is switched on.
-					int layer = Mathf.Approximately(Mathf.Abs(firingDirection.x), 1f) ? 0 : Mathf.Approximately(Mathf.Abs(firingDirection.y), 1f) ? 1 : 2;
-					int invDir = firingDirection[layer] > 0f ? 1 : 0;
+					int axis = Mathf.Approximately(Mathf.Abs(firingDirection.x), 1f) ? 0 : Mathf.Approximately(Mathf.Abs(firingDirection.y), 1f) ? 1 : 2;
+					int invDir = firingDirection[axis] > 0f ? 1 : 0;
 					// Children are laid out as one header child followed by a negative and
 					// positive toggle per axis, hence the +1 offset and the pairs of two.
-					firingDirTransform.GetChild(layer * 2 + invDir + 1).GetComponent<Toggle>().SetIsOnWithoutNotify(true);
+					firingDirTransform.GetChild(axis * 2 + invDir + 1).GetComponent<Toggle>().SetIsOnWithoutNotify(true);
                     break;
 				case "Stats":
 					editing = false;
