@@ -205,7 +205,7 @@ public partial class ItemCreator : MonoBehaviour {
 	public void EditItem(GameObject uiObject) {
 		// The item type is taken from the parent object's name in the list: anything not under
 		// "Armor" is handled as a weapon.
-		ItemType itemType = (uiObject.transform.parent.name == "Armor") ? itemType = ItemType.Armor : itemType = ItemType.Weapon;
+		ItemType itemType = (uiObject.transform.parent.name == "Armor") ? ItemType.Armor : ItemType.Weapon;
 		if (itemType == ItemType.Armor) EditArmor(uiObject);
 		else if (itemType == ItemType.Weapon) EditWeapon(uiObject);
 	}

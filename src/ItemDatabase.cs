@@ -308,7 +308,7 @@ public class ItemDatabase : MonoBehaviour
 				if ( Path.GetExtension(filePath) == ".json" )
 				{
 					// Read language text
-					string jsonText = jsonText = File.ReadAllText(filePath);
+					string jsonText = File.ReadAllText(filePath);
 
 					// Add to dictionary
 					LanguageDatabase.instance.AddLanguageToDictionary(jsonText);
