@@ -305,11 +305,11 @@ public partial class ItemCreator : MonoBehaviour
         // Decide file extension type
         string extension = (itemType == ItemType.Armor) ? "fh2a" : "fh2w";
 
-        // With preloaded JSON no path is built and test stays null, so the branch below relies
+        // With preloaded JSON no path is built and filePath stays null, so the branch below relies
         // only on preloadedJsonString.
-        string test = preloadedJsonString == null ? ItemCreator.directoryCustom + armatureName + "/" + itemType.ToString() + "/" + itemName + "." + extension : null;
+        string filePath = preloadedJsonString == null ? ItemCreator.directoryCustom + armatureName + "/" + itemType.ToString() + "/" + itemName + "." + extension : null;
         Item outputItem = null;
-        if (preloadedJsonString != null || File.Exists(test))
+        if (preloadedJsonString != null || File.Exists(filePath))
         {
             try
             {
@@ -321,7 +321,7 @@ public partial class ItemCreator : MonoBehaviour
                 settings.Converters.Add(new BoneWeightListJsonConverter());
                 settings.Converters.Add(new BoxColliderDataListJsonConverter());
                 settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
-                string jsonString = (preloadedJsonString != null) ? preloadedJsonString : File.ReadAllText(test);
+                string jsonString = (preloadedJsonString != null) ? preloadedJsonString : File.ReadAllText(filePath);
                 jsonString = ed(jsonString);
 
                 if (extension == "fh2a")
@@ -390,14 +390,14 @@ public partial class ItemCreator : MonoBehaviour
             }
             catch (Exception e)
             {
-                Debug.LogError(test);
+                Debug.LogError(filePath);
                 Debug.LogError(e.ToString());
                 return null;
             }
         }
         else
         {
-            Debug.LogError("ERROR! File not found: " + test);
+            Debug.LogError("ERROR! File not found: " + filePath);
             return null;
         }
 
@@ -411,12 +411,12 @@ public partial class ItemCreator : MonoBehaviour
         }
 
         // Takes the first .fh2? file found at the top level of the folder.
-        string testPath = Directory.GetFiles(folderPath, "*.fh2?", SearchOption.TopDirectoryOnly)[0];
+        string filePath = Directory.GetFiles(folderPath, "*.fh2?", SearchOption.TopDirectoryOnly)[0];
         // Any extension other than .fh2a is loaded as a weapon.
-        ItemType itemType = ((Path.GetExtension(testPath) == ".fh2a") ? ItemType.Armor : ItemType.Weapon);
+        ItemType itemType = ((Path.GetExtension(filePath) == ".fh2a") ? ItemType.Armor : ItemType.Weapon);
 
         Item outputItem = null;
-        if (File.Exists(testPath))
+        if (File.Exists(filePath))
         {
             try
             {
@@ -428,7 +428,7 @@ public partial class ItemCreator : MonoBehaviour
                 settings.Converters.Add(new BoneWeightListJsonConverter());
                 settings.Converters.Add(new BoxColliderDataListJsonConverter());
                 settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
-                string jsonString = File.ReadAllText(testPath);
+                string jsonString = File.ReadAllText(filePath);
                 jsonString = ed(jsonString);
 
                 if (itemType == ItemType.Armor)
@@ -469,14 +469,14 @@ public partial class ItemCreator : MonoBehaviour
             }
             catch (Exception e)
             {
-                Debug.LogError(testPath);
+                Debug.LogError(filePath);
                 Debug.LogError(e.ToString());
                 return null;
             }
         }
         else
         {
-            Debug.LogError("ERROR! File not found: " + testPath);
+            Debug.LogError("ERROR! File not found: " + filePath);
             return null;
         }
 
