@@ -40,40 +40,40 @@ public partial class ItemCreator : MonoBehaviour
     {
         // If the panel is neither Weapon nor Projectile, or the handle is not HandleA or HandleB,
         // this stays null and the lookup below throws.
-        Transform handleStartPos = null;
+        Transform handlePosFields = null;
         
 
         if (currentPanelTransform.name == "Weapon")
         {
             if (handleGO.name == "HandleA")
             {
-                handleStartPos = currentPanelTransform.Find("WeaponTrail_Settings/HandleStartPos");
+                handlePosFields = currentPanelTransform.Find("WeaponTrail_Settings/HandleStartPos");
             }
             else if (handleGO.name == "HandleB")
             {
-                handleStartPos = currentPanelTransform.Find("WeaponTrail_Settings/HandleEndPos");
+                handlePosFields = currentPanelTransform.Find("WeaponTrail_Settings/HandleEndPos");
             }
         }
         else if (currentPanelTransform.name == "Projectile")
         {
             if (handleGO.name == "HandleA")
             {
-                handleStartPos = currentPanelTransform.Find("Projectile_Settings/HandleStartPos");
+                handlePosFields = currentPanelTransform.Find("Projectile_Settings/HandleStartPos");
             }
             else if (handleGO.name == "HandleB")
             {
-                handleStartPos = currentPanelTransform.Find("Projectile_Settings/HandleEndPos");
+                handlePosFields = currentPanelTransform.Find("Projectile_Settings/HandleEndPos");
             }
         }
         // Int32.Parse throws on empty or non-integer text, so a field left blank stops the update
         // before anything is moved or saved.
-        int x = Int32.Parse(handleStartPos.Find("PosX").GetComponent<TMP_InputField>().text);
-        int y = Int32.Parse(handleStartPos.Find("PosY").GetComponent<TMP_InputField>().text);
-        int z = Int32.Parse(handleStartPos.Find("PosZ").GetComponent<TMP_InputField>().text);
+        int x = Int32.Parse(handlePosFields.Find("PosX").GetComponent<TMP_InputField>().text);
+        int y = Int32.Parse(handlePosFields.Find("PosY").GetComponent<TMP_InputField>().text);
+        int z = Int32.Parse(handlePosFields.Find("PosZ").GetComponent<TMP_InputField>().text);
 
-        Vector3 newHanldePos = new Vector3(x, y, z);
+        Vector3 newHandlePos = new Vector3(x, y, z);
         // Handle positions are whole world units, taken from the integer fields.
-        handleGO.transform.position = newHanldePos;
+        handleGO.transform.position = newHandlePos;
 
         WeaponProject itemProj = (WeaponProject)itemProject;
         
@@ -84,30 +84,30 @@ public partial class ItemCreator : MonoBehaviour
         {
             if (currentPanelTransform.name == "Weapon")
             {
-                itemProj.trailStartPos = newHanldePos;
+                itemProj.trailStartPos = newHandlePos;
             }
             else if (currentPanelTransform.name == "Projectile")
             {
-                itemProj.projectileColliderStartPos = newHanldePos;
+                itemProj.projectileColliderStartPos = newHandlePos;
             }
         }
         else if (handleGO.name == "HandleB")
         {
             if (currentPanelTransform.name == "Weapon")
             {
-                itemProj.trailEndPos = newHanldePos;
+                itemProj.trailEndPos = newHandlePos;
             }
             else if (currentPanelTransform.name == "Projectile")
             {
-                itemProj.projectileColliderEndPos = newHanldePos;
+                itemProj.projectileColliderEndPos = newHandlePos;
             }
         }
         
 
         // Writing the parsed integers back normalises the text, for example "007" becomes "7".
-        handleStartPos.Find("PosX").GetComponent<TMP_InputField>().text = x.ToString();
-        handleStartPos.Find("PosY").GetComponent<TMP_InputField>().text = y.ToString();
-        handleStartPos.Find("PosZ").GetComponent<TMP_InputField>().text = z.ToString();
+        handlePosFields.Find("PosX").GetComponent<TMP_InputField>().text = x.ToString();
+        handlePosFields.Find("PosY").GetComponent<TMP_InputField>().text = y.ToString();
+        handlePosFields.Find("PosZ").GetComponent<TMP_InputField>().text = z.ToString();
 
         // Each handle change is saved as one undo step.
         saveToHistory();
@@ -398,11 +398,11 @@ public partial class ItemCreator : MonoBehaviour
             {
                 // Unlocked items sort first (false before true), then by name, so locked entries
                 // sit at the end of the grid.
-                List<ArmorProject> headwearProjects = ItemDatabase.instance.armorProjectDictionary[armatureName].Values.OrderBy(f => !f.isUnlocked).ThenBy(f => f.itemName).ToList();
+                List<ArmorProject> armorItemProjects = ItemDatabase.instance.armorProjectDictionary[armatureName].Values.OrderBy(f => !f.isUnlocked).ThenBy(f => f.itemName).ToList();
 
-                for (int j = 0; j < headwearProjects.Count; j++)
+                for (int j = 0; j < armorItemProjects.Count; j++)
                 {
-                    ArmorProject itemProject = headwearProjects[j];
+                    ArmorProject itemProject = armorItemProjects[j];
 
                     GameObject itemIcon = Instantiate(iconPrefab, curContentParent);
                     itemIcon.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = itemProject.isUnlocked ? itemProject.itemName : "Locked";
@@ -570,16 +570,16 @@ public partial class ItemCreator : MonoBehaviour
                     var stats = itemTrait.stats.ToArray();
                     for (int w = 0; w < stats.Length; w++)
                     {
-                        Transform ltStatParent = traitStatsParent.Find(stats[w].Key);
+                        Transform statParent = traitStatsParent.Find(stats[w].Key);
 
-                        ltStatParent.gameObject.SetActive(true);
+                        statParent.gameObject.SetActive(true);
 
                         string keyStat = "<ItemStat_" + stats[w].Key + ">";
                         string itemStatName = LanguageDatabase.instance.GetStringFromKey(keyStat);
 
                         // Each stat key must match a child name under Stats_List, or Find returns
                         // null and the next line throws.
-                        ltStatParent.Find("Text").GetComponent<TextMeshProUGUI>().text = itemStatName + " " + (stats[w].Value > 0 ? "+" : "") + stats[w].Value + "%";
+                        statParent.Find("Text").GetComponent<TextMeshProUGUI>().text = itemStatName + " " + (stats[w].Value > 0 ? "+" : "") + stats[w].Value + "%";
                     }
                 }
             }
@@ -651,16 +651,16 @@ public partial class ItemCreator : MonoBehaviour
                 var stats = selectedTraits[i].stats.ToArray();
                 for (int w = 0; w < stats.Length;w++)
                 {
-                    Transform ltStatParent = traitStatsParent.Find(stats[w].Key);
+                    Transform statParent = traitStatsParent.Find(stats[w].Key);
 
-                    ltStatParent.gameObject.SetActive(true);
+                    statParent.gameObject.SetActive(true);
 
                     string keyStat = "<ItemStat_" + stats[w].Key + ">";
                     string itemStatName = LanguageDatabase.instance.GetStringFromKey(keyStat);
 
                     // A zero value gets "+" here, giving "+0%". The trait menu uses > 0 and shows
                     // "0%".
-                    ltStatParent.Find("Text").GetComponent<TextMeshProUGUI>().text = itemStatName + " " + (stats[w].Value >= 0 ? "+" : "") + stats[w].Value + "%";
+                    statParent.Find("Text").GetComponent<TextMeshProUGUI>().text = itemStatName + " " + (stats[w].Value >= 0 ? "+" : "") + stats[w].Value + "%";
                 }
 
                 // if its the selected element, then make sure it shows the selectionBar
