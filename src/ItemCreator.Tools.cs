@@ -107,7 +107,7 @@ partial class ItemCreator
     /// </summary>
     private void handleMoved(GameObject go)
     {
-        Transform tempTrans = go.transform;
+        Transform handle = go.transform;
 
         if (go.name == "HandleA")
         {
@@ -116,7 +116,7 @@ partial class ItemCreator
                 if (curTool == Tool.Move)
                 {
                     Transform handleB = this.transform.Find("HandleB");
-                    var handleAPos = tempTrans.position;
+                    var handleAPos = handle.position;
                     var handleBPos = handleB.position;
 
                     var difference = handleAPos - handleBPos;
@@ -141,79 +141,79 @@ partial class ItemCreator
             }
             else if (currentPanelTransform.name == "Weapon")
             {
-                WeaponProject tempWeaponProject = (WeaponProject)itemProject;
+                WeaponProject weaponProject = (WeaponProject)itemProject;
                 Transform weaponTrailSettings = currentPanelTransform.Find("WeaponTrail_Settings/HandleStartPos");
-                tempWeaponProject.trailStartPos = tempTrans.position;
-                weaponTrailSettings.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.trailStartPos.x).ToString();
-                weaponTrailSettings.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.trailStartPos.y).ToString();
-                weaponTrailSettings.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.trailStartPos.z).ToString();
+                weaponProject.trailStartPos = handle.position;
+                weaponTrailSettings.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.trailStartPos.x).ToString();
+                weaponTrailSettings.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.trailStartPos.y).ToString();
+                weaponTrailSettings.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.trailStartPos.z).ToString();
             }
             else if (currentPanelTransform.name == "Projectile")
             {
-                WeaponProject tempWeaponProject = (WeaponProject)itemProject;
+                WeaponProject weaponProject = (WeaponProject)itemProject;
                 Transform projectileSettings = currentPanelTransform.Find("Projectile_Settings/HandleStartPos");
 
-                Vector3 tempVector3 = tempTrans.position;
+                Vector3 handlePos = handle.position;
                 // On each axis, the start may not round to the same integer as the end, which
                 // keeps the collider box from collapsing to zero thickness. The nudge pushes the
                 // start one unit away from the end on the side it already lies on. For example, if
                 // endPos.x is 3, startPos.x is 5 and the drag ends at 3.2, x becomes 4.2.
                 for (int i = 0; i < 3; i++)
-                    if (Mathf.RoundToInt(tempVector3[i]) == Mathf.RoundToInt(tempWeaponProject.projectileColliderEndPos[i]))
+                    if (Mathf.RoundToInt(handlePos[i]) == Mathf.RoundToInt(weaponProject.projectileColliderEndPos[i]))
                     {
-                        if (tempWeaponProject.projectileColliderStartPos[i] >= tempWeaponProject.projectileColliderEndPos[i])
-                            tempVector3[i]++;
+                        if (weaponProject.projectileColliderStartPos[i] >= weaponProject.projectileColliderEndPos[i])
+                            handlePos[i]++;
                         else
-                            tempVector3[i]--;
+                            handlePos[i]--;
                     }
 
                 // The handle is snapped to the adjusted position so that what the player sees
                 // matches the stored collider corner.
-                tempTrans.position = tempVector3;
-                tempWeaponProject.projectileColliderStartPos = tempVector3;
+                handle.position = handlePos;
+                weaponProject.projectileColliderStartPos = handlePos;
 
-                projectileSettings.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.projectileColliderStartPos.x).ToString();
-                projectileSettings.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.projectileColliderStartPos.y).ToString();
-                projectileSettings.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.projectileColliderStartPos.z).ToString();
+                projectileSettings.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.projectileColliderStartPos.x).ToString();
+                projectileSettings.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.projectileColliderStartPos.y).ToString();
+                projectileSettings.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.projectileColliderStartPos.z).ToString();
             }
         }
         else if (go.name == "HandleB" && currentPanelTransform.name != "Draw")
         {
-            Transform weaponTrailSettings;
-            Vector3 tempVector3 = tempTrans.position;
+            Transform handlePosFields;
+            Vector3 handlePos = handle.position;
 
             if (currentPanelTransform.name == "Weapon")
             {
-                WeaponProject tempWeaponProject = (WeaponProject)itemProject;
-                weaponTrailSettings = currentPanelTransform.Find("WeaponTrail_Settings/HandleEndPos");
-                tempWeaponProject.trailEndPos = tempTrans.position;
+                WeaponProject weaponProject = (WeaponProject)itemProject;
+                handlePosFields = currentPanelTransform.Find("WeaponTrail_Settings/HandleEndPos");
+                weaponProject.trailEndPos = handle.position;
 
-                weaponTrailSettings.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.trailEndPos.x).ToString();
-                weaponTrailSettings.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.trailEndPos.y).ToString();
-                weaponTrailSettings.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.trailEndPos.z).ToString();
+                handlePosFields.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.trailEndPos.x).ToString();
+                handlePosFields.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.trailEndPos.y).ToString();
+                handlePosFields.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.trailEndPos.z).ToString();
             }
             else if (currentPanelTransform.name == "Projectile")
             {
-                WeaponProject tempWeaponProject = (WeaponProject)itemProject;
-                weaponTrailSettings = currentPanelTransform.Find("Projectile_Settings/HandleEndPos");
+                WeaponProject weaponProject = (WeaponProject)itemProject;
+                handlePosFields = currentPanelTransform.Find("Projectile_Settings/HandleEndPos");
 
                 // This mirrors the start handle's rule: the end is kept at least one rounded unit
                 // away from the start on each axis, and is nudged away on its current side.
                 for (int i = 0; i < 3; i++)
-                    if (Mathf.RoundToInt(tempVector3[i]) == Mathf.RoundToInt(tempWeaponProject.projectileColliderStartPos[i]))
+                    if (Mathf.RoundToInt(handlePos[i]) == Mathf.RoundToInt(weaponProject.projectileColliderStartPos[i]))
                     {
-                        if (tempWeaponProject.projectileColliderEndPos[i] >= tempWeaponProject.projectileColliderStartPos[i])
-                            tempVector3[i]++;
+                        if (weaponProject.projectileColliderEndPos[i] >= weaponProject.projectileColliderStartPos[i])
+                            handlePos[i]++;
                         else
-                            tempVector3[i]--;
+                            handlePos[i]--;
                     }
 
-                tempTrans.position = tempVector3;
-                tempWeaponProject.projectileColliderEndPos = tempVector3;
+                handle.position = handlePos;
+                weaponProject.projectileColliderEndPos = handlePos;
 
-                weaponTrailSettings.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.projectileColliderEndPos.x).ToString();
-                weaponTrailSettings.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.projectileColliderEndPos.y).ToString();
-                weaponTrailSettings.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(tempWeaponProject.projectileColliderEndPos.z).ToString();
+                handlePosFields.Find("PosX").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.projectileColliderEndPos.x).ToString();
+                handlePosFields.Find("PosY").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.projectileColliderEndPos.y).ToString();
+                handlePosFields.Find("PosZ").GetComponent<TMP_InputField>().text = Mathf.RoundToInt(weaponProject.projectileColliderEndPos.z).ToString();
             }
         }
     }
@@ -459,10 +459,10 @@ partial class ItemCreator
             // meshes holds layerCount entries per bone in bone order, so Length - layerCount is
             // layer 0 of the bone just added. The bounds are read after the mesh is generated in
             // addProjectileBone.
-            Bounds tempBounds = meshes[meshes.Length - layerCount].GetComponent<SkinnedMeshRenderer>().sharedMesh.bounds;
+            Bounds projectileBounds = meshes[meshes.Length - layerCount].GetComponent<SkinnedMeshRenderer>().sharedMesh.bounds;
 
-            wp.projectileColliderStartPos = tempBounds.center - tempBounds.extents;
-            wp.projectileColliderEndPos = tempBounds.center + tempBounds.extents;
+            wp.projectileColliderStartPos = projectileBounds.center - projectileBounds.extents;
+            wp.projectileColliderEndPos = projectileBounds.center + projectileBounds.extents;
 
             for (int i = 0; i < layerCount; i++)
             {
@@ -573,13 +573,13 @@ partial class ItemCreator
                 // Layer 0 is named after the bone and sits under Meshes. Later layers are named
                 // "_LayerN" and become children of the layer-0 object, which Find locates by that
                 // name.
-                GameObject newBone = new GameObject(newProjectileBone.name + (i == 0 ? "" : "_Layer" + i));
-                newMesh = newBone.transform;
+                GameObject meshObject = new GameObject(newProjectileBone.name + (i == 0 ? "" : "_Layer" + i));
+                newMesh = meshObject.transform;
                 newMesh.parent = (i == 0) ? meshesTransform : meshesTransform.Find(newProjectileBone.name);
                 newMesh.localPosition = Vector3.zero;
                 newMesh.localRotation = Quaternion.identity;
                 newMesh.localScale = Vector3.one;
-                tempSMR = newBone.AddComponent<SkinnedMeshRenderer>();
+                tempSMR = meshObject.AddComponent<SkinnedMeshRenderer>();
                 tempSMR.sharedMaterials = new Material[] { voxelMat, voxelTransparentMat };
                 tempSMR.updateWhenOffscreen = true;
                 tempSMR.skinnedMotionVectors = false;
@@ -615,9 +615,9 @@ partial class ItemCreator
             }
 
             // The dropdown entry is added last, so its index matches the bone index.
-            string tempBoneName = "<BodyPart_" + armatureName + "_" + newProjectileBone.name + ">";
-            string tempBoneNameString = LanguageDatabase.instance.GetStringFromKey(tempBoneName);
-            boneOptions.Add(new TMP_Dropdown.OptionData(tempBoneNameString));
+            string boneNameKey = "<BodyPart_" + armatureName + "_" + newProjectileBone.name + ">";
+            string localisedBoneName = LanguageDatabase.instance.GetStringFromKey(boneNameKey);
+            boneOptions.Add(new TMP_Dropdown.OptionData(localisedBoneName));
             return;
         }
         Debug.LogError("Invalid bone index!");
