@@ -185,8 +185,8 @@ public partial class ItemCreator : MonoBehaviour
         if(curBoneIndex > 0 || curItemType == ItemType.Weapon)
         {
             joints.Add(bone.parent.name);
-            string boneName = string.Format(BODY_PART_STRINGKEY, armatureName, joints[joints.Count - 1]);
-            string localisedBoneName = LanguageDatabase.instance.GetStringFromKey(boneName);
+            string boneNameKey = string.Format(BODY_PART_STRINGKEY, armatureName, joints[joints.Count - 1]);
+            string localisedBoneName = LanguageDatabase.instance.GetStringFromKey(boneNameKey);
             options.Add(new TMP_Dropdown.OptionData(localisedBoneName));
         }
        
@@ -197,8 +197,8 @@ public partial class ItemCreator : MonoBehaviour
             if (bone.GetChild(jointIndex).GetComponent<Rigidbody>() != null)
             {
                 joints.Add(bone.GetChild(jointIndex).name);
-                string boneName = string.Format(BODY_PART_STRINGKEY, armatureName, joints[joints.Count - 1]);
-                string localisedBoneName = LanguageDatabase.instance.GetStringFromKey(boneName);
+                string boneNameKey = string.Format(BODY_PART_STRINGKEY, armatureName, joints[joints.Count - 1]);
+                string localisedBoneName = LanguageDatabase.instance.GetStringFromKey(boneNameKey);
                 options.Add(new TMP_Dropdown.OptionData(localisedBoneName));
             }
         }
