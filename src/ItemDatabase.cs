@@ -136,20 +136,20 @@ public class ItemDatabase : MonoBehaviour
 							armorDictionary.Add(armatureValues[armatureCounter].ToString(), new Dictionary<string, Armor>());
 
 							// Get files in directory
-							UnityEngine.Object[] objArray = Resources.LoadAll("Items/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
+							UnityEngine.Object[] textAssets = Resources.LoadAll("Items/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
 							// Found counts files queued, and Loaded counts jobs finished,
 							// including ones that failed to import or collided on uniqueName.
-							itemsFound += objArray.Length;
+							itemsFound += textAssets.Length;
 
 							// Load each item
-							for ( int itemCounter = 0; itemCounter < objArray.Length; itemCounter++ )
+							for ( int itemCounter = 0; itemCounter < textAssets.Length; itemCounter++ )
 							{
 								// Name and text are read here on the main thread because Unity
 								// objects must not be touched from pool threads; the job receives
 								// plain strings.
-								TextAsset itemNameTemp = (TextAsset)objArray[itemCounter];
-								string curFileName = itemNameTemp.name;
-								string curJson = itemNameTemp.text;
+								TextAsset textAsset = (TextAsset)textAssets[itemCounter];
+								string curFileName = textAsset.name;
+								string curJson = textAsset.text;
 								// Fresh locals per iteration, so each lambda captures its own
 								// values instead of the loop variables.
 								string curArmature = armatureValues[armatureCounter].ToString();
@@ -171,15 +171,15 @@ public class ItemDatabase : MonoBehaviour
 								weaponDictionary.Add(armatureValues[armatureCounter].ToString(), new Dictionary<string, Weapon>());
 
 								// Get files in directory
-								UnityEngine.Object[] objArray = Resources.LoadAll("Items/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
-								itemsFound += objArray.Length;
+								UnityEngine.Object[] textAssets = Resources.LoadAll("Items/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
+								itemsFound += textAssets.Length;
 
 								// Load each item
-								for ( int itemCounter = 0; itemCounter < objArray.Length; itemCounter++ )
+								for ( int itemCounter = 0; itemCounter < textAssets.Length; itemCounter++ )
 								{
-									TextAsset itemNameTemp = (TextAsset)objArray[itemCounter];
-									string curFileName = itemNameTemp.name;
-									string curJson = itemNameTemp.text;
+									TextAsset textAsset = (TextAsset)textAssets[itemCounter];
+									string curFileName = textAsset.name;
+									string curJson = textAsset.text;
 									string curArmature = armatureValues[armatureCounter].ToString();
 
 									lock ( locker )
@@ -487,15 +487,15 @@ public class ItemDatabase : MonoBehaviour
 							armorProjectDictionary.Add(armatureValues[armatureCounter].ToString(), new Dictionary<string, ArmorProject>());
 
 							// Get files in directory
-							UnityEngine.Object[] objArray = Resources.LoadAll("ItemProjects/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
-							itemProjectsFound += objArray.Length;
+							UnityEngine.Object[] textAssets = Resources.LoadAll("ItemProjects/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
+							itemProjectsFound += textAssets.Length;
 
 							// Load each item
-							for ( int itemCounter = 0; itemCounter < objArray.Length; itemCounter++ )
+							for ( int itemCounter = 0; itemCounter < textAssets.Length; itemCounter++ )
 							{
-								TextAsset itemNameTemp = (TextAsset)objArray[itemCounter];
-								string curFileName = itemNameTemp.name;
-								string curJson = itemNameTemp.text;
+								TextAsset textAsset = (TextAsset)textAssets[itemCounter];
+								string curFileName = textAsset.name;
+								string curJson = textAsset.text;
 								string curArmature = armatureValues[armatureCounter].ToString();
 
 								lock ( locker )
@@ -513,15 +513,15 @@ public class ItemDatabase : MonoBehaviour
 							weaponProjectDictionary.Add(armatureValues[armatureCounter].ToString(), new Dictionary<string, WeaponProject>());
 
 							// Get files in directory
-							UnityEngine.Object[] objArray = Resources.LoadAll("ItemProjects/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
-							itemProjectsFound += objArray.Length;
+							UnityEngine.Object[] textAssets = Resources.LoadAll("ItemProjects/" + armatureValues[armatureCounter].ToString() + "/" + itemTypeValues[itemTypeCounter], typeof(TextAsset));
+							itemProjectsFound += textAssets.Length;
 
 							// Load each item
-							for ( int itemCounter = 0; itemCounter < objArray.Length; itemCounter++ )
+							for ( int itemCounter = 0; itemCounter < textAssets.Length; itemCounter++ )
 							{
-								TextAsset itemNameTemp = (TextAsset)objArray[itemCounter];
-								string curFileName = itemNameTemp.name;
-								string curJson = itemNameTemp.text;
+								TextAsset textAsset = (TextAsset)textAssets[itemCounter];
+								string curFileName = textAsset.name;
+								string curJson = textAsset.text;
 								string curArmature = armatureValues[armatureCounter].ToString();
 
 								lock ( locker )
@@ -680,10 +680,10 @@ public class ItemDatabase : MonoBehaviour
 		{
 			// Assumes '/' separators. For ".../Loadouts/Human/Knight.fh2l", armatureName is
 			// "Human", loadoutName is "Knight" and extension is "fh2l".
-			string[] tempFilePath = loadoutNames[i].Split('/');
+			string[] pathParts = loadoutNames[i].Split('/');
 			// A folder not named after an Armature value makes the later Add throw, and that is
 			// logged.
-			string armatureName = tempFilePath[tempFilePath.Length - 2];
+			string armatureName = pathParts[pathParts.Length - 2];
 
 			string loadoutName = Path.GetFileNameWithoutExtension(loadoutNames[i]);
 			string extension = Path.GetExtension(loadoutNames[i]).Substring(1);
