@@ -41,10 +41,10 @@ public class MeshControl : MonoBehaviour {
 
 	public void SetUV(Material mat, Vector4 uvOffset) {
 		// Reading .mesh gives this renderer its own mesh copy, so other instances keep their UVs.
-		Mesh leftArmMesh = GetComponent<MeshFilter>().mesh;
-		MeshRenderer leftArmRenderer = GetComponent<MeshRenderer>();
-		Vector2[] uvs = leftArmMesh.uv;
-		leftArmRenderer.sharedMaterial = mat;
+		Mesh ownMesh = GetComponent<MeshFilter>().mesh;
+		MeshRenderer ownRenderer = GetComponent<MeshRenderer>();
+		Vector2[] uvs = ownMesh.uv;
+		ownRenderer.sharedMaterial = mat;
 		// Scale comes first, then the offset: uv * (z, w) + (x, y).
 		for(int i = 0; i < uvs.Length; i++) {
 			uvs[i].x *= uvOffset.z;
@@ -52,7 +52,7 @@ public class MeshControl : MonoBehaviour {
 			uvs[i].x += uvOffset.x;
 			uvs[i].y += uvOffset.y;
 		}
-		leftArmMesh.uv = uvs;
+		ownMesh.uv = uvs;
 	}
 
 	public void FlashMesh(int boneNum) {
@@ -117,7 +117,7 @@ public class MeshControl : MonoBehaviour {
 		int[] triangles = ownMesh.triangles;
 		Vector3 midpoint;
 		Vector3 relativePos;
-		Vector3 uvCoord = Vector3.zero;
+		Vector3 pushDirection = Vector3.zero;
 		// Each vertex keeps up to four distinct push directions. A zero vector marks an empty
 		// slot, and any fifth direction is dropped.
 		Vector3[,] sameVertexNormals = new Vector3[vertices.Length, 4];
@@ -134,39 +134,39 @@ public class MeshControl : MonoBehaviour {
 				// Works only for faces aligned with an axis: the flat axis takes the normal, and
 				// the others take the sign of the offset from the triangle centre.
 				if(Mathf.Abs(relativePos.x) < minimumDiff)
-					uvCoord = new Vector3(normals[triangles[j]].x, relativePos.y > 0 ? 1 : -1, relativePos.z > 0 ? 1 : -1);
+					pushDirection = new Vector3(normals[triangles[j]].x, relativePos.y > 0 ? 1 : -1, relativePos.z > 0 ? 1 : -1);
 				else if(Mathf.Abs(relativePos.y) < minimumDiff)
-					uvCoord = new Vector3(relativePos.x > 0 ? 1 : -1, normals[triangles[j]].y, relativePos.z > 0 ? 1 : -1);
+					pushDirection = new Vector3(relativePos.x > 0 ? 1 : -1, normals[triangles[j]].y, relativePos.z > 0 ? 1 : -1);
 				else if(Mathf.Abs(relativePos.z) < minimumDiff)
-					uvCoord = new Vector3(relativePos.x > 0 ? 1 : -1, relativePos.y > 0 ? 1 : -1, normals[triangles[j]].z);
+					pushDirection = new Vector3(relativePos.x > 0 ? 1 : -1, relativePos.y > 0 ? 1 : -1, normals[triangles[j]].z);
 				else {
-					uvCoord = Vector3.zero;
+					pushDirection = Vector3.zero;
 					print("Not supposed to happen: " + relativePos.x + ", " + relativePos.y + ", " + relativePos.z);
 				}
 
-				if(!existsIn2DArrayRow(sameVertexNormals, triangles[j], uvCoord))
-					addTo2DArrayRow(sameVertexNormals, triangles[j], uvCoord);
+				if(!existsIn2DArrayRow(sameVertexNormals, triangles[j], pushDirection))
+					addTo2DArrayRow(sameVertexNormals, triangles[j], pushDirection);
 			}
 		}
 
 		for(int i = 0; i < vertices.Length; i++) {
-			uvCoord = Vector3.zero;
+			pushDirection = Vector3.zero;
 			for(int j = 0; j < 4; j++)
-				uvCoord += sameVertexNormals[i, j];
+				pushDirection += sameVertexNormals[i, j];
 
 			// Directions are summed per vertex, then each axis is clamped to the thickness, so
 			// corners push out diagonally.
-			uvCoord.x = Mathf.Clamp(uvCoord.x, -outerOutlineThickness, outerOutlineThickness);
-			uvCoord.y = Mathf.Clamp(uvCoord.y, -outerOutlineThickness, outerOutlineThickness);
-			uvCoord.z = Mathf.Clamp(uvCoord.z, -outerOutlineThickness, outerOutlineThickness);
-			outlineVertices[i] += uvCoord;
+			pushDirection.x = Mathf.Clamp(pushDirection.x, -outerOutlineThickness, outerOutlineThickness);
+			pushDirection.y = Mathf.Clamp(pushDirection.y, -outerOutlineThickness, outerOutlineThickness);
+			pushDirection.z = Mathf.Clamp(pushDirection.z, -outerOutlineThickness, outerOutlineThickness);
+			outlineVertices[i] += pushDirection;
 
 			// Clamping the already clamped vector to the smaller inner thickness gives the inner
 			// shell.
-			uvCoord.x = Mathf.Clamp(uvCoord.x, -innerOutlineThickness, innerOutlineThickness);
-			uvCoord.y = Mathf.Clamp(uvCoord.y, -innerOutlineThickness, innerOutlineThickness);
-			uvCoord.z = Mathf.Clamp(uvCoord.z, -innerOutlineThickness, innerOutlineThickness);
-			innerOutlineVertices[i] += uvCoord;
+			pushDirection.x = Mathf.Clamp(pushDirection.x, -innerOutlineThickness, innerOutlineThickness);
+			pushDirection.y = Mathf.Clamp(pushDirection.y, -innerOutlineThickness, innerOutlineThickness);
+			pushDirection.z = Mathf.Clamp(pushDirection.z, -innerOutlineThickness, innerOutlineThickness);
+			innerOutlineVertices[i] += pushDirection;
 		}
 
 		outlineMesh.vertices = outlineVertices;
