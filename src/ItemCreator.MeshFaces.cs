@@ -14,7 +14,7 @@ public partial class ItemCreator : MonoBehaviour {
 		VoxelData curVoxel = null;
 		VoxelData v = null;
 
-		Vector3Int curPos, temp;
+		Vector3Int curPos, compPos;
 		ColorData c;
 		Vector3Int direction = new Vector3Int(0, 1, 0); //Up
 		int width, height, k;
@@ -37,8 +37,8 @@ public partial class ItemCreator : MonoBehaviour {
 						//Look for similar blocks to group w/
 						for (width = x + 1; width < len.x; width++) {
 							v = voxelCube[width, y, z];
-							temp = new Vector3Int(width, y, z);
-							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+							compPos = new Vector3Int(width, y, z);
+							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 								break;
 							visited[width, y, z] = true;
 						}
@@ -50,8 +50,8 @@ public partial class ItemCreator : MonoBehaviour {
 						for (height = z + 1; height < len.z; height++) {
 							for (k = x; k <= width; k++) {
 								v = voxelCube[k, y, height];
-								temp = new Vector3Int(k, y, height);
-								if (visited[k, y, height] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+								compPos = new Vector3Int(k, y, height);
+								if (visited[k, y, height] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 									break;
 							}
 							// The inner loop leaves k one past the last checked cell. After
@@ -195,7 +195,7 @@ public partial class ItemCreator : MonoBehaviour {
 		VoxelData curVoxel = null;
 		VoxelData v = null;
 
-		Vector3Int curPos, temp;
+		Vector3Int curPos, compPos;
 		ColorData c;
 		Vector3Int direction = new Vector3Int(0, -1, 0); //Down
 		int width, height, k;
@@ -214,8 +214,8 @@ public partial class ItemCreator : MonoBehaviour {
 						//Look for similar blocks to group w/
 						for (width = x + 1; width < len.x; width++) {
 							v = voxelCube[width, y, z];
-							temp = new Vector3Int(width, y, z);
-							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+							compPos = new Vector3Int(width, y, z);
+							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 								break;
 							visited[width, y, z] = true;
 						}
@@ -223,8 +223,8 @@ public partial class ItemCreator : MonoBehaviour {
 						for (height = z + 1; height < len.z; height++) {
 							for (k = x; k <= width; k++) {
 								v = voxelCube[k, y, height];
-								temp = new Vector3Int(k, y, height);
-								if (visited[k, y, height] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+								compPos = new Vector3Int(k, y, height);
+								if (visited[k, y, height] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 									break;
 							}
 							k--;
@@ -343,7 +343,7 @@ public partial class ItemCreator : MonoBehaviour {
 		VoxelData curVoxel = null;
 		VoxelData v = null;
 
-		Vector3Int curPos, temp;
+		Vector3Int curPos, compPos;
 		ColorData c;
 		Vector3Int direction = new Vector3Int(0, 0, 1); //Forward
 		int width, height, k;
@@ -364,8 +364,8 @@ public partial class ItemCreator : MonoBehaviour {
 						//Look for similar blocks to group w/
 						for (width = x + 1; width < len.x; width++) {
 							v = voxelCube[width, y, z];
-							temp = new Vector3Int(width, y, z);
-							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+							compPos = new Vector3Int(width, y, z);
+							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 								break;
 							visited[width, y, z] = true;
 						}
@@ -373,8 +373,8 @@ public partial class ItemCreator : MonoBehaviour {
 						for (height = y + 1; height < len.y; height++) {
 							for (k = x; k <= width; k++) {
 								v = voxelCube[k, height, z];
-								temp = new Vector3Int(k, height, z);
-								if (visited[k, height, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+								compPos = new Vector3Int(k, height, z);
+								if (visited[k, height, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 									break;
 							}
 							k--;
@@ -495,7 +495,7 @@ public partial class ItemCreator : MonoBehaviour {
 		VoxelData curVoxel = null;
 		VoxelData v = null;
 
-		Vector3Int curPos, temp;
+		Vector3Int curPos, compPos;
 		ColorData c;
 		Vector3Int direction = new Vector3Int(0, 0, -1); //Back
 
@@ -516,8 +516,8 @@ public partial class ItemCreator : MonoBehaviour {
 						//Look for similar blocks to group w/
 						for (width = x + 1; width < len.x; width++) {
 							v = voxelCube[width, y, z];
-							temp = new Vector3Int(width, y, z);
-							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+							compPos = new Vector3Int(width, y, z);
+							if (visited[width, y, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 								break;
 							visited[width, y, z] = true;
 						}
@@ -525,8 +525,8 @@ public partial class ItemCreator : MonoBehaviour {
 						for (height = y + 1; height < len.y; height++) {
 							for (k = x; k <= width; k++) {
 								v = voxelCube[k, height, z];
-								temp = new Vector3Int(k, height, z);
-								if (visited[k, height, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, temp, direction) || !curVoxel.Equals(v))
+								compPos = new Vector3Int(k, height, z);
+								if (visited[k, height, z] || v == null || (exporting && v.IsDefaultVoxel()) || !isFaceExposed(voxelCube, compPos, direction) || !curVoxel.Equals(v))
 									break;
 							}
 							k--;
