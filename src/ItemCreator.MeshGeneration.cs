@@ -95,8 +95,8 @@ public partial class ItemCreator : MonoBehaviour
 
             if (updateMesh)
             {
-                // Renderers are stored flat, bone-major. With layerCount 4, bone 2 layer 1 uses
-                // meshes[9].
+                // Renderers are stored flat, bone-major. With 3 layers, bone 2 layer 1 uses
+                // meshes[7].
                 SkinnedMeshRenderer curSkinnedRenderer = meshes[(boneIndex * layerCount) + layerIndex].GetComponent<SkinnedMeshRenderer>();
                 if (voxelList.Count > 0)
                 {
